@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace GAPAPI
+{
+    /// <summary>
+    /// Creates clients connected to a running GAP4 process, either one already running or one
+    /// started here with a project file.
+    /// </summary>
+    public class GAPAPIClientFactory
+    {
+        private const string GapProcessName = "GAP4";
+        private readonly string _serverApplicationPath;
+
+        public GAPAPIClientFactory(string serverApplicationPath = null)
+        {
+            if (!string.IsNullOrEmpty(serverApplicationPath))
+            {
+                _serverApplicationPath = serverApplicationPath;
+                return;
+            }
+
+            // With no path given, falls back to the default install location under the 32-bit
+            // Program Files folder.
+            _serverApplicationPath = $"{Environment.ExpandEnvironmentVariables("%ProgramFiles(x86)%")}\\Obtanix\\GAP4\\GAP4.exe";
+        }
+
+        /// <summary>
+        /// Swallows any failure after disposing, so a caller can get back a client that was
+        /// disposed and never initialized.
+        /// </summary>
+        public async Task<GAPAPIClient> CreateClientExistingAsync(Process existingProcess, int connectionTimout, SynchronizationContext synchronizationContext)
+        {
+            GAPAPIClient GAPAPIClient = null;
+
+            try
+            {
+                GAPAPIClient = GAPAPIClient.Create(existingProcess, existingProcess.Id, connectionTimout, synchronizationContext);
+                var initializeResult = await GAPAPIClient.InitializeAsync();
+            }
+            catch (Exception)
+            {
+                GAPAPIClient?.Dispose();
+            }
+
+            return GAPAPIClient;
+        }
+
+        public async Task<GAPAPIClient> CreateClientExistingAsync(string projectFileName, int connectionTimout, SynchronizationContext synchronizationContext)
+        {
+            GAPAPIClient GAPAPIClient = null;
+            try
+            {
+                // Every running process named GAP4 is tried in turn; the first whose open project
+                // matches wins.
+                List<Process> processes = new List<Process>(Process.GetProcessesByName(GapProcessName));
+
+                foreach (Process p in processes)
+                {
+                    // A null client means this process cannot be connected to, so the next one is
+                    // tried.
+                    GAPAPIClient = GAPAPIClient.Create(p, p.Id, connectionTimout, synchronizationContext);
+                    if (GAPAPIClient == null)
+                    {
+                        continue;
+                    }
+                    var initializeResult = await GAPAPIClient.InitializeAsync();
+                    if (initializeResult.ResultCode != ResultCode.Success)
+                    {
+                        continue;
+                    }
+                    var existingClientProjectFileNameResult = await GAPAPIClient.GetProjectFileNameAsync();
+                    // Paths are compared ignoring case, so the same file named with different
+                    // letter case still matches.
+                    if (existingClientProjectFileNameResult.Value.Equals(projectFileName, StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        return GAPAPIClient;
+                    }
+                    else
+                    {
+                        // Clients for non-matching processes are released before moving on; only
+                        // the returned one stays open.
+                        GAPAPIClient.Dispose();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                GAPAPIClient?.Dispose();
+                throw new Exception($"There was a problem launching GAP:\n\n{ex.Message}");
+            }
+
+            // Null means no running copy has this project open, including when no GAP4 process is
+            // found.
+            return null;
+        }
+
+        public async Task<GAPAPIClient> CreateClientNewAsync(string fileName, int processStartTimeout, int connectionTimout, SynchronizationContext synchronizationContext)
+        {
+            GAPAPIClient GAPAPIClient = null;
+            try
+            {
+                if (!File.Exists(_serverApplicationPath))
+                {
+                    throw new Exception("Please install GAP.");
+                }
+
+                if (string.IsNullOrWhiteSpace(fileName))
+                {
+                    throw new Exception("GAP file name not provided.");
+                }
+
+                if (!File.Exists(fileName))
+                {
+                    throw new Exception($"GAP file '{fileName}' not found.");
+                }
+
+                var process = new Process();
+                process.StartInfo.FileName = _serverApplicationPath;
+                process.StartInfo.Arguments = $"\"{fileName}\"";
+
+                // Major version 6 or above means Vista or later.
+                if (Environment.OSVersion.Version.Major >= 6)
+                {
+                    process.StartInfo.UseShellExecute = true; // Force this for Vista and above in order to prevent UAC virtualization
+                }
+
+                if (!process.Start())
+                {
+                    throw new Exception($"GAP Process start failed '{process.StartInfo.FileName} {process.StartInfo.Arguments}'.");
+                }
+
+                // Wait a max of ProcessStartTimeout milliseconds for GAP to be idle in order to prevent
+                // race conditions where our exe finds GAP before it's finished loading.
+                if (!process.WaitForInputIdle(processStartTimeout))
+                {
+                    throw new Exception("Timed out waiting for GAP to start.");
+                }
+
+                // The same processStartTimeout is spent again here, so the total wait for startup
+                // can reach twice that value.
+                var timeoutTime = DateTime.Now.AddMilliseconds(processStartTimeout);
+                // A window title only appears once the main window exists, which is taken as the
+                // point where a connection can be tried.
+                while (string.IsNullOrEmpty(process.MainWindowTitle))
+                {
+                    if (timeoutTime < DateTime.Now)
+                    {
+                        throw new Exception("Timed out waiting for GAP to start.");
+                    }
+
+                    await Task.Delay(100);
+                    process.Refresh();
+                }
+
+                GAPAPIClient = GAPAPIClient.Create(process, process.Id, connectionTimout, synchronizationContext);
+                if (GAPAPIClient == null)
+                {
+                    throw new Exception("The version of GAP installed on the machine does not support the requested API");
+                }
+                var initializeResult = await GAPAPIClient.InitializeAsync();
+                if (initializeResult.ResultCode != ResultCode.Success)
+                {
+                    throw new Exception("The version of GAP installed on the machine does not support the requested API version");
+                }
+
+                // wait for it to load the project
+                var isLoadingProjectResult = await GAPAPIClient.GetIsLoadingProjectAsync();
+                // Polls back to back with no delay until the project finishes loading; there is no
+                // timeout on this loop.
+                while (isLoadingProjectResult.Value)
+                {
+                    isLoadingProjectResult = await GAPAPIClient.GetIsLoadingProjectAsync();
+                }
+
+                return GAPAPIClient;
+            }
+            catch (Exception ex)
+            {
+                // Any failure wraps only the message text, so the original exception type and
+                // stack are not kept.
+                GAPAPIClient?.Dispose();
+                throw new Exception($"There was a problem launching GAP:\n\n{ex.Message}");
+            }
+        }
+    }
+}

@@ -1,0 +1,282 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Obtanix.DataAccess;
+using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
+using Obtanix.SettingsConversion;
+
+namespace Obtanix.Settings
+{
+	/// <summary>
+	/// Gives an ISettingsConversionLibrary2 wrapper objects for basic, array, structure and lookup
+	/// table settings, and Add methods that create target settings and check value counts against
+	/// their descriptors.
+	/// </summary>
+	public class SettingsConversion2 : SettingsConversion, 
+		ISettingsAccess2
+	{
+		private ISettingsConversionLibrary2 _conversionLibrary;
+
+		public SettingsConversion2(ISidDocument targetSidDocument, SettingsFile originalSettings, ISettingsEditor settingsEditor, ISettingsConversionLibrary2 conversionLibrary) : base(targetSidDocument, originalSettings, settingsEditor)
+		{
+			this._conversionLibrary = conversionLibrary;
+		}
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			this._conversionLibrary = (ISettingsConversionLibrary2)null;
+		}
+
+		public override bool CanConvert
+		{
+			get
+			{
+				// Same rule as SettingsConversion1: the library must target this document's
+				// specification and accept the source one.
+				if (this._conversionLibrary != null && this._conversionLibrary.Specification.Equals(this.TargetSidDocument.Specification))
+					return this._conversionLibrary.CanConvertFrom(this.SourceSettings.SidSpecification);
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Failures are reported through SignalConversionFailed instead of escaping the thread;
+		/// success is signalled only after Convert returns.
+		/// </summary>
+		protected override void RunConversion()
+		{
+			try
+			{
+				this._conversionLibrary.Convert(this.SourceSettings.SidSpecification, (ISettingsAccess2)this, this.UserMessages);
+				this.FinishSettingsConversion();
+			}
+			catch (Exception ex)
+			{
+				this.SignalConversionFailed(ex);
+			}
+		}
+
+		public IBasicSetting1 SourceBasicSetting(string name)
+		{
+			return (IBasicSetting1)new SourceBasicSetting1(this.GetOriginalSetting(name) as IBasicParameter);
+		}
+
+		public IBasicSetting1 TargetBasicSetting(string name)
+		{
+			return (IBasicSetting1)new TargetBasicSetting1(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(name)), false) as IBasicParameter);
+		}
+
+		/// <summary>
+		/// For a derived setting, a base setting is added to the target before the setting itself.
+		/// </summary>
+		public void AddTargetBasicSetting(string name, IConvertible value)
+		{
+			IParameterDescriptor parameterDescriptor1 = this.GetTargetDescriptor(new ParameterName(name));
+			if (!(parameterDescriptor1 is ParameterDescriptor))
+				throw new Exception(string.Format("ISettingsAccess.AddTargetBasicSetting: {0} is not a basic setting", new object[1]
+				{
+          
+          (object) parameterDescriptor1.Name
+        }));
+			ParameterDescriptor parameterDescriptor2 = (ParameterDescriptor)parameterDescriptor1;
+			// AddBase runs first; the computed base is added only when AddBase returns false, so a
+			// derived bit field with a ParameterDescriptor base never also gets its computed base.
+			if (parameterDescriptor2.IsDerived && !this.AddBase(parameterDescriptor2) && parameterDescriptor2.IsComputed)
+				this.TargetSettings.AddSetting((ParameterDescriptor)this.GetTargetDescriptor(parameterDescriptor2.ComputedBaseParameterName), this.TargetSidDocument);
+			new TargetBasicSetting1((IBasicParameter)this.TargetSettings.AddSetting(parameterDescriptor2, (ISidDocument)null)).Value = value;
+		}
+
+		public IArraySetting1 SourceArraySetting(string name)
+		{
+			return (IArraySetting1)new SourceArraySetting(this.GetOriginalSetting(name) as IArrayParameter);
+		}
+
+		public IArraySetting1 TargetArraySetting(string name)
+		{
+			return (IArraySetting1)new TargetArraySetting1(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(name)), false) as IArrayParameter);
+		}
+
+		/// <summary>
+		/// values is enumerated twice, once to count and once to write, so it must yield the same
+		/// sequence both times. Example: an array of size 4 needs exactly 4 values.
+		/// </summary>
+		public void AddTargetArraySetting(string name, IEnumerable<IConvertible> values)
+		{
+      IParameterDescriptor parameterDescriptor = this.GetTargetDescriptor(new ParameterName(name));
+      if (!(parameterDescriptor is ParameterDescriptor) || !(((ParameterDescriptor)parameterDescriptor).DataTypeDescriptor is IArrayDescriptor))
+        throw new Exception(string.Format("ISettingsAccess.AddTargetArraySetting: {0} is not an array", new object[1]
+        {
+          (object) parameterDescriptor.Name
+        }));
+      IArrayParameter arrayParameter = (IArrayParameter) this.TargetSettings.AddSetting((ParameterDescriptor) parameterDescriptor, (ISidDocument) null);
+      if (Enumerable.Count<IConvertible>(values) != arrayParameter.Size)
+        throw new Exception(string.Format("ISettingsAccess.AddTargetArraySetting: The values length for {0} is incorrect", new object[1]
+        {
+          (object) parameterDescriptor.Name
+        }));
+      new TargetArraySetting1(arrayParameter).SetValue(values);
+		}
+
+		/// <summary>
+		/// Structures and logic managers share IStructureSetting1; any other kind gives null rather
+		/// than throwing.
+		/// </summary>
+		public IStructureSetting1 SourceStructureSetting(string name)
+		{
+      IParameter originalSetting = this.GetOriginalSetting(name);
+      if (originalSetting is StructureParameter)
+        return (IStructureSetting1) new SourceStructureSetting1((StructureParameter) originalSetting, this.SourceSettings);
+      if (originalSetting is LogicManagerParameter)
+        return (IStructureSetting1) new SourceLogicManagerSetting1((LogicManagerParameter) originalSetting);
+      return (IStructureSetting1) null;
+		}
+
+		public IStructureSetting1 TargetStructureSetting(string name)
+		{
+      // Unlike the other target getters this creates a missing setting, so it fails for absence
+      // only when the descriptor kind cannot be created.
+      IParameter targetSetting = this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(name)), true);
+      if (targetSetting is StructureParameter)
+        return (IStructureSetting1) new TargetStructureSetting1((StructureParameter) targetSetting, this.TargetSettings);
+      if (targetSetting is LogicManagerParameter)
+        return (IStructureSetting1) new TargetLogicManagerSetting1((LogicManagerParameter) targetSetting);
+      return (IStructureSetting1) null;
+		}
+
+    /// <summary>
+    /// Every field must be supplied: the count must equal the structure's field count, or 10 for a
+    /// logic manager. Keys are field names resolved by Field.
+    /// </summary>
+    public void AddTargetStructureSetting(string name, IDictionary<string, IConvertible> fieldValues)
+    {
+      IParameterDescriptor parameterDescriptor = this.GetTargetDescriptor(new ParameterName(name));
+      if (!(parameterDescriptor is StructureParameterDescriptor) && !(parameterDescriptor is LogicManagerDescriptor))
+        throw new Exception(string.Format("ISettingsAccess.AddTargetStructureSetting: {0} is neither a structure nor a logic manager ", new object[1]
+        {
+          (object) parameterDescriptor.Name
+        }));
+      if (parameterDescriptor is StructureParameterDescriptor)
+      {
+        StructureParameterDescriptor structureDescriptor = (StructureParameterDescriptor) parameterDescriptor;
+        // Only the count is checked here; each key is resolved when its value is assigned.
+        if (fieldValues.Count != structureDescriptor.DataType.Fields.Count)
+          throw new Exception(string.Format("ISettingsAccess.AddTargetStructureSetting: The fieldValues length for {0} is incorrect", new object[1]
+          {
+            (object) parameterDescriptor.Name
+          }));
+        IParameter parameter = this.TargetSettings.AddSetting(structureDescriptor, this.TargetSidDocument);
+        foreach (KeyValuePair<string, IConvertible> keyValuePair in (IEnumerable<KeyValuePair<string, IConvertible>>) fieldValues)
+          new TargetStructureSetting1((StructureParameter) parameter, this.TargetSettings).Field(keyValuePair.Key).Value = keyValuePair.Value;
+      }
+      else if (parameterDescriptor is LogicManagerDescriptor)
+      {
+        LogicManagerDescriptor logicDescriptor = (LogicManagerDescriptor) parameterDescriptor;
+        LogicManagerParameter logicManagerParameter = (LogicManagerParameter) this.TargetSettings.AddSetting(logicDescriptor);
+        if (fieldValues.Count != 10)
+          throw new Exception(string.Format("ISettingsAccess.AddTargetStructureSetting: The fieldValues length for {0} is incorrect", new object[1]
+          {
+            (object) parameterDescriptor.Name
+          }));
+        foreach (KeyValuePair<string, IConvertible> keyValuePair in (IEnumerable<KeyValuePair<string, IConvertible>>) fieldValues)
+          new TargetLogicManagerSetting1(logicManagerParameter).Field(keyValuePair.Key).Value = keyValuePair.Value;
+      }
+    }
+
+    public ILookupTableSetting1 SourceLookupTableSetting(string name)
+		{
+			return (ILookupTableSetting1)new SourceLookupTableSetting1(this.GetOriginalSetting(name) as LookupTableParameter);
+		}
+
+		public ILookupTableSetting1 TargetLookupTableSetting(string name)
+		{
+			return (ILookupTableSetting1)new TargetLookupTableSetting1(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(name)), false) as LookupTableParameter);
+		}
+
+    /// <summary>
+    /// Output values must match the output array size, and there must be one entry per index array,
+    /// each matching that array's size.
+    /// </summary>
+    public void AddTargetLookupTableSetting(string name, IEnumerable<IConvertible> outputArrayValues, IDictionary<string, IEnumerable<IConvertible>> indexArrayValues)
+    {
+      IParameterDescriptor parameterDescriptor = this.GetTargetDescriptor(new ParameterName(name));
+      if (!(parameterDescriptor is LookupTableDescriptor))
+        throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: {0} is not a lookup table", new object[1]
+        {
+          (object) parameterDescriptor.Name
+        }));
+      LookupTableDescriptor tableDescriptor = (LookupTableDescriptor) parameterDescriptor;
+      LookupTableParameter lookupTableParameter = (LookupTableParameter) this.TargetSettings.AddSetting(tableDescriptor);
+      TargetLookupTableSetting1 tableSetting1 = new TargetLookupTableSetting1(lookupTableParameter);
+      // outputArrayValues is enumerated to count and again to write.
+      if (Enumerable.Count<IConvertible>(outputArrayValues) != ((IBasicOrArrayParameter) lookupTableParameter.OutputArray).Size)
+        throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The output array value length for {0} is incorrect", new object[1]
+        {
+          (object) ((IParameter) lookupTableParameter.OutputArray).Name
+        }));
+      ((TargetArraySetting1) tableSetting1.OutputArray()).SetValue(outputArrayValues);
+      if (indexArrayValues.Count != tableDescriptor.IndexCount)
+        throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", new object[1]
+        {
+          (object) parameterDescriptor.Name
+        }));
+      // Sizes are checked by position, in the dictionary's enumeration order, but values are
+      // written by key, so that order must match the table's index-array order.
+      int index = 0;
+      foreach (KeyValuePair<string, IEnumerable<IConvertible>> keyValuePair in (IEnumerable<KeyValuePair<string, IEnumerable<IConvertible>>>) indexArrayValues)
+      {
+        IArrayParameter indexArray = lookupTableParameter.IndexArrays[index++];
+        if (Enumerable.Count<IConvertible>(keyValuePair.Value) != ((IBasicOrArrayParameter) indexArray).Size)
+          throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", new object[1]
+          {
+            (object) ((IParameter) indexArray).Name
+          }));
+        
+        ((TargetArraySetting1) tableSetting1.IndexArray(keyValuePair.Key)).SetValue(keyValuePair.Value);
+      }
+    }
+
+    public string SourceNotes
+		{
+			get
+			{
+				return this.SourceSettings.Notes;
+			}
+		}
+
+		public void SetTargetNotes(string notes)
+		{
+			this.TargetSettings.Notes = notes;
+		}
+
+		public ICollection<string> SourceSettingNames
+		{
+			get
+			{
+				return this.SourceSettings.GetParameterNames();
+			}
+		}
+
+		/// <summary>
+		/// Returns true only after adding a bit-field base whose descriptor is a
+		/// ParameterDescriptor; a base name with no descriptor throws.
+		/// </summary>
+		private bool AddBase(ParameterDescriptor parameterDescriptor)
+		{
+			if (parameterDescriptor.IsBitField)
+			{
+				ParameterName fieldBaseParameterName = parameterDescriptor.BitFieldBaseParameterName;
+				IParameterDescriptor targetDescriptor = this.GetTargetDescriptor(fieldBaseParameterName);
+        ParameterDescriptor bitFieldBase = targetDescriptor as ParameterDescriptor;
+        if (targetDescriptor is ParameterDescriptor)
+        {
+          this.TargetSettings.AddSetting(bitFieldBase, (ISidDocument) null);
+          return true;
+        }
+			}
+			return false;
+		}
+	}
+}
