@@ -381,7 +381,7 @@ namespace GAPAPI
     public abstract class CommandBase<ResultType> : CommandBase
     {
         /// <param name="commandId">The command the API should send to GAP</param>
-        internal CommandBase(CommandId commandId, System.Action<CommandBase> finished) : base(commandId, finished)
+        internal CommandBase(CommandId commandId, System.Action<CommandBase> finished = null) : base(commandId, finished)
         {
         }
 

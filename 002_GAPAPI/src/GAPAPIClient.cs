@@ -2,10 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using GAPAPI.Requests;
 
 namespace GAPAPI
 {
@@ -114,7 +114,7 @@ namespace GAPAPI
                 // only on a live pipe, because draining a broken pipe throws.
                 if (IsConnected)
                 {
-                     _clientStream?.WaitForPipeDrain();
+                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) _clientStream?.WaitForPipeDrain();
                      _clientStream?.Close();
                 }
 
@@ -2066,10 +2066,10 @@ namespace GAPAPI
                             // the end of the stream.
                             var line = await _streamReader.ReadLineAsync();
 
-                            // On a null read, the loop goes back to test IsConnected instead of
-                            // parsing. A closed pipe then ends the loop on the next check.
+                            // A null read means the pipe closed. A Unix pipe keeps reporting
+                            // connected, so the loop ends here rather than on the next check.
                             if (line == null)
-                                continue;
+                                break;
                             // The factory turns the raw line into a command object. A line it
                             // cannot parse throws, and the catch below drops the line and keeps
                             // reading.

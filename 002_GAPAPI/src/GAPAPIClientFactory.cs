@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -33,7 +34,7 @@ namespace GAPAPI
         /// Swallows any failure after disposing, so a caller can get back a client that was
         /// disposed and never initialized.
         /// </summary>
-        public async Task<GAPAPIClient> CreateClientExistingAsync(Process existingProcess, int connectionTimout, SynchronizationContext synchronizationContext)
+        public async Task<GAPAPIClient> CreateClientExistingAsync(Process existingProcess, int connectionTimout, SynchronizationContext synchronizationContext = null)
         {
             GAPAPIClient GAPAPIClient = null;
 
@@ -50,7 +51,7 @@ namespace GAPAPI
             return GAPAPIClient;
         }
 
-        public async Task<GAPAPIClient> CreateClientExistingAsync(string projectFileName, int connectionTimout, SynchronizationContext synchronizationContext)
+        public async Task<GAPAPIClient> CreateClientExistingAsync(string projectFileName, int connectionTimout, SynchronizationContext synchronizationContext = null)
         {
             GAPAPIClient GAPAPIClient = null;
             try
@@ -68,9 +69,18 @@ namespace GAPAPI
                     {
                         continue;
                     }
-                    var initializeResult = await GAPAPIClient.InitializeAsync();
+                    // A GAP4 that already serves a client accepts a Unix pipe connection but never
+                    // answers, so it is skipped after the connection timeout.
+                    var initializeTask = GAPAPIClient.InitializeAsync();
+                    if (await Task.WhenAny(initializeTask, Task.Delay(connectionTimout)) != initializeTask)
+                    {
+                        GAPAPIClient.Dispose();
+                        continue;
+                    }
+                    var initializeResult = await initializeTask;
                     if (initializeResult.ResultCode != ResultCode.Success)
                     {
+                        GAPAPIClient.Dispose();
                         continue;
                     }
                     var existingClientProjectFileNameResult = await GAPAPIClient.GetProjectFileNameAsync();
@@ -99,7 +109,7 @@ namespace GAPAPI
             return null;
         }
 
-        public async Task<GAPAPIClient> CreateClientNewAsync(string fileName, int processStartTimeout, int connectionTimout, SynchronizationContext synchronizationContext)
+        public async Task<GAPAPIClient> CreateClientNewAsync(string fileName, int processStartTimeout, int connectionTimout, SynchronizationContext synchronizationContext = null)
         {
             GAPAPIClient GAPAPIClient = null;
             try
@@ -136,7 +146,7 @@ namespace GAPAPI
 
                 // Wait a max of ProcessStartTimeout milliseconds for GAP to be idle in order to prevent
                 // race conditions where our exe finds GAP before it's finished loading.
-                if (!process.WaitForInputIdle(processStartTimeout))
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) && !process.WaitForInputIdle(processStartTimeout))
                 {
                     throw new Exception("Timed out waiting for GAP to start.");
                 }
@@ -146,7 +156,7 @@ namespace GAPAPI
                 var timeoutTime = DateTime.Now.AddMilliseconds(processStartTimeout);
                 // A window title only appears once the main window exists, which is taken as the
                 // point where a connection can be tried.
-                while (string.IsNullOrEmpty(process.MainWindowTitle))
+                while (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) && string.IsNullOrEmpty(process.MainWindowTitle))
                 {
                     if (timeoutTime < DateTime.Now)
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 
@@ -78,7 +79,7 @@ namespace GAPAPI
                 {
                     // A fresh server stream is created for every client, since a disconnected one
                     // is not reused here.
-                    _serverStream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, -1, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+                    _serverStream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, -1, RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                     await _serverStream.WaitForConnectionAsync();
                     _streamReader = new StreamReader(_serverStream, Encoding.UTF8);
                     _streamWriter = new StreamWriter(_serverStream, Encoding.UTF8);
@@ -90,9 +91,9 @@ namespace GAPAPI
                         string commandJson = await _streamReader.ReadLineAsync();
                         if (commandJson == null)
                         {
-                            // This means we are waiting on the read line, but the client connection was lost.
-                            // The connection check ends the loop, and we'll start new and listen for new client connection.
-                            continue;
+                            // The client connection was lost. A Unix pipe keeps reporting connected, so the
+                            // loop ends here, and we'll start new and listen for new client connection.
+                            break;
                         }
                         var command = _commandFactory.CreateCommand(commandJson);
                         // Handlers run on the thread pool so a slow handler does not hold up
