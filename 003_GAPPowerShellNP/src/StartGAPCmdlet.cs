@@ -2,12 +2,7 @@ using System.Management.Automation;
 using System.IO;
 using System;
 using GAPAPI;
-using GAPAPINamedPipes;
 using System.Diagnostics;
-using GAPAPITypes;
-using GAPAPINamedPipes.Extensions;
-using GAPAPINamedPipes.Types;
-using GAPAPINamedPipes.Events;
 
 namespace GAPPowerShellNP
 {
