@@ -188,7 +188,7 @@ namespace Obtanix.ServiceToolApi
                 if (IsConnected)
                 {
                     // Lets the server read any bytes still buffered before the pipe closes.
-                    _clientStream?.WaitForPipeDrain();
+                    if (OperatingSystem.IsWindows()) _clientStream?.WaitForPipeDrain();
                     _clientStream?.Close();
                 }
 
@@ -203,6 +203,8 @@ namespace Obtanix.ServiceToolApi
             _clientStream = null;
             _streamReader = null;
             _streamWriter = null;
+            // A request still waiting for its reply will never get one.
+            if (_currentRequest != null) CommandFailed(_currentRequest, "Connection to the service tool was closed.");
             // Clearing the thread field is what ends the reconnect loop in Run.
             _serviceThread = null;
 
@@ -292,9 +294,10 @@ namespace Obtanix.ServiceToolApi
                     {
                         try
                         {
-                            // A null line means end of stream; the loop then continues on
-                            // IsConnected.
+                            // A null line means end of stream. A Unix pipe keeps reporting
+                            // connected, so the loop ends here.
                             var json = await _streamReader.ReadLineAsync();
+                            if (json == null) break;
 
                             if (json != null)
                             {

@@ -52,6 +52,8 @@ namespace Obtanix.ServiceToolApi
                                 return client;
                             }
                         }
+                        // The tool serves one client at a time, so a rejected one is let go.
+                        client.Dispose();
                     }
                 }
             }
@@ -80,7 +82,7 @@ namespace Obtanix.ServiceToolApi
 
                 // WaitForInputIdle only covers the message loop starting; the window title loop
                 // below waits for the main window to appear.
-                if (!process.WaitForInputIdle(processStartTimeout))
+                if (OperatingSystem.IsWindows() && !process.WaitForInputIdle(processStartTimeout))
                 {
                     throw new Exception("Timed out waiting for " + _serverApplicationName + " to start.");
                 }
@@ -89,7 +91,7 @@ namespace Obtanix.ServiceToolApi
                 // twice processStartTimeout.
                 DateTime timeoutTime = DateTime.Now.AddMilliseconds(processStartTimeout);
 
-                while (string.IsNullOrEmpty(process.MainWindowTitle))
+                while (OperatingSystem.IsWindows() && string.IsNullOrEmpty(process.MainWindowTitle))
                 {
                     if (timeoutTime < DateTime.Now)
                     {
@@ -127,6 +129,7 @@ namespace Obtanix.ServiceToolApi
                     {
                         return client;
                     }
+                    client.Dispose();
                 }
             }
             catch (Exception ex)

@@ -79,12 +79,12 @@ namespace Obtanix.ServiceToolApi
                 try
                 {
                     // Message mode and asynchronous options apply to this end only; the client
-                    // opens its end in byte mode.
+                    // opens its end in byte mode. Unix pipes have no message mode.
                     _serverStream = new NamedPipeServerStream(
                         _pipeName,
                         PipeDirection.InOut,
                         NamedPipeServerStream.MaxAllowedServerInstances,
-                        PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+                        OperatingSystem.IsWindows() ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
                     await _serverStream.WaitForConnectionAsync();
 
@@ -97,6 +97,8 @@ namespace Obtanix.ServiceToolApi
                     while (!_isDisposed && (_serverStream != null) && _serverStream.IsConnected)
                     {
                         string json = await _streamReader.ReadLineAsync();
+                        // The client has gone; a Unix pipe keeps reporting connected.
+                        if (json == null) break;
 
                         if (json != null)
                         {
