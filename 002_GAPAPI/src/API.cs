@@ -3,9 +3,15 @@ using System.IO;
 
 namespace GAPAPI
 {
-    /// <summary>File kinds that GAP opens.</summary>
+    /// <summary>Where a GAP process is reached, and the kinds of file that GAP opens.</summary>
     public static class API
     {
+        /// <summary>The address at which the GAP process with this id serves its WCF API.</summary>
+        public static string Uri(int processId)
+        {
+            return $"net.pipe://localhost/GAPAPI-{processId}";
+        }
+
         /// <summary>A GAP project file (.gap4).</summary>
         public static bool IsProjectFileName(string fileName)
         {

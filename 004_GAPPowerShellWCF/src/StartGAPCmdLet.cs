@@ -7,7 +7,7 @@ using System.IO;
 
 namespace GAPPowerShellWCF
 {
-    [Cmdlet(VerbsCommon.Start, "GAPClient")]
+    [Cmdlet(VerbsLifecycle.Start, "GAPClient")]
     public class StartGAPCmdLet : PSCmdlet
     {
         private string[] _fileNames;
@@ -185,7 +185,7 @@ namespace GAPPowerShellWCF
 
                     var client = new APIClient(process);
                     StringResult projectFileNameResult = client.GetProjectFileName();
-                    if (projectFileNameResult.Result.ResultCode == ResultCode.Ok)
+                    if (projectFileNameResult.Result.ResultCode == ResultCode.Success)
                     {
                         var processFileName = projectFileNameResult.Value;
                         if (projectFileName.Equals(processFileName, StringComparison.InvariantCultureIgnoreCase))

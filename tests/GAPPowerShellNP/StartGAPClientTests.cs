@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -32,28 +31,7 @@ namespace Tests
 
         private string Pwsh(string script)
         {
-            var scriptFile = Path.Combine(_folder, "test.ps1");
-            File.WriteAllText(scriptFile, $"$exe = '{AppContext.BaseDirectory}'\nSet-Location '{_folder}'\nImport-Module (Join-Path $exe GAPPowerShellNP.dll)\n{script}\n");
-            var start = new ProcessStartInfo("dotnet", $"pwsh -NoProfile -NonInteractive -File \"{scriptFile}\"")
-            {
-                WorkingDirectory = AppContext.BaseDirectory,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            using var pwsh = Process.Start(start);
-            var output = pwsh.StandardOutput.ReadToEndAsync();
-            var error = pwsh.StandardError.ReadToEndAsync();
-            var finished = pwsh.WaitForExit(60000);
-            // A GAP4 left running holds pwsh's output open; it is ended with its test.
-            foreach (var gap4 in Process.GetProcessesByName("GAP4"))
-            {
-                if (File.ReadAllText($"/proc/{gap4.Id}/cmdline").Contains(_folder))
-                {
-                    gap4.Kill();
-                }
-            }
-            Assert.True(finished, "pwsh did not finish");
-            return output.Result + error.Result;
+            return Tests.Pwsh.Run(_folder, Path.Combine(AppContext.BaseDirectory, "GAPPowerShellNP.dll"), script);
         }
 
         [Fact]
@@ -74,11 +52,15 @@ $null = $template.Close()");
             Assert.Contains($"template={_folder}/new.pr4", output);
         }
 
-        [Fact]
-        public void RefusesMissingUnrecognisedAndAbsentNames()
+        /// <summary>Both modules, the named-pipe one and the WCF one, check names the same way.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RefusesMissingUnrecognisedAndAbsentNames(bool wcf)
         {
             File.WriteAllText(Path.Combine(_folder, "notes.txt"), "");
-            var output = Pwsh(@"
+            var module = wcf ? StartGAPClientWcfTests.Module : Path.Combine(AppContext.BaseDirectory, "GAPPowerShellNP.dll");
+            var output = Tests.Pwsh.Run(_folder, module, @"
 $r = Start-GAPClient missing.gap4 -ExePath $exe -ErrorVariable err -ErrorAction SilentlyContinue
 'missing=' + ($null -eq $r) + ' ' + $err[0].Exception.Message
 $r = Start-GAPClient notes.txt -ExePath $exe -ErrorVariable err -ErrorAction SilentlyContinue
