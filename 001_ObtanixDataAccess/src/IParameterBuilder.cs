@@ -1,6 +1,5 @@
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
-using Obtanix.Sid.ParameterSpecifier;
 
 namespace Obtanix.DataAccess
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Localize;
 using Obtanix.Sid;
 
 namespace Obtanix.DataAccess

@@ -1,5 +1,4 @@
 using Obtanix.DataAccess;
-using Obtanix.SettingsConversion;
 
 namespace Obtanix.Settings
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 
-using Obtanix.DataAccess.ActionUnit;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using System.Diagnostics;
