@@ -99,6 +99,7 @@ namespace Obtanix.Sid
         public uint AsUInt() => uint.Parse(_text, NumberStyles.Integer, _cultureInfo);
         public float AsFloat() => float.Parse(_text, NumberStyles.Float, _cultureInfo);
         public decimal AsDecimal() => decimal.Parse(_text, NumberStyles.Float, _cultureInfo);
+        internal double AsDouble() => double.Parse(_text, NumberStyles.Float, _cultureInfo);
 
         /// <summary>The parts of the values that the expression matches.</summary>
         public string[] GetMatches(Regex regex)

@@ -1,0 +1,9 @@
+namespace Obtanix.Sid.Descriptors
+{
+    /// <summary>What every parameter of a SID has: its name, and whether users see it.</summary>
+    public interface IParameterDescriptor
+    {
+        ParameterName Name { get; }
+        bool IsHidden { get; }
+    }
+}
