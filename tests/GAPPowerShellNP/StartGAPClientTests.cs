@@ -9,6 +9,7 @@ namespace Tests
     /// GAP4 stand-in from the test output folder, and each script reads answers back through the
     /// object it returns.
     /// </summary>
+    [Collection("GAP4")]
     public class StartGAPClientTests : IDisposable
     {
         private readonly string _folder = Directory.CreateTempSubdirectory("gap").FullName;

@@ -9,8 +9,11 @@ namespace Tests
 {
     /// <summary>
     /// The net48 GAPPowerShellWCF module in pwsh. No runtime here carries WCF over named pipes, so
-    /// it runs up to the channel, whose failure comes back as the cmdlet's error.
+    /// it runs up to the channel, whose failure comes back as the cmdlet's error. Tests that start
+    /// GAP4 run one at a time: attaching probes every running GAP4, and one that another test ends
+    /// meanwhile fails the attach.
     /// </summary>
+    [Collection("GAP4")]
     public class StartGAPClientWcfTests : IDisposable
     {
         private static readonly DirectoryInfo Output = new DirectoryInfo(AppContext.BaseDirectory);
