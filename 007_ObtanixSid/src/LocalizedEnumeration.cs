@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 using Obtanix.Sid.Descriptors;
 
 namespace Obtanix.Localize
@@ -7,8 +8,10 @@ namespace Obtanix.Localize
     /// <summary>The texts of an enumeration's elements, each with the index of its translations.</summary>
     public class LocalizedEnumeration
     {
+        [JsonProperty("Texts")]
         private readonly Dictionary<string, LocalizedString> _texts;
 
+        [JsonConstructor]
         private LocalizedEnumeration(Dictionary<string, LocalizedString> texts)
         {
             _texts = texts;

@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 
 namespace Obtanix.Sid.Descriptors
 {
@@ -18,6 +19,14 @@ namespace Obtanix.Sid.Descriptors
         public RangeLimitDescriptor(bool inclusive, ParameterName parameterName)
         {
             Inclusive = inclusive;
+            ParameterName = parameterName;
+        }
+
+        [JsonConstructor]
+        private RangeLimitDescriptor(bool inclusive, TextValue constantValue, ParameterName parameterName)
+        {
+            Inclusive = inclusive;
+            ConstantValue = constantValue;
             ParameterName = parameterName;
         }
 
