@@ -758,6 +758,23 @@ namespace Obtanix.DataAccess
         #region BeginCurrentWrite
 
         /// <summary>
+        /// A write waits behind the one that is running; otherwise it becomes the current write and
+        /// starts when the scheduler lets it.
+        /// </summary>
+        void PerformArrayWrite(uint beginIndex, TextValue[] newValues, WriteFinishedDelegate writeFinished, ArrayWrite.WriteValuesDelegate writeValuesAction,
+                                    int priority, object writeLock)
+        {
+            var write = new ArrayWrite(beginIndex, newValues, priority, writeFinished, writeValuesAction);
+            if (_currentWrite != null)
+            {
+                _deferredWrites.Enqueue(write);
+                return;
+            }
+            _currentWrite = write;
+            _parameterWriteScheduler.ScheduleWrite(this, BeginCurrentWrite, writeLock);
+        }
+
+        /// <summary>
         /// If Begin throws before its callback fires, Succeeded stays false, so WriteFinished takes
         /// the failure path and clears the queue.
         /// </summary>

@@ -61,6 +61,8 @@ namespace Obtanix.DataAccess
             get { return _value != null; }
         }
 
+        public DateTime ValueUpdatedTime { get; set; }
+
         public void BeUnvalued()
         {
             TextValue = null;

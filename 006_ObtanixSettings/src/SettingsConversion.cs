@@ -214,7 +214,7 @@ namespace Obtanix.Settings
 			IBasicParameter basicOrArrayParameter = setting as IBasicParameter;
 			if (!(setting is IBasicParameter))
 				throw new Exception("ISettingsAccess.ValidateValue: Setting is not a supported type: " + setting.Name.DisplayName);
-			if (!((IBasicOrArrayParameter)basicOrArrayParameter).IsValidValue(value))
+			if (!((IBasicParameter)basicOrArrayParameter).IsValidValue(value))
 				throw new Exception(string.Format("ISettingsAccess.ValidateValue: Value {0} is not valid for setting {1}.", (object)value, (object)setting.Name.DisplayName));
 		}
 

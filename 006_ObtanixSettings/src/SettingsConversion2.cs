@@ -211,7 +211,7 @@ namespace Obtanix.Settings
       LookupTableParameter lookupTableParameter = (LookupTableParameter) this.TargetSettings.AddSetting(tableDescriptor);
       TargetLookupTableSetting1 tableSetting1 = new TargetLookupTableSetting1(lookupTableParameter);
       // outputArrayValues is enumerated to count and again to write.
-      if (Enumerable.Count<IConvertible>(outputArrayValues) != ((IBasicOrArrayParameter) lookupTableParameter.OutputArray).Size)
+      if (Enumerable.Count<IConvertible>(outputArrayValues) != ((IArrayParameter) lookupTableParameter.OutputArray).Size)
         throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The output array value length for {0} is incorrect", new object[1]
         {
           (object) ((IParameter) lookupTableParameter.OutputArray).Name
@@ -228,7 +228,7 @@ namespace Obtanix.Settings
       foreach (KeyValuePair<string, IEnumerable<IConvertible>> keyValuePair in (IEnumerable<KeyValuePair<string, IEnumerable<IConvertible>>>) indexArrayValues)
       {
         IArrayParameter indexArray = lookupTableParameter.IndexArrays[index++];
-        if (Enumerable.Count<IConvertible>(keyValuePair.Value) != ((IBasicOrArrayParameter) indexArray).Size)
+        if (Enumerable.Count<IConvertible>(keyValuePair.Value) != ((IArrayParameter) indexArray).Size)
           throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", new object[1]
           {
             (object) ((IParameter) indexArray).Name

@@ -1,0 +1,95 @@
+using System;
+using System.ComponentModel;
+using Obtanix.DataAccess;
+using Obtanix.DataAccess.Security;
+using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
+
+namespace Tests
+{
+    /// <summary>
+    /// Test doubles for a device's session and protocol: values are kept in memory and reads and
+    /// writes complete at once. Only what the parameter tests reach does anything.
+    /// </summary>
+    internal class InTestSession : ISession
+    {
+        public InTestSession(ISidDocument sidDocument)
+        {
+            SidDocument = sidDocument;
+        }
+
+        public int SecurityLevel { get; set; } = int.MaxValue;
+        public ISidDocument SidDocument { get; set; }
+        public bool IsConnected => true;
+        public bool AuthorizedAt(int level) => level <= SecurityLevel;
+
+        public event Action<ISession> IdentifyingDevice { add { } remove { } }
+        public event Action<ISession> SidRequested { add { } remove { } }
+        public event SessionConnectedDelegate Connected { add { } remove { } }
+        public event Action<ISession> Reconnecting { add { } remove { } }
+        public event Action<ISession> Disposed { add { } remove { } }
+        public event Action<ISession> Aborted { add { } remove { } }
+        public event Action<ISession> DeviceIdentityChanged { add { } remove { } }
+        public event SessionCredentialsRequiredDelegate CredentialsRequested { add { } remove { } }
+        public event SessionFingerPrintConfirmationRequiredDelegete FingerPrintConfirmationRequested { add { } remove { } }
+        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+        public Status Status => null;
+        public bool IsDisposed => false;
+        public string Identifier => "in-test";
+        public string DeviceId => "in-test";
+        public string DeviceNetworkId => "in-test";
+        public bool GetSidFromDevice(ISidDocumentProvider sidProvider, Action<string> failed) => false;
+        public ApplicationIdentifier ApplicationId => null;
+        public string CommunicationStatistics => string.Empty;
+        public IDisposable LockIO(Action lockIOFinished, Action<string> lockIOFailed) => throw new NotSupportedException();
+        public void Reset(Action<SessionRequestResult> resetFinished) => throw new NotSupportedException();
+        public void GetRunStatus(GetRunStatusResult getRunStatusFinished) => throw new NotSupportedException();
+        public bool SupportsSaveValues => false;
+        public bool SupportsLockIO => false;
+        public bool SupportsSecurityLogIn => false;
+        public ISecurity Security => null;
+        public void CreateSecurity() { }
+        public bool IsLoggedInWithCredentials => false;
+        public IDisposable SaveValues(Action saveFinished, Action<string> saveFailed) => throw new NotSupportedException();
+        public void Dispose() { }
+    }
+
+    /// <summary>A value held in memory, as a device would hold it.</summary>
+    internal class InTestValueCache : BasicParameterValueCache
+    {
+        private TextValue _deviceValue;
+
+        public InTestValueCache(ISession session, ParameterDescriptor descriptor) : base(session, descriptor)
+        {
+            _deviceValue = descriptor.InitialValue;
+        }
+
+        private InTestValueCache(InTestValueCache other) : base(other)
+        {
+            _deviceValue = other._deviceValue;
+        }
+
+        public override IBasicParameterValueCache Clone() => new InTestValueCache(this);
+        public override void UpdateValue(int priority) => ReadValueFinished(_deviceValue != null, _deviceValue);
+
+        protected override void BeginWrite(TextValue value, int priority, object writeLock = null)
+        {
+            _deviceValue = value;
+            WriteOperationFinished(true, value);
+        }
+
+        protected override void BeginWrite2(TextValue value, int priority, object writeLock = null) => BeginWrite(value, priority, writeLock);
+    }
+
+    internal class InTestParameterBuilder : IParameterBuilder
+    {
+        public IBasicParameter Parameter(ParameterDescriptor descriptor, ISession session, IParameterDocument paramDocument)
+            => new BasicParameter(new InTestValueCache(session, descriptor), descriptor, paramDocument);
+
+        public IArrayParameter ArrayParameter(ParameterDescriptor descriptor, ISession session, IParameterDocument paramDocument) => throw new NotSupportedException();
+        public IEventStatusParameter EventStatusParameter(EventStatusDescriptor descriptor, ISession session) => throw new NotSupportedException();
+        public ILogicManagerParameter LogicManagerParameter(LogicManagerDescriptor descriptor, ISession session, IParameterDocument paramDocument) => throw new NotSupportedException();
+        public StructureParameter StructureParameter(StructureParameterDescriptor descriptor, ISession _session, IParameterDocument paramDocument) => throw new NotSupportedException();
+        public bool IsCompatibleWithSession(ISession session) => true;
+    }
+}
