@@ -143,37 +143,37 @@ namespace Obtanix.DataAccess
             ScheduleWrite(lockHeld => _valueCache.WriteValue2(value, WriteFinished(writeFinished), priority, lockHeld), writeLock);
         }
 
-        /// <summary>Writes the value that the other document holds for this parameter.</summary>
+        /// <summary>Writes this parameter's value, read first when there is none, to the same parameter of the other document.</summary>
         public void WriteValue(IParameterDocument parameterDocument, WriteFinishedDelegate writeFinished)
         {
-            var source = parameterDocument.Parameter(_descriptor);
-            if (source == null)
+            var target = parameterDocument.Parameter(_descriptor);
+            if (target == null)
             {
                 Trace.WriteLine(string.Format("Parameter {0} could not be written because it could not be found.", _descriptor.Name));
                 writeFinished(false);
                 return;
             }
-            Action<IUpdateValue> sourceUpdated = null;
-            sourceUpdated = updated =>
+            Action<IUpdateValue> valueUpdated = null;
+            valueUpdated = updated =>
             {
-                source.ValueUpdated -= sourceUpdated;
-                if (source.IsValued)
+                ValueUpdated -= valueUpdated;
+                if (IsValued)
                 {
-                    WriteValue(source.TextValue, writeFinished);
+                    target.WriteValue(TextValue, writeFinished);
                 }
                 else
                 {
                     writeFinished(false);
                 }
             };
-            if (source.IsValued)
+            if (IsValued)
             {
-                sourceUpdated(source);
+                valueUpdated(this);
             }
             else
             {
-                source.SubscribeValueUpdatedNoImmediateCallback(sourceUpdated);
-                source.UpdateValue();
+                SubscribeValueUpdatedNoImmediateCallback(valueUpdated);
+                UpdateValue();
             }
         }
 

@@ -12,6 +12,7 @@ namespace Tests
     {
         private readonly InTestSession _session;
         private readonly ParameterDocument _document;
+        private readonly InTestParameterBuilder _builder = new InTestParameterBuilder();
 
         public ParameterTests()
         {
@@ -29,13 +30,42 @@ namespace Tests
             });
             sid.Add(new ParameterDescriptor { Name = new ParameterName("Status"), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("2") });
             sid.Add(new ParameterDescriptor { Name = new ParameterName("Running"), DataTypeDescriptor = new BitFieldBooleanDescriptor(), BitFieldBaseParameterName = new ParameterName("Status") });
+            sid.Add(new ParameterDescriptor { Name = new ParameterName("Permit"), DataTypeDescriptor = new BooleanDescriptor(), InitialValue = new TextValue("False") });
+            sid.Add(new FunctionDescriptor
+            {
+                Name = new ParameterName("Purge"), InvokeParameterDescriptor = new ParameterDescriptor { Name = new ParameterName("Purge.Invoke"), DataTypeDescriptor = new IntegerDescriptor() },
+                PermissiveDescriptor = new PermissiveDescriptor { PermissiveParameter = new ParameterName("Permit"), DisabledMessage = "Purging is not permitted" }
+            });
+            sid.Add(new FunctionDescriptor
+            {
+                Name = new ParameterName("Restart"), InvokeParameterDescriptor = new ParameterDescriptor { Name = new ParameterName("Restart.Invoke"), DataTypeDescriptor = new IntegerDescriptor() },
+                RequiresConfirmation = true, ConfirmationMessage = "Restart the pump?"
+            });
+            var valve = new StructureDescriptor
+            {
+                Fields = { new StructureFieldDescriptor { Name = "Position", DataType = new IntegerDescriptor() }, new StructureFieldDescriptor { Name = "Open", DataType = new BooleanDescriptor() } }
+            };
+            sid.Add(new StructureParameterDescriptor { Name = new ParameterName("Valve"), DataType = valve, InitialValue = new TextValue(new[] { new TextValue("40"), new TextValue("True") }) });
+            sid.Add(new StructureFieldParameterDescriptor
+            {
+                Name = new ParameterName(new ParameterName("Valve"), "Position"), BaseParameterName = new ParameterName("Valve"), Index = 0, DataTypeDescriptor = new IntegerDescriptor(),
+                Minimum = new RangeLimitDescriptor(true, new TextValue("0")), Maximum = new RangeLimitDescriptor(true, new TextValue("100"))
+            });
+            ParameterDescriptor Array(string name, bool monotonic, params double[] values) => new ParameterDescriptor
+            {
+                Name = new ParameterName(name), DataTypeDescriptor = new ArrayDescriptor(values.Length) { DataTypeDescriptor = new FloatDescriptor(), IsMonotonicRestricted = monotonic },
+                InitialValue = new TextValue(values), Minimum = new RangeLimitDescriptor(true, new TextValue("0")), Maximum = new RangeLimitDescriptor(true, new TextValue("100"))
+            };
+            sid.Add(new LookupTableDescriptor { Name = new ParameterName("Curve"), IndexArrayDescriptors = new[] { Array("Curve.X", true, 0, 50, 100) }, OutputArrayDescriptor = Array("Curve.Y", false, 5, 1, 3) });
             _session = new InTestSession(sid);
-            _document = new ParameterDocument(new ToolDeviceToSidSpecificationsMap(new DeviceName("Pump 1"), sid), _session, new InTestParameterBuilder(), null, new ChangeStatus());
+            _document = new ParameterDocument(new ToolDeviceToSidSpecificationsMap(new DeviceName("Pump 1"), sid), _session, _builder, null, new ChangeStatus());
         }
 
         private IBasicParameter Read(string name)
         {
             var parameter = _document.Parameter(new ParameterName(name));
+            // Like a view showing it: some parameters read only while someone listens.
+            parameter.ValueUpdated += _ => { };
             parameter.UpdateValue();
             Assert.True(parameter.IsValued);
             return parameter;
@@ -70,6 +100,90 @@ namespace Tests
             var label = Read("Label");
             Assert.True(label.IsValidValue(new TextValue("abcd")));
             Assert.False(label.IsValidValue(new TextValue("abcde")));
+        }
+
+        [Fact]
+        public void BufferedEditsReachTheDeviceOnlyThroughTheParameterWriter()
+        {
+            var map = new ToolDeviceToSidSpecificationsMap(new DeviceName("Pump 1"), _document.SidDocument);
+            var buffered = new ParameterDocument(map, _session, new Obtanix.DataAccess.BufferedEditing.ParameterBuilder(_document, () => false), null, new ChangeStatus());
+            var edited = buffered.Parameter(new ParameterName("Speed"));
+            edited.UpdateValue();
+            Assert.Equal(new TextValue("10"), edited.TextValue);
+
+            edited.WriteValue(new TextValue("70"), null);
+            Assert.True(edited.HasChanges);
+            Assert.Equal(new TextValue("10"), Read("Speed").TextValue);
+
+            string failure = null;
+            var finished = false;
+            buffered.GetParameterWriter(_document, () => finished = true, message => failure = message).Start();
+            Assert.Null(failure);
+            Assert.True(finished);
+            Assert.Equal(new TextValue("70"), Read("Speed").TextValue);
+        }
+
+        [Fact]
+        public void FunctionCommandsWaitForTheirPermissiveAndConfirmation()
+        {
+            string disabled = null;
+            var purge = new FunctionCommand(new FunctionCommandDescriptor { Function = new ParameterName("Purge") }, null, _document, "Sure?");
+            purge.Invoke(null, null, null, message => disabled = message, () => { }, message => { });
+            Assert.Equal("Purging is not permitted", disabled);
+            Assert.False(purge.Invoking);
+
+            string asked = null;
+            Action proceed = null;
+            var restart = new FunctionCommand(new FunctionCommandDescriptor { Function = new ParameterName("Restart") }, null, _document, "Sure?");
+            restart.Invoke(null, null, (message, confirmed) => { asked = message; proceed = confirmed; }, null, () => { }, message => { });
+            Assert.Equal("Restart the pump?", asked);
+            Assert.False(restart.Invoking);
+            proceed();
+            Assert.True(restart.Invoking);
+
+            var saved = false;
+            var native = new FunctionCommand(null, (complete, failed) => { saved = true; complete(); return null; }, _document, "Sure?");
+            var completed = false;
+            native.Invoke(null, null, null, null, () => completed = true, message => { });
+            Assert.True(saved && completed);
+        }
+
+        [Fact]
+        public void StructureFieldWritesItsFieldIntoTheStructure()
+        {
+            var position = Assert.IsType<StructureFieldParameter>(Read("Valve.Position"));
+            Assert.Equal(new TextValue("40"), position.TextValue);
+            Assert.False(position.IsValidValue(new TextValue("140")));
+
+            bool? written = null;
+            position.WriteValue(new TextValue("55"), succeeded => written = succeeded);
+            Assert.True(position.IsWriting);
+            _builder.StructureCache.Answer();
+            Assert.True(written);
+            Assert.Equal(new TextValue(new[] { new TextValue("55"), new TextValue("True") }), _document.GetStructureParameter(new ParameterName("Valve")).TextValue);
+        }
+
+        [Fact]
+        public void LookupTableIndexValuesStayInOrder()
+        {
+            var table = _document.GetTableParameter(new ParameterName("Curve"));
+            foreach (var array in table.Value.Arrays)
+            {
+                array.ValueUpdated += _ => { };
+                array.UpdateValue();
+            }
+            Assert.True(table.IsValued);
+            var index = table.IndexArrays[0];
+            Assert.True(index.IsValidValue(1, new TextValue("60")));
+            Assert.False(index.IsValidValue(1, new TextValue("100")));
+            Assert.Throws<ArgumentException>(() => index.WriteValues(1, new[] { new TextValue("120") }, null));
+
+            bool? written = null;
+            index.WriteValues(1, new[] { new TextValue("20"), new TextValue("30") }, succeeded => written = succeeded);
+            Assert.True(written);
+            Assert.Equal(new TextValue(new[] { 0.0, 20, 30 }), index.TextValue);
+            Assert.False(index.IsWriting);
+            Assert.True(table.OutputArray.IsValidValue(2, new TextValue("1")));
         }
 
         [Fact]

@@ -7,7 +7,8 @@ namespace Obtanix.Sid.Descriptors
 {
     /// <summary>
     /// The type of an array parameter: Size values of one type. The device may hold them in
-    /// another type than users see; an expression then converts between the two.
+    /// another type than users see; an expression then converts between the two. Checks,
+    /// comparisons, formats and arithmetic apply to each value, as its type has them.
     /// </summary>
     public interface IArrayDescriptor : IDataTypeDescriptor
     {
@@ -27,7 +28,7 @@ namespace Obtanix.Sid.Descriptors
     }
 
     [Serializable]
-    public abstract class BaseArrayDescriptor : IArrayDescriptor
+    public abstract class BaseArrayDescriptor : IArrayDescriptor, INumericDescriptor
     {
         public abstract int Size { get; }
         public bool IsMonotonicRestricted { get; set; }
@@ -37,15 +38,32 @@ namespace Obtanix.Sid.Descriptors
         /// <summary>From device values to user values: device = Scale × user + Offset. None when both hold the same.</summary>
         public ExpressionDescriptor Expression { get; set; }
 
+        /// <summary>Whether each value, of one or of several, is a value of the type.</summary>
         public bool CanParse(TextValue value)
         {
-            return value.ElementCount == Size && value.Elements.All(DataTypeDescriptor.CanParse);
+            return value.Elements.All(DataTypeDescriptor.CanParse);
         }
 
         public bool IsPartialInputValid(TextValue value)
         {
-            return value.ElementCount <= Size && value.Elements.All(DataTypeDescriptor.IsPartialInputValid);
+            return value.Elements.All(DataTypeDescriptor.IsPartialInputValid);
         }
+
+        public int Compare(TextValue value1, TextValue value2) => ValueFormat.Compare(value1, value2);
+        public string Format(TextValue value, string format, IFormatProvider formatProvider) => ValueFormat.Format(value, format, formatProvider);
+        public string FormatValue(IFormattable value, IFormatProvider formatProvider) => ValueFormat.FormatValue(value, formatProvider);
+        public string Add(TextValue value, string format, CultureInfo cultureInfo, TextValue operand) => NumericValue.Add(value, format, cultureInfo, operand);
+        public string Subtract(TextValue value, string format, CultureInfo cultureInfo, TextValue operand) => NumericValue.Subtract(value, format, cultureInfo, operand);
+        public string Multiply(TextValue value, string format, CultureInfo cultureInfo, TextValue operand) => NumericValue.Multiply(value, format, cultureInfo, operand);
+        public string Divide(TextValue value, string format, CultureInfo cultureInfo, TextValue operand) => NumericValue.Divide(value, format, cultureInfo, operand);
+        public string Increment(TextValue value, string format, CultureInfo cultureInfo, double percentage) => NumericValue.Increment(value, format, cultureInfo, percentage);
+        public string Decrement(TextValue value, string format, CultureInfo cultureInfo, double percentage) => NumericValue.Decrement(value, format, cultureInfo, percentage);
+
+        private IFormatDescriptor ValueFormat => DataTypeDescriptor as IFormatDescriptor
+            ?? throw new InvalidOperationException("The values of the array have no order or format.");
+
+        private INumericDescriptor NumericValue => DataTypeDescriptor as INumericDescriptor
+            ?? throw new InvalidOperationException("The values of the array are not numbers.");
 
         /// <summary>The values from text that lists them separated by ", ", as an array's text is written.</summary>
         public TextValue CreateValue(string text)
