@@ -191,6 +191,8 @@ namespace Tests
         {
             var flow = Assert.IsType<ComputedParameter>(Read("Flow"));
             Assert.Equal(new TextValue("6"), flow.TextValue);
+            Assert.True(flow.IsValidValue(new TextValue("51")));
+            Assert.False(flow.IsValidValue(new TextValue("60")));
             flow.WriteValue(new TextValue("26"), null);
             Assert.Equal(new TextValue("50"), _document.Parameter(new ParameterName("Speed")).TextValue);
             Assert.Equal(new TextValue("26"), flow.TextValue);
