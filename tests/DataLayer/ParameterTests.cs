@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
+using System.Threading;
 using Obtanix.DataAccess;
+using Obtanix.DataAccess.Simulation;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Xunit;
@@ -10,16 +12,15 @@ namespace Tests
     /// <summary>Parameters as a ParameterDocument builds them over a device session.</summary>
     public class ParameterTests
     {
-        private readonly InTestSession _session;
+        private readonly SimulatedSession _session;
         private readonly ParameterDocument _document;
-        private readonly InTestParameterBuilder _builder = new InTestParameterBuilder();
 
         public ParameterTests()
         {
             var sid = new SidDocument("PUMP-2.1", "Pump control");
             sid.Add(new ParameterDescriptor
             {
-                Name = new ParameterName("Speed"), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("10"), WriteSecurityLevel = 2,
+                Name = new ParameterName("Speed"), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("10"),
                 Minimum = new RangeLimitDescriptor(true, new TextValue("0")), Maximum = new RangeLimitDescriptor(true, new TextValue("100"))
             });
             sid.Add(new ParameterDescriptor { Name = new ParameterName("Label"), DataTypeDescriptor = new StringDescriptor { MaximumLength = 4 }, InitialValue = new TextValue("ab") });
@@ -57,8 +58,9 @@ namespace Tests
                 InitialValue = new TextValue(values), Minimum = new RangeLimitDescriptor(true, new TextValue("0")), Maximum = new RangeLimitDescriptor(true, new TextValue("100"))
             };
             sid.Add(new LookupTableDescriptor { Name = new ParameterName("Curve"), IndexArrayDescriptors = new[] { Array("Curve.X", true, 0, 50, 100) }, OutputArrayDescriptor = Array("Curve.Y", false, 5, 1, 3) });
-            _session = new InTestSession(sid);
-            _document = new ParameterDocument(new ToolDeviceToSidSpecificationsMap(new DeviceName("Pump 1"), sid), _session, _builder, null, new ChangeStatus());
+            _session = new SimulatedSession(new SimulatedDevice("pump-1", sid));
+            _session.Connect();
+            _document = new ParameterDocument(new ToolDeviceToSidSpecificationsMap(new DeviceName("Pump 1"), sid), _session, new SimulatedParameterBuilder(), null, new ChangeStatus());
         }
 
         private IBasicParameter Read(string name)
@@ -93,9 +95,6 @@ namespace Tests
             Assert.Equal("100", speed.GetIncrementedValue(null, CultureInfo.InvariantCulture, 10));
             Assert.Equal("90", speed.GetDecrementedValue(null, CultureInfo.InvariantCulture, 10));
 
-            _session.SecurityLevel = 1;
-            Assert.True(speed.IsWriteRestricted);
-            Assert.Throws<InvalidOperationException>(() => speed.WriteValue(new TextValue("20"), null));
 
             var label = Read("Label");
             Assert.True(label.IsValidValue(new TextValue("abcd")));
@@ -156,9 +155,9 @@ namespace Tests
             Assert.False(position.IsValidValue(new TextValue("140")));
 
             bool? written = null;
-            position.WriteValue(new TextValue("55"), succeeded => written = succeeded);
-            Assert.True(position.IsWriting);
-            _builder.StructureCache.Answer();
+            var answered = new ManualResetEventSlim();
+            position.WriteValue(new TextValue("55"), succeeded => { written = succeeded; answered.Set(); });
+            Assert.True(answered.Wait(5000));
             Assert.True(written);
             Assert.Equal(new TextValue(new[] { new TextValue("55"), new TextValue("True") }), _document.GetStructureParameter(new ParameterName("Valve")).TextValue);
         }

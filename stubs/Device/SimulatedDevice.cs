@@ -1,0 +1,70 @@
+// Stand-in for a device, which is not rebuilt here: it holds the values of the parameters its SID
+// describes, in memory, starting from their initial values. It acts as a device does where the
+// data layer relies on it: a function's invoke parameter goes back to ready once the function
+// has run, a password written to the security parameters sets the level it grants, Save Values
+// keeps a copy of the values, and Lock I/O locks the outputs until it is released.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
+
+namespace Obtanix.DataAccess.Simulation
+{
+    public class SimulatedDevice
+    {
+        private readonly Dictionary<ParameterName, TextValue> _values = new Dictionary<ParameterName, TextValue>();
+
+        public SimulatedDevice(string deviceId, ISidDocument sidDocument)
+        {
+            DeviceId = deviceId;
+            SidDocument = sidDocument;
+            foreach (var descriptor in sidDocument.ParameterDescriptors.Values.Cast<ParameterDescriptor>()
+                .Concat(sidDocument.ArrayDescriptors.Values.Cast<ParameterDescriptor>()))
+            {
+                _values[descriptor.Name] = descriptor.InitialValue;
+            }
+            foreach (var descriptor in sidDocument.StructureParameterDescriptors.Values)
+            {
+                _values[descriptor.Name] = descriptor.InitialValue;
+            }
+        }
+
+        public string DeviceId { get; }
+        public ISidDocument SidDocument { get; }
+
+        /// <summary>The security level each password grants.</summary>
+        public Dictionary<string, int> Passwords { get; } = new Dictionary<string, int>();
+
+        /// <summary>The values as Save Values last kept them.</summary>
+        public IReadOnlyDictionary<ParameterName, TextValue> SavedValues { get; private set; } = new Dictionary<ParameterName, TextValue>();
+
+        public bool IsIOLocked { get; set; }
+
+        /// <summary>The value of a parameter, or null when it has none.</summary>
+        public TextValue Read(ParameterName name)
+        {
+            return _values.TryGetValue(name, out var value) ? value : null;
+        }
+
+        public void Write(ParameterName name, TextValue value)
+        {
+            _values[name] = value;
+            var function = SidDocument.FunctionDescriptors.Values.OfType<FunctionDescriptor>().FirstOrDefault(f => f.InvokeParameterDescriptor.Name.Equals(name));
+            if (function != null && value.AsInt() == function.InvokeValue)
+            {
+                _values[name] = new TextValue(FunctionDescriptor.ReadyValue.ToString());
+            }
+            var security = SidDocument.SecurityDescriptor?.ServlinkDASecurityDescriptor;
+            if (security != null && security.PasswordDescriptor.Name.Equals(name))
+            {
+                _values[security.LevelDescriptor.Name] = new TextValue((Passwords.TryGetValue(value.AsString(), out var level) ? level : 0).ToString());
+            }
+        }
+
+        public void SaveValues()
+        {
+            SavedValues = new Dictionary<ParameterName, TextValue>(_values);
+        }
+    }
+}

@@ -1,0 +1,132 @@
+// The online value caches of the device stand-in (see SimulatedDevice.cs): each reads and writes
+// its parameter's value in the simulated device. Reads complete at once; writes complete at once,
+// but a structure's, which completes on the thread pool as a device's answer would.
+using System;
+using System.Threading.Tasks;
+using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
+
+namespace Obtanix.DataAccess.Simulation
+{
+    public class SimulatedValueCache : BasicParameterValueCache
+    {
+        private readonly SimulatedDevice _device;
+        private readonly ParameterName _name;
+
+        public SimulatedValueCache(SimulatedSession session, ParameterDescriptor descriptor) : base(session, descriptor)
+        {
+            _device = session.Device;
+            _name = descriptor.Name;
+        }
+
+        private SimulatedValueCache(SimulatedValueCache other) : base(other)
+        {
+            _device = other._device;
+            _name = other._name;
+        }
+
+        public override IBasicParameterValueCache Clone() => new SimulatedValueCache(this);
+
+        public override void UpdateValue(int priority)
+        {
+            var value = _device.Read(_name);
+            ReadValueFinished(value != null, value);
+        }
+
+        protected override void BeginWrite(TextValue value, int priority, object writeLock = null)
+        {
+            _device.Write(_name, value);
+            WriteOperationFinished(true, _device.Read(_name));
+        }
+
+        protected override void BeginWrite2(TextValue value, int priority, object writeLock = null) => BeginWrite(value, priority, writeLock);
+    }
+
+    public class SimulatedArrayCache : IArrayParameterValueCache
+    {
+        private readonly SimulatedDevice _device;
+        private readonly ParameterDescriptor _descriptor;
+
+        public SimulatedArrayCache(SimulatedSession session, ParameterDescriptor descriptor)
+        {
+            Session = session;
+            _device = session.Device;
+            _descriptor = descriptor;
+        }
+
+        public event Action<IUpdateValue> ValueUpdated;
+        public event Action Changed;
+        public ISession Session { get; set; }
+        public DateTime ValueUpdatedTime { get; set; }
+        public TextValue TextValue { get; set; }
+        public bool IsValued => TextValue != null;
+        public bool IsWriting => false;
+        public bool CanWriteAtomically => true;
+        public bool HasChanges { get; private set; }
+        public bool IsReadRestricted => !Session.AuthorizedAt(_descriptor.ReadSecurityLevel);
+        public bool IsWriteRestricted => !Session.AuthorizedAt(_descriptor.WriteSecurityLevel);
+        public bool IsMultiParameterArray => false;
+        public TextValue GetElementValue(uint index) => TextValue[index];
+        public void SubscribeValueUpdatedNoImmediateCallback(Action<IUpdateValue> valueUpdated) => ValueUpdated += valueUpdated;
+        public void UpdateValue() => UpdateValue(BasicParameterValueCache.DefaultPriority);
+        public void BeUnvalued() => TextValue = null;
+        public void AbortReadRequest() { }
+        public void AbortWriteRequest() { }
+        public void ClearChanges() => HasChanges = false;
+
+        public void UpdateValue(int priority)
+        {
+            TextValue = _device.Read(_descriptor.Name);
+            ValueUpdatedTime = DateTime.Now;
+            ValueUpdated?.Invoke(this);
+        }
+
+        public void WriteValues(uint beginIndex, TextValue[] newValues, WriteFinishedDelegate writeFinished, int priority, object writeLock = null)
+        {
+            var values = _device.Read(_descriptor.Name).Elements;
+            newValues.CopyTo(values, beginIndex);
+            _device.Write(_descriptor.Name, new TextValue(values));
+            HasChanges = true;
+            writeFinished?.Invoke(true);
+            Changed?.Invoke();
+            UpdateValue(priority);
+        }
+
+        public void WriteValues2(uint beginIndex, TextValue[] newValues, WriteFinishedDelegate writeFinished, int priority, object writeLock = null)
+            => WriteValues(beginIndex, newValues, writeFinished, priority, writeLock);
+    }
+
+    public class SimulatedStructureCache : StructureParameterValueCache<Task>
+    {
+        private readonly SimulatedDevice _device;
+        private readonly ParameterName _name;
+
+        public SimulatedStructureCache(SimulatedSession session, StructureParameterDescriptor descriptor) : base(session, descriptor)
+        {
+            _device = session.Device;
+            _name = descriptor.Name;
+        }
+
+        protected override Task BeginRead(int priority)
+        {
+            var value = _device.Read(_name);
+            FinishRead(null, value != null, value);
+            return null;
+        }
+
+        protected override Task BeginWrite(TextValue value, int priority)
+        {
+            Task write = null;
+            write = new Task(() =>
+            {
+                _device.Write(_name, value);
+                FinishWrite(write, true, value);
+            });
+            write.Start();
+            return write;
+        }
+
+        protected override void AbortOperation(Task operation) { }
+        protected override bool IsAborted(Task operation) => false;
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.Threading;
+using Obtanix.DataAccess;
+using Obtanix.DataAccess.Simulation;
+using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The jobs of the data layer, through a simulated network of one device.</summary>
+    public class DeviceJobTests : IDisposable
+    {
+        private readonly SimulatedDevice _pump;
+        private readonly SimulatedNetwork _network;
+        private readonly Device _device;
+        private IParameterDocument _document;
+
+        public DeviceJobTests()
+        {
+            var sid = new SidDocument("PUMP-2.1", "Pump control");
+            sid.Add(new ParameterDescriptor
+            {
+                Name = new ParameterName("Speed"), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("10"), IsSetting = true,
+                Minimum = new RangeLimitDescriptor(true, new TextValue("0")), Maximum = new RangeLimitDescriptor(true, new TextValue("100"))
+            });
+            sid.Add(new ParameterDescriptor
+            {
+                Name = new ParameterName("Gains"), DataTypeDescriptor = new ArrayDescriptor(2) { DataTypeDescriptor = new FloatDescriptor() }, InitialValue = new TextValue(new[] { 1.5, 2 })
+            });
+            sid.Add(new FunctionDescriptor
+            {
+                Name = new ParameterName("Purge"),
+                InvokeParameterDescriptor = new ParameterDescriptor { Name = new ParameterName("Purge.Invoke"), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("0") }
+            });
+            sid.Add((ParameterDescriptor)((FunctionDescriptor)sid.FunctionDescriptors[new ParameterName("Purge")]).InvokeParameterDescriptor);
+            sid.SaveValuesCommand = new FunctionCommandDescriptor();
+            sid.LockIOCommand = new FunctionCommandDescriptor();
+            _pump = new SimulatedDevice("pump-1", sid);
+
+            _network = new SimulatedNetwork(new SimulatedProtocolFactory(), _pump);
+            string failure = null;
+            _network.Connect(false, message => failure = message);
+            Assert.Null(failure);
+            _device = _network.CreateDevice(new DeviceBinding(_network.GetSession("pump-1"), new ToolDeviceToSidSpecificationsMap(new DeviceName("Pump 1"), sid)));
+            _device.ParameterDocumentAvailable += document => _document = document;
+            _device.OpenParameterDocument();
+        }
+
+        public void Dispose()
+        {
+            _network.Disconnect();
+        }
+
+        [Fact]
+        public void NetworkConnectsItsDevicesAndOpensTheirDocuments()
+        {
+            Assert.Equal(1, _network.ConnectedDeviceCount);
+            Assert.Same(_device, Assert.Single(_network.Devices));
+            Assert.NotNull(_document);
+            Assert.Same(_pump.SidDocument, _document.SidDocument);
+            Assert.Equal("Pump 1", _device.DeviceName.DefaultName);
+
+            var disposed = false;
+            _device.Disposed += _ => disposed = true;
+            _network.Disconnect();
+            Assert.True(disposed);
+            Assert.Empty(_network.Devices);
+        }
+
+        [Fact]
+        public void DocumentReadsAndWritesTheDevicesValues()
+        {
+            var speed = _document.Parameter(new ParameterName("Speed"));
+            speed.UpdateValue();
+            Assert.Equal(new TextValue("10"), speed.TextValue);
+            speed.WriteValue(new TextValue("42"), null);
+            Assert.Equal(new TextValue("42"), _pump.Read(new ParameterName("Speed")));
+
+            var gains = _document.GetArrayParameter(new ParameterName("Gains"));
+            gains.ValueUpdated += _ => { };
+            gains.UpdateValue();
+            Assert.Equal(new TextValue(new[] { 1.5, 2 }), gains.TextValue);
+            gains.WriteValues(1, new[] { new TextValue("2.5") }, null);
+            Assert.Equal(new TextValue(new[] { 1.5, 2.5 }), _pump.Read(new ParameterName("Gains")));
+        }
+
+        [Fact]
+        public void PollingGroupDeliversTheDevicesNewValues()
+        {
+            var speed = _document.Parameter(new ParameterName("Speed"));
+            var seen = new ManualResetEventSlim();
+            speed.ValueUpdated += parameter => { if (speed.TextValue.Equals(new TextValue("77"))) seen.Set(); };
+            using var polling = new ParameterPollingGroup(20, (session, rate, updated) => _network.ApplicationProtocolFactory.CreateUpdateGroup(session, rate, updated));
+            speed.AddToPollingGroup(polling, this);
+
+            _pump.Write(new ParameterName("Speed"), new TextValue("77"));
+            Assert.True(seen.Wait(5000));
+        }
+
+        [Fact]
+        public void FunctionsSaveValuesAndLockIORunOnTheDevice()
+        {
+            // The function has run once its invoke parameter, which is polled, shows ready again.
+            var purged = new ManualResetEventSlim();
+            string failure = null;
+            var purge = new FunctionCommand(new FunctionCommandDescriptor { Function = new ParameterName("Purge") }, null, _document, "Purge?");
+            purge.Invoke(null, null, null, null, purged.Set, message => { failure = message; purged.Set(); });
+            Assert.True(purged.Wait(5000));
+            Assert.Null(failure);
+
+            _document.Parameter(new ParameterName("Speed")).WriteValue(new TextValue("55"), null);
+            var saved = false;
+            _document.SaveValues(() => saved = true, message => throw new Exception(message), null, null, null);
+            Assert.True(saved);
+            Assert.Equal(new TextValue("55"), _pump.SavedValues[new ParameterName("Speed")]);
+
+            var locked = false;
+            _document.LockIO(() => locked = true, message => throw new Exception(message), null, null, null);
+            Assert.True(locked && _pump.IsIOLocked);
+        }
+    }
+}
