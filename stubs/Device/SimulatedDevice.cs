@@ -1,8 +1,9 @@
 // Stand-in for a device, which is not rebuilt here: it holds the values of the parameters its SID
 // describes, in memory, starting from their initial values. It acts as a device does where the
 // data layer relies on it: a function's invoke parameter goes back to ready once the function
-// has run, a password written to the security parameters sets the level it grants, Save Values
-// keeps a copy of the values, and Lock I/O locks the outputs until it is released.
+// has run, a password written to the security parameters sets a new random number and the level
+// the password grants, Save Values keeps a copy of the values, and Lock I/O locks the outputs
+// until it is released.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,6 +15,7 @@ namespace Obtanix.DataAccess.Simulation
     public class SimulatedDevice
     {
         private readonly Dictionary<ParameterName, TextValue> _values = new Dictionary<ParameterName, TextValue>();
+        private int _passwordsProcessed;
 
         public SimulatedDevice(string deviceId, ISidDocument sidDocument)
         {
@@ -58,6 +60,8 @@ namespace Obtanix.DataAccess.Simulation
             var security = SidDocument.SecurityDescriptor?.ServlinkDASecurityDescriptor;
             if (security != null && security.PasswordDescriptor.Name.Equals(name))
             {
+                // A processed password shows as a new random number, then the level it grants.
+                _values[security.RandomNumberDescriptor.Name] = new TextValue((++_passwordsProcessed).ToString());
                 _values[security.LevelDescriptor.Name] = new TextValue((Passwords.TryGetValue(value.AsString(), out var level) ? level : 0).ToString());
             }
         }

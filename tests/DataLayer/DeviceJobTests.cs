@@ -34,9 +34,26 @@ namespace Tests
                 InvokeParameterDescriptor = new ParameterDescriptor { Name = new ParameterName("Purge.Invoke"), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("0") }
             });
             sid.Add((ParameterDescriptor)((FunctionDescriptor)sid.FunctionDescriptors[new ParameterName("Purge")]).InvokeParameterDescriptor);
+            ParameterDescriptor Security(string name, IDataTypeDescriptor type, string initial)
+            {
+                var descriptor = new ParameterDescriptor { Name = new ParameterName(name), DataTypeDescriptor = type, InitialValue = new TextValue(initial) };
+                sid.Add(descriptor);
+                return descriptor;
+            }
+            sid.SecurityDescriptor = new SecurityDescriptor
+            {
+                ServlinkAuthenticationType = SecurityDescriptor.AuthenticationTypes.DirectSecurity,
+                ServlinkDASecurityDescriptor = new ServlinkDASecurityDescriptor
+                {
+                    LevelDescriptor = Security("Security.Level", new IntegerDescriptor(), "0"),
+                    PasswordDescriptor = Security("Security.Password", new StringDescriptor { MaximumLength = 8 }, ""),
+                    RandomNumberDescriptor = Security("Security.Random", new IntegerDescriptor(), "0")
+                }
+            };
+            sid.SupportsServlinkSecurity = true;
             sid.SaveValuesCommand = new FunctionCommandDescriptor();
             sid.LockIOCommand = new FunctionCommandDescriptor();
-            _pump = new SimulatedDevice("pump-1", sid);
+            _pump = new SimulatedDevice("pump-1", sid) { Passwords = { ["1234"] = 3 } };
 
             _network = new SimulatedNetwork(new SimulatedProtocolFactory(), _pump);
             string failure = null;
@@ -96,6 +113,29 @@ namespace Tests
 
             _pump.Write(new ParameterName("Speed"), new TextValue("77"));
             Assert.True(seen.Wait(5000));
+        }
+
+        [Fact]
+        public void SecurityLogsInAtThePasswordsLevelAndOut()
+        {
+            var security = Assert.IsType<Obtanix.DataAccess.Security.DASecurity>(_device.Security);
+            string Attempt(Action<Action, Action<string>> logInOrOut)
+            {
+                var done = new ManualResetEventSlim();
+                string result = null;
+                logInOrOut(() => { result = "succeeded"; done.Set(); }, message => { result = message; done.Set(); });
+                Assert.True(done.Wait(5000));
+                return result;
+            }
+
+            Assert.False(security.AuthorizedAt(3));
+            Assert.Equal("Invalid Password", Attempt((ok, failed) => security.LogIn(new Obtanix.DataAccess.Security.DASecurityLoginOperation("9999"), ok, failed)));
+            Assert.False(security.AuthorizedAt(1));
+            Assert.Equal("succeeded", Attempt((ok, failed) => security.LogIn(new Obtanix.DataAccess.Security.DASecurityLoginOperation("1234"), ok, failed)));
+            Assert.True(security.AuthorizedAt(3));
+            Assert.False(security.AuthorizedAt(4));
+            Assert.Equal("succeeded", Attempt((ok, failed) => security.LogOut(ok, failed)));
+            Assert.False(security.AuthorizedAt(1));
         }
 
         [Fact]
