@@ -86,6 +86,35 @@ namespace Tests
         }
 
         [Fact]
+        public void RegistryHandsEachUserTheDocumentOfItsDevice()
+        {
+            var registry = new ParameterDocumentUserRegistry();
+            var pumpView = new View { DeviceName = new DeviceName("Pump 1") };
+            var valveView = new View { DeviceName = new DeviceName("Valve 1") };
+            registry.RegisterParameterDocumentUser(pumpView, () => null);
+            registry.RegisterParameterDocumentUser(valveView, () => null);
+            Assert.Null(pumpView.Document);
+
+            _device.ParameterDocumentAvailable += registry.ParametersAvailable;
+            Assert.Same(_document, pumpView.Document);
+            Assert.Null(valveView.Document);
+
+            registry.ParametersUnavailable(_document);
+            Assert.Null(pumpView.Document);
+        }
+
+        private class View : IParameterDocumentUser, IDeviceAssociate
+        {
+            public DeviceName DeviceName { get; set; }
+            public IParameterDocument Document { get; private set; }
+            public void ParametersAvailable(IParameterDocument document, IParameterPollingGroupProvider pollingGroupProvider) => Document = document;
+            public void ParametersUnavailable(IParameterPollingGroupProvider pollingGroupProvider) => Document = null;
+            public void SecurityLevelChanged(IParameterPollingGroupProvider pollingGroupProvider) { }
+            public void Register(ParameterDocumentUserRegistry registry, ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider) { }
+            public void Unregister(ParameterDocumentUserRegistry registry) { }
+        }
+
+        [Fact]
         public void DocumentReadsAndWritesTheDevicesValues()
         {
             var speed = _document.Parameter(new ParameterName("Speed"));
