@@ -2,8 +2,8 @@
 // describes, in memory, starting from their initial values. It acts as a device does where the
 // data layer relies on it: a function's invoke parameter goes back to ready once the function
 // has run, a password written to the security parameters sets a new random number and the level
-// the password grants, Save Values keeps a copy of the values, and Lock I/O locks the outputs
-// until it is released.
+// the password grants, Save Values keeps a copy of the values, Lock I/O locks the outputs
+// until it is released, and a command to an event clears it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +42,27 @@ namespace Obtanix.DataAccess.Simulation
         public IReadOnlyDictionary<ParameterName, TextValue> SavedValues { get; private set; } = new Dictionary<ParameterName, TextValue>();
 
         public bool IsIOLocked { get; set; }
+
+        /// <summary>The active events of each event status parameter: each event's id, then its variable attributes.</summary>
+        public Dictionary<ParameterName, List<TextValue[]>> ActiveEvents { get; } = new Dictionary<ParameterName, List<TextValue[]>>();
+
+        public void RaiseEvent(ParameterName eventStatus, params TextValue[] fields)
+        {
+            if (!ActiveEvents.TryGetValue(eventStatus, out var events))
+            {
+                ActiveEvents[eventStatus] = events = new List<TextValue[]>();
+            }
+            events.Add(fields);
+        }
+
+        /// <summary>Clears the event with this id, or every event when there is none.</summary>
+        public void Command(ParameterName eventStatus, int? eventId)
+        {
+            if (ActiveEvents.TryGetValue(eventStatus, out var events))
+            {
+                events.RemoveAll(fields => eventId == null || fields[0].AsInt() == eventId);
+            }
+        }
 
         /// <summary>The value of a parameter, or null when it has none.</summary>
         public TextValue Read(ParameterName name)

@@ -68,7 +68,7 @@ namespace Obtanix.DataAccess.Simulation
             => new StructureParameter(new SimulatedStructureCache((SimulatedSession)session, descriptor), descriptor, paramDocument.ParameterWriteScheduler);
 
         public IEventStatusParameter EventStatusParameter(EventStatusDescriptor descriptor, ISession session)
-            => throw new NotSupportedException("The simulated device reports no events.");
+            => new SimulatedEventStatusParameter((SimulatedSession)session, descriptor);
 
         public ILogicManagerParameter LogicManagerParameter(Obtanix.Sid.LogicManagerDescriptor descriptor, ISession session, IParameterDocument paramDocument)
             => throw new NotSupportedException("The simulated device has no logic managers.");

@@ -1,7 +1,9 @@
 // The online value caches of the device stand-in (see SimulatedDevice.cs): each reads and writes
 // its parameter's value in the simulated device. Reads complete at once; writes complete at once,
-// but a structure's, which completes on the thread pool as a device's answer would.
+// but a structure's, which completes on the thread pool as a device's answer would. The event
+// status parameter reads the device's active events and sends it commands.
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
@@ -128,5 +130,47 @@ namespace Obtanix.DataAccess.Simulation
 
         protected override void AbortOperation(Task operation) { }
         protected override bool IsAborted(Task operation) => false;
+    }
+
+    public class SimulatedEventStatusParameter : EventStatusParameter
+    {
+        private readonly SimulatedDevice _device;
+        private string _lastRead;
+
+        public SimulatedEventStatusParameter(SimulatedSession session, EventStatusDescriptor descriptor) : base(session, descriptor)
+        {
+            _device = session.Device;
+        }
+
+        protected override bool IsUpdating => false;
+
+        protected override void AbortReadRequest()
+        {
+        }
+
+        protected override void BeginReadEventsState()
+        {
+            _device.ActiveEvents.TryGetValue(Descriptor.Name, out var events);
+            Values.Clear();
+            Values.AddRange((events ?? new System.Collections.Generic.List<TextValue[]>()).Select(fields => new Structure(fields)));
+            var read = string.Join(";", Values.Select(v => string.Join(",", v.Value.Select(f => f.AsString()))));
+            var changed = IsInitialRead || read != _lastRead;
+            IsInitialRead = false;
+            _lastRead = read;
+            ValueUpdatedTime = DateTime.Now;
+            SignalUpdated(changed);
+        }
+
+        protected override void Command(EventStatusDescriptor.CommandDescriptor command, int eventId)
+        {
+            _device.Command(Descriptor.Name, eventId);
+            BeginReadEventsState();
+        }
+
+        protected override void BeginCommand(EventStatusDescriptor.CommandDescriptor command)
+        {
+            _device.Command(Descriptor.Name, null);
+            BeginReadEventsState();
+        }
     }
 }

@@ -51,6 +51,14 @@ namespace Tests
                 }
             };
             sid.SupportsServlinkSecurity = true;
+            var severity = new EventStatusDescriptor.AttributeDescriptor { Name = new ParameterName("Severity"), IsConstant = true };
+            sid.Add(new EventStatusDescriptor
+            {
+                Name = new ParameterName("Alarms"),
+                Attributes = { severity, new EventStatusDescriptor.AttributeDescriptor { Name = new ParameterName("Time") } },
+                Events = { new EventStatusDescriptor.EventDescriptor { Id = 3, ConstantAttributeValues = { [severity.Name] = new TextValue("High") } } },
+                Commands = { new EventStatusDescriptor.CommandDescriptor { Name = new ParameterName("Reset") } }
+            });
             sid.SaveValuesCommand = new FunctionCommandDescriptor();
             sid.LockIOCommand = new FunctionCommandDescriptor();
             _pump = new SimulatedDevice("pump-1", sid) { Passwords = { ["1234"] = 3 } };
@@ -122,6 +130,17 @@ namespace Tests
             Assert.Equal(new TextValue("10"), speed.TextValue);
             speed.WriteValue(new TextValue("42"), null);
             Assert.Equal(new TextValue("42"), _pump.Read(new ParameterName("Speed")));
+
+            _pump.RaiseEvent(new ParameterName("Alarms"), new TextValue("3"), new TextValue("12:00"));
+            var alarms = _document.GetEventStatusParameter(new ParameterName("Alarms"));
+            IStructure[] reported = null;
+            alarms.StatusChanged += events => reported = events;
+            alarms.UpdateValue();
+            var alarm = Assert.Single(reported);
+            Assert.Equal(new TextValue("High"), alarms.ExtractAttributeValue(alarm, alarms.Descriptor.Attributes[0]));
+            Assert.Equal(new TextValue("12:00"), alarms.ExtractAttributeValue(alarm, alarms.Descriptor.Attributes[1]));
+            alarms.Command(alarms.Descriptor.Commands[0], new[] { 3 });
+            Assert.Empty(reported);
 
             var gains = _document.GetArrayParameter(new ParameterName("Gains"));
             gains.ValueUpdated += _ => { };
