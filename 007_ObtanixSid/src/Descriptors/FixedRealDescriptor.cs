@@ -21,12 +21,18 @@ namespace Obtanix.Sid.Descriptors
 
         protected override string Write(double number, string format, IFormatProvider formatProvider)
         {
-            return ((decimal)(Math.Round(number * Scale) / Scale)).ToString(format, formatProvider);
+            return Quantize(number).ToString(format, formatProvider);
         }
 
         public override IConvertible ConvertToPrimitive(TextValue value)
         {
-            return decimal.Parse(Write(Read(value), null, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+            return Quantize(Read(value));
+        }
+
+        /// <summary>The nearest value the type holds.</summary>
+        private static decimal Quantize(double number)
+        {
+            return (decimal)(Math.Round(number * Scale) / Scale);
         }
     }
 }
