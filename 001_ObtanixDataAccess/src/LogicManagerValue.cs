@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Linq;
 using Newtonsoft.Json;
 using Obtanix.Sid;
 
@@ -12,14 +14,21 @@ namespace Obtanix.DataAccess
     [JsonObject(MemberSerialization.OptIn)]
     public class LogicManagerValue
     {
-        [JsonProperty("Fields")]
         private readonly IConvertible[] _fields;
 
-        [JsonConstructor]
         public LogicManagerValue(IConvertible[] fields)
         {
             _fields = fields;
         }
+
+        /// <summary>JSON has no IConvertible: the fields are written and read as plain values.</summary>
+        [JsonConstructor]
+        private LogicManagerValue(object[] fields) : this(fields.Cast<IConvertible>().ToArray())
+        {
+        }
+
+        [JsonProperty("Fields")]
+        private object[] SerializedFields => _fields;
 
         /// <summary>A copy of the logic manager's value with one field set to fieldValue.</summary>
         public LogicManagerValue(LogicManagerValue value, LogicManagerDescriptor descriptor, uint field, IConvertible fieldValue)
@@ -29,5 +38,23 @@ namespace Obtanix.DataAccess
         }
 
         public IConvertible this[uint field] => _fields[field];
+
+        internal IConvertible[] Fields => _fields;
+
+        /// <summary>Fields compare by their invariant text, as a file read back holds them in the widest type of their kind.</summary>
+        public override bool Equals(object obj)
+        {
+            return obj is LogicManagerValue other && ToString() == other.ToString();
+        }
+
+        public override int GetHashCode()
+        {
+            return _fields.Length;
+        }
+
+        public override string ToString()
+        {
+            return string.Join(", ", _fields.Select(field => Convert.ToString(field, CultureInfo.InvariantCulture)));
+        }
     }
 }
