@@ -44,7 +44,9 @@ namespace Obtanix.Settings
 		{
 			if (this._conversionThread != null)
 			{
-				this._conversionThread.Abort();
+				// A thread cannot be aborted: the conversion runs on in the background and reports
+				// to no one.
+				this.ClearListeners();
 				this._conversionThread = null;
 			}
 		}
@@ -83,9 +85,9 @@ namespace Obtanix.Settings
 
 		public void Convert(string fileName, IUserMessages userMessages, Action<SettingsFile> conversionFinished, Action<string> conversionFailed)
 		{
-			// EditSettings, FinishSettingsConversion and SignalConversionFailed use this context,
-			// so Convert must be called on a thread that has one; Current is null otherwise.
-			this._synchronizationContext = SynchronizationContext.Current;
+			// EditSettings, FinishSettingsConversion and SignalConversionFailed use this context; a
+			// thread without one gets the default, which reports on the thread pool.
+			this._synchronizationContext = SynchronizationContext.Current ?? new SynchronizationContext();
 			// TargetSettings is null until here, so the protected accessors that use it work only
 			// once RunConversion starts.
 			this._targetSettings = new SettingsFile(this.SourceSettings, this.TargetSidDocument, fileName, new SettingsFileDifference(this.SourceSettings.FilePath, fileName));

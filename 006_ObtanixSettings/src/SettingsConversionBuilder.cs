@@ -64,8 +64,8 @@ namespace Obtanix.Settings
             {
                 // The file name is derived from the encoded target specification, so each target
                 // definition maps to exactly one plug-in file in the directory.
-                string fileName = _settingsConversionDirectory + "\\" +
-                                    Sid.FilenameStringConverter.Encode(_targetSidDocument.Specification) + ".dll";
+                string fileName = Path.Combine(_settingsConversionDirectory,
+                                    Sid.FilenameStringConverter.Encode(_targetSidDocument.Specification) + ".dll");
                 if (!File.Exists(fileName))
                 {
                     // A missing plug-in is not an error; the builder simply produces no

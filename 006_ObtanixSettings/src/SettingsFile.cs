@@ -10,6 +10,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Obtanix.DataAccess;
 using Obtanix.Settings.Serialization;
+using Obtanix.Settings.SettingsComparison;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Utility;
@@ -37,6 +38,51 @@ namespace Obtanix.Settings
             FilePath = filePath;
         }
 
+        /// <summary>
+        /// The source's settings made over for the target SID: each setting that the target holds
+        /// under the same name and of the same kind, with the source's value where the target
+        /// takes it. The difference records the settings that the source holds alone, and those of
+        /// the target that it lacks.
+        /// </summary>
+        public SettingsFile(SettingsFile source, ISidDocument target, string filePath, SettingsFileDifference difference)
+            : this(filePath)
+        {
+            Difference = difference;
+            Notes = source.Notes;
+            AssociateWith(target);
+            foreach (IParameter setting in source)
+            {
+                var sourceSetting = NameDifferenceFactory.BuildNameDifference(setting, Path.GetFileName(filePath));
+                var descriptor = TargetDescriptor(target, SettingsSaver.SettingName(setting));
+                var targetSetting = descriptor == null ? null : NameDifferenceFactory.BuildNameDifference(descriptor, null, Path.GetFileName(source.FilePath));
+                var copy = targetSetting != null && targetSetting.CanMap(sourceSetting) ? targetSetting.MapValue(sourceSetting, this, target) : null;
+                if (copy is IBasicParameter basic && !basic.IsValidValue(basic.TextValue))
+                {
+                    RemoveSetting(descriptor.Name);
+                    copy = null;
+                }
+                if (copy == null)
+                {
+                    difference.Differences.Add(new ValueDifference(setting.Name.DisplayName, setting, null));
+                    difference.OnlyInFile1.Add(sourceSetting);
+                }
+            }
+            foreach (var descriptor in target.Settings.Where(descriptor => !_settings.Contains(descriptor.Name)))
+            {
+                difference.OnlyInFile2.Add(NameDifferenceFactory.BuildNameDifference(descriptor, null, Path.GetFileName(source.FilePath)));
+            }
+        }
+
+        /// <summary>The target SID's descriptor of a setting of that name, of any kind but an array of a lookup table.</summary>
+        private static IParameterDescriptor TargetDescriptor(ISidDocument target, ParameterName name)
+        {
+            if (target.StructureParameterDescriptors.TryGetValue(name, out var structure))
+            {
+                return structure;
+            }
+            return (target.ParameterDescriptors[name] ?? target.ArrayDescriptors[name] ?? target.LookupTableDescriptors[name] ?? target.LogicManagerDescriptors[name]) as IParameterDescriptor;
+        }
+
         /// <summary>Reads a settings file; a file that is not one, or is damaged, throws.</summary>
         public static SettingsFile Load(string filePath)
         {
@@ -59,6 +105,9 @@ namespace Obtanix.Settings
         }
 
         public string FilePath { get; }
+
+        /// <summary>For a file converted from another, how the two differ.</summary>
+        public SettingsFileDifference Difference { get; }
 
         public void Save(Action saveFinished, Action<string> saveFailed)
         {
@@ -101,6 +150,11 @@ namespace Obtanix.Settings
         {
             get { return _header.Notes; }
             set { _header.Notes = value; }
+        }
+
+        public void UpdatePartialFlag(bool isPartial)
+        {
+            _header.IsPartial = isPartial;
         }
 
         public void AssociateWith(ISidDocument sidDocument)
@@ -200,6 +254,11 @@ namespace Obtanix.Settings
         public void RemoveSetting(ParameterName name)
         {
             _settings.Remove(name);
+        }
+
+        public ICollection<string> GetParameterNames()
+        {
+            return _settings.Keys.Cast<ParameterName>().Select(name => name.DisplayName).ToList();
         }
 
         public IParameter GetIParameter(ParameterName paramName)
