@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Obtanix.DataAccess;
-using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 
 namespace Obtanix.Settings
