@@ -50,11 +50,13 @@ namespace Obtanix.Settings
             Difference = difference;
             Notes = source.Notes;
             AssociateWith(target);
+            var fileName = Path.GetFileName(filePath);
+            var sourceFileName = Path.GetFileName(source.FilePath);
             foreach (IParameter setting in source)
             {
-                var sourceSetting = NameDifferenceFactory.BuildNameDifference(setting, Path.GetFileName(filePath));
+                var sourceSetting = NameDifferenceFactory.BuildNameDifference(setting, fileName);
                 var descriptor = TargetDescriptor(target, SettingsSaver.SettingName(setting));
-                var targetSetting = descriptor == null ? null : NameDifferenceFactory.BuildNameDifference(descriptor, null, Path.GetFileName(source.FilePath));
+                var targetSetting = descriptor == null ? null : NameDifferenceFactory.BuildNameDifference(descriptor, null, sourceFileName);
                 var copy = targetSetting != null && targetSetting.CanMap(sourceSetting) ? targetSetting.MapValue(sourceSetting, this, target) : null;
                 if (copy is IBasicParameter basic && !basic.IsValidValue(basic.TextValue))
                 {
@@ -69,7 +71,7 @@ namespace Obtanix.Settings
             }
             foreach (var descriptor in target.Settings.Where(descriptor => !_settings.Contains(descriptor.Name)))
             {
-                difference.OnlyInFile2.Add(NameDifferenceFactory.BuildNameDifference(descriptor, null, Path.GetFileName(source.FilePath)));
+                difference.OnlyInFile2.Add(NameDifferenceFactory.BuildNameDifference(descriptor, null, sourceFileName));
             }
         }
 
