@@ -196,7 +196,7 @@ namespace Obtanix.DataAccess
 
         public string[] GetMatchingValues(Regex regex)
         {
-            return IsValued ? _valueCache.Value.Fields.Select(field => Convert.ToString(field, CultureInfo.InvariantCulture)).Where(text => regex.IsMatch(text)).ToArray() : new string[0];
+            return IsValued ? _valueCache.Value.FieldTexts.Where(text => regex.IsMatch(text)).ToArray() : new string[0];
         }
 
         public override string ToString()

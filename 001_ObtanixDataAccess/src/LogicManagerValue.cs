@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
@@ -39,7 +40,8 @@ namespace Obtanix.DataAccess
 
         public IConvertible this[uint field] => _fields[field];
 
-        internal IConvertible[] Fields => _fields;
+        /// <summary>The fields as invariant text.</summary>
+        internal IEnumerable<string> FieldTexts => _fields.Select(value => Convert.ToString(value, CultureInfo.InvariantCulture));
 
         /// <summary>Fields compare by their invariant text, as a file read back holds them in the widest type of their kind.</summary>
         public override bool Equals(object obj)
@@ -54,7 +56,7 @@ namespace Obtanix.DataAccess
 
         public override string ToString()
         {
-            return string.Join(", ", _fields.Select(field => Convert.ToString(field, CultureInfo.InvariantCulture)));
+            return string.Join(", ", FieldTexts);
         }
     }
 }
