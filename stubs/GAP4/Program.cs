@@ -3,8 +3,8 @@
 // project or template file is its argument, and SaveProjectAs and OpenProject change it; a Set
 // command stores its value and the matching Get command reads it back, keyed by the command's
 // scope and address; the module commands change its list of module names; Close replies and ends
-// the process; every other command answers Success with default values. It opens no files and
-// models no sheets, blocks or links. Start it through the GAP4.exe launcher beside it.
+// the process a moment later; every other command answers Success with default values. It opens
+// no files and models no sheets, blocks or links. Start it through the GAP4.exe launcher beside it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,6 +47,9 @@ namespace GAP4
                 };
                 service.Start();
                 _closed.Wait();
+                // The editor closes its windows before it ends, so the client has left its write of
+                // Close before the pipe goes.
+                Thread.Sleep(250);
             }
         }
 

@@ -124,16 +124,21 @@ function Code($r) { if ($r -is [GAPAPI.Result]) { $r.ResultCode } else { $r.Resu
             }
         }
 
+        /// <summary>Close succeeds every time, though GAP4 ends after its reply.</summary>
         [Fact]
         public void CallsAfterCloseReportThatGapHasExited()
         {
             var output = Pwsh(@"
-$gap = Start-GAPClient demo.gap4 -ExePath $exe
-'close=' + $gap.Close().ResultCode
-Start-Sleep -Milliseconds 500
+$codes = foreach ($i in 1..12) {
+    $gap = Start-GAPClient demo.gap4 -ExePath $exe
+    $gap.Close().ResultCode
+    Wait-Process -Name GAP4 -Timeout 10
+}
+'closed=' + @($codes | Where-Object { $_ -eq 'Success' }).Count
+Start-Sleep -Milliseconds 200
 $ping = $gap.Ping()
 'ping=' + $ping.ResultCode + ' ' + $ping.Details + ' ' + $gap.TryPing()");
-            Assert.Contains("close=Success", output);
+            Assert.Contains("closed=12", output);
             Assert.Contains("ping=EnvironmentError GAP process has exited False", output);
         }
     }
