@@ -759,12 +759,12 @@ namespace Obtanix.DataAccess
 
         /// <summary>
         /// A write waits behind the one that is running; otherwise it becomes the current write and
-        /// starts when the scheduler lets it.
+        /// starts when the scheduler lets it. The cache takes the values as the device holds them.
         /// </summary>
         void PerformArrayWrite(uint beginIndex, TextValue[] newValues, WriteFinishedDelegate writeFinished, ArrayWrite.WriteValuesDelegate writeValuesAction,
                                     int priority, object writeLock)
         {
-            var write = new ArrayWrite(beginIndex, newValues, priority, writeFinished, writeValuesAction);
+            var write = new ArrayWrite(beginIndex, ArrayDescriptor.UserToDevice(new TextValue(newValues)).Elements, priority, writeFinished, writeValuesAction);
             if (_currentWrite != null)
             {
                 _deferredWrites.Enqueue(write);

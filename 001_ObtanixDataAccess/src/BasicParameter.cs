@@ -345,6 +345,10 @@ namespace Obtanix.DataAccess
             {
                 throw new InvalidOperationException("The parameter is not writable");
             }
+            if (IsWriteRestricted)
+            {
+                throw new InvalidOperationException("Not authorized to write");
+            }
             if (!IsValidValue(value))
             {
                 throw new ArgumentException("Invalid value being written for: " + Name.DisplayName);

@@ -71,7 +71,7 @@ namespace Obtanix.DataAccess.Simulation
             => new SimulatedEventStatusParameter((SimulatedSession)session, descriptor);
 
         public ILogicManagerParameter LogicManagerParameter(Obtanix.Sid.LogicManagerDescriptor descriptor, ISession session, IParameterDocument paramDocument)
-            => throw new NotSupportedException("The simulated device has no logic managers.");
+            => new LogicManagerParameter(new SimulatedLogicManagerCache((SimulatedSession)session, descriptor), descriptor, paramDocument);
 
         public bool IsCompatibleWithSession(ISession session) => session is SimulatedSession;
     }

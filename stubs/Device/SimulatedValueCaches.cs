@@ -1,9 +1,11 @@
 // The online value caches of the device stand-in (see SimulatedDevice.cs): each reads and writes
-// its parameter's value in the simulated device. Reads complete at once; writes complete at once,
-// but a structure's, which completes on the thread pool as a device's answer would. The event
-// status parameter reads the device's active events and sends it commands.
+// its parameter's value in the simulated device. Reads complete at once; writes complete at once
+// with the value written, but a structure's, which completes once its write has started, on the
+// caller's synchronization context or else on the thread pool, as a device's answer would. The
+// event status parameter reads the device's active events and sends it commands.
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
@@ -38,7 +40,7 @@ namespace Obtanix.DataAccess.Simulation
         protected override void BeginWrite(TextValue value, int priority, object writeLock = null)
         {
             _device.Write(_name, value);
-            WriteOperationFinished(true, _device.Read(_name));
+            WriteOperationFinished(true, value);
         }
 
         protected override void BeginWrite2(TextValue value, int priority, object writeLock = null) => BeginWrite(value, priority, writeLock);
@@ -98,10 +100,56 @@ namespace Obtanix.DataAccess.Simulation
             => WriteValues(beginIndex, newValues, writeFinished, priority, writeLock);
     }
 
-    public class SimulatedStructureCache : StructureParameterValueCache<Task>
+    public class SimulatedLogicManagerCache : ILogicManagerParameterValueCache
     {
         private readonly SimulatedDevice _device;
         private readonly ParameterName _name;
+
+        public SimulatedLogicManagerCache(SimulatedSession session, LogicManagerDescriptor descriptor)
+        {
+            Session = session;
+            _device = session.Device;
+            _name = descriptor.Name;
+        }
+
+        public event Action<IUpdateValue> ValueUpdated;
+        public event Action Changed;
+        public ISession Session { get; set; }
+        public DateTime ValueUpdatedTime { get; set; }
+        public LogicManagerValue Value { get; private set; }
+        public bool IsWriting => false;
+        public bool HasChanges { get; private set; }
+        public bool IsReadRestricted => false;
+        public bool IsWriteRestricted => false;
+        public void SubscribeValueUpdatedNoImmediateCallback(Action<IUpdateValue> valueUpdated) => ValueUpdated += valueUpdated;
+        public void UpdateValue() => UpdateValue(BasicParameterValueCache.DefaultPriority);
+        public void BeUnvalued() => Value = null;
+        public void AbortReadRequest() { }
+        public void AbortWriteRequest() { }
+        public void ClearChanges() => HasChanges = false;
+
+        public void UpdateValue(int priority)
+        {
+            Value = _device.LogicManagers[_name];
+            ValueUpdatedTime = DateTime.Now;
+            ValueUpdated?.Invoke(this);
+        }
+
+        public void WriteValue(LogicManagerValue value, WriteFinishedDelegate writefinished, int priority)
+        {
+            _device.LogicManagers[_name] = value;
+            HasChanges = true;
+            writefinished?.Invoke(true);
+            Changed?.Invoke();
+            UpdateValue(priority);
+        }
+    }
+
+    public class SimulatedStructureCache : StructureParameterValueCache<Task>, IStructureParameterValueCache
+    {
+        private readonly SimulatedDevice _device;
+        private readonly ParameterName _name;
+        private Task _pendingWrite;
 
         public SimulatedStructureCache(SimulatedSession session, StructureParameterDescriptor descriptor) : base(session, descriptor)
         {
@@ -116,6 +164,22 @@ namespace Obtanix.DataAccess.Simulation
             return null;
         }
 
+        /// <summary>The write is answered once the cache has taken it, so that its report reaches the caller.</summary>
+        void IStructureParameterValueCache.WriteValue(TextValue value, WriteFinishedDelegate writeFinished, int priority)
+        {
+            WriteValue(value, writeFinished, priority);
+            var write = _pendingWrite;
+            var context = SynchronizationContext.Current;
+            if (context != null)
+            {
+                context.Post(_ => write.RunSynchronously(), null);
+            }
+            else
+            {
+                write.Start();
+            }
+        }
+
         protected override Task BeginWrite(TextValue value, int priority)
         {
             Task write = null;
@@ -124,7 +188,7 @@ namespace Obtanix.DataAccess.Simulation
                 _device.Write(_name, value);
                 FinishWrite(write, true, value);
             });
-            write.Start();
+            _pendingWrite = write;
             return write;
         }
 

@@ -34,6 +34,16 @@ namespace Tests
                 InvokeParameterDescriptor = new ParameterDescriptor { Name = new ParameterName("Purge.Invoke"), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("0") }
             });
             sid.Add((ParameterDescriptor)((FunctionDescriptor)sid.FunctionDescriptors[new ParameterName("Purge")]).InvokeParameterDescriptor);
+            sid.Add(new ParameterDescriptor { Name = new ParameterName("Limit"), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("5"), WriteSecurityLevel = 3 });
+            // Legacy functions whose parameters only their descriptors hold.
+            ParameterDescriptor Integer(string name) => new ParameterDescriptor { Name = new ParameterName(name), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("0") };
+            sid.Add(new LegacyFunction1Descriptor
+            {
+                Name = new ParameterName("Flush"), InvokeParameterDescriptor = Integer("Flush.Invoke"), ResultParameterDescriptor = Integer("Flush.Result"),
+                ParameterDescriptors = { [new ParameterName("Flush.Time")] = Integer("Flush.Time") }
+            });
+            sid.Add(new LegacyFunction2Descriptor { Name = new ParameterName("Home"), InvokeParameterDescriptor = Integer("Home.Invoke") });
+            sid.Add(new LegacyFunction3Descriptor { Name = new ParameterName("Park"), InvokeParameterDescriptor = Integer("Park.Invoke") });
             ParameterDescriptor Security(string name, IDataTypeDescriptor type, string initial)
             {
                 var descriptor = new ParameterDescriptor { Name = new ParameterName(name), DataTypeDescriptor = type, InitialValue = new TextValue(initial) };
@@ -151,6 +161,14 @@ namespace Tests
         }
 
         [Fact]
+        public void RefusedWriteLetsLaterWritesRun()
+        {
+            Assert.Throws<InvalidOperationException>(() => _document.Parameter(new ParameterName("Limit")).WriteValue(new TextValue("6"), null));
+            _document.Parameter(new ParameterName("Speed")).WriteValue(new TextValue("42"), null);
+            Assert.Equal(new TextValue("42"), _pump.Read(new ParameterName("Speed")));
+        }
+
+        [Fact]
         public void PollingGroupDeliversTheDevicesNewValues()
         {
             var speed = _document.Parameter(new ParameterName("Speed"));
@@ -189,13 +207,10 @@ namespace Tests
         [Fact]
         public void FunctionsSaveValuesAndLockIORunOnTheDevice()
         {
-            // The function has run once its invoke parameter, which is polled, shows ready again.
-            var purged = new ManualResetEventSlim();
-            string failure = null;
-            var purge = new FunctionCommand(new FunctionCommandDescriptor { Function = new ParameterName("Purge") }, null, _document, "Purge?");
-            purge.Invoke(null, null, null, null, purged.Set, message => { failure = message; purged.Set(); });
-            Assert.True(purged.Wait(5000));
-            Assert.Null(failure);
+            // The function has run once its invoke parameter, which is polled, shows ready again;
+            // the second time its invoke parameter holds a value from the start.
+            Assert.Null(Invoke("Purge", null));
+            Assert.Null(Invoke("Purge", null));
 
             _document.Parameter(new ParameterName("Speed")).WriteValue(new TextValue("55"), null);
             var saved = false;
@@ -206,6 +221,26 @@ namespace Tests
             var locked = false;
             _document.LockIO(() => locked = true, message => throw new Exception(message), null, null, null);
             Assert.True(locked && _pump.IsIOLocked);
+        }
+
+        [Fact]
+        public void LegacyFunctionsFinishTheirHandshakes()
+        {
+            Assert.Null(Invoke("Flush", new[] { new TextValue("30") }));
+            Assert.Equal(new TextValue("30"), _pump.Read(new ParameterName("Flush.Time")));
+            Assert.Null(Invoke("Home", new[] { new TextValue("2") }));
+            Assert.Null(Invoke("Park", new[] { new TextValue("2") }));
+        }
+
+        /// <summary>Invokes the function and waits for it: null when it succeeded, else why it failed.</summary>
+        private string Invoke(string function, TextValue[] values)
+        {
+            var done = new ManualResetEventSlim();
+            string failure = null;
+            new FunctionCommand(new FunctionCommandDescriptor { Function = new ParameterName(function) }, null, _document, function + "?")
+                .Invoke(values, null, null, null, done.Set, message => { failure = message; done.Set(); });
+            Assert.True(done.Wait(5000), function + " did not finish");
+            return failure;
         }
     }
 }

@@ -96,7 +96,7 @@ namespace Tests
             Assert.Equal("\"a\"\"b\";\"c;d\";;1.5;e,f" + Environment.NewLine, Encoding.UTF8.GetString(stream.ToArray()).TrimStart('\uFEFF'));
         }
 
-        private class RecordingContext : SynchronizationContext
+        internal class RecordingContext : SynchronizationContext
         {
             private readonly Queue<Action> _posts = new Queue<Action>();
             public readonly ManualResetEventSlim Posted = new ManualResetEventSlim();

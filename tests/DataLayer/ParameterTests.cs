@@ -58,6 +58,10 @@ namespace Tests
                 InitialValue = new TextValue(values), Minimum = new RangeLimitDescriptor(true, new TextValue("0")), Maximum = new RangeLimitDescriptor(true, new TextValue("100"))
             };
             sid.Add(new LookupTableDescriptor { Name = new ParameterName("Curve"), IndexArrayDescriptors = new[] { Array("Curve.X", true, 0, 50, 100) }, OutputArrayDescriptor = Array("Curve.Y", false, 5, 1, 3) });
+            // The device holds ten times the values shown.
+            var scaled = Array("Scaled", false, 15, 20);
+            ((ArrayDescriptor)scaled.DataTypeDescriptor).Expression = new ExpressionDescriptor(10, 0);
+            sid.Add(scaled);
             _session = new SimulatedSession(new SimulatedDevice("pump-1", sid));
             _session.Connect();
             _document = new ParameterDocument(new ToolDeviceToSidSpecificationsMap(new DeviceName("Pump 1"), sid), _session, new SimulatedParameterBuilder(), null, new ChangeStatus());
@@ -123,6 +127,29 @@ namespace Tests
         }
 
         [Fact]
+        public void ArrayWritesTheDevicesFormOfItsValues()
+        {
+            var scaled = _document.GetArrayParameter(new ParameterName("Scaled"));
+            scaled.ValueUpdated += _ => { };
+            scaled.UpdateValue();
+            Assert.Equal(new TextValue(new[] { 1.5, 2 }), scaled.TextValue);
+            scaled.WriteValues(0, new[] { new TextValue("0.7") }, null);
+            Assert.Equal(new TextValue(new[] { 7.0, 20 }), _session.Device.Read(new ParameterName("Scaled")));
+            Assert.Equal(new TextValue(new[] { 0.7, 2 }), scaled.TextValue);
+        }
+
+        [Fact]
+        public void BufferedArrayShowsTheOnlineValues()
+        {
+            var buffered = new ParameterDocument(new ToolDeviceToSidSpecificationsMap(new DeviceName("Pump 1"), _document.SidDocument), _session,
+                new Obtanix.DataAccess.BufferedEditing.ParameterBuilder(_document, () => true), null, new ChangeStatus());
+            var scaled = buffered.GetArrayParameter(new ParameterName("Scaled"));
+            scaled.ValueUpdated += _ => { };
+            scaled.UpdateValue();
+            Assert.Equal(new TextValue(new[] { 1.5, 2 }), scaled.TextValue);
+        }
+
+        [Fact]
         public void FunctionCommandsWaitForTheirPermissiveAndConfirmation()
         {
             string disabled = null;
@@ -160,6 +187,28 @@ namespace Tests
             Assert.True(answered.Wait(5000));
             Assert.True(written);
             Assert.Equal(new TextValue(new[] { new TextValue("55"), new TextValue("True") }), _document.GetStructureParameter(new ParameterName("Valve")).TextValue);
+        }
+
+        /// <summary>The write is answered on the writer's synchronization context, once the structure has taken it.</summary>
+        [Fact]
+        public void StructureWriteIsAnsweredOnTheWritersContext()
+        {
+            var context = new FoundationTests.RecordingContext();
+            var previous = SynchronizationContext.Current;
+            bool? written = null;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                _document.GetStructureParameter(new ParameterName("Valve")).WriteValue(new TextValue(new[] { new TextValue("10"), new TextValue("False") }), succeeded => written = succeeded);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            Assert.True(context.Posted.Wait(5000));
+            Assert.Null(written);
+            context.RunPosted();
+            Assert.True(written);
         }
 
         [Fact]

@@ -40,6 +40,7 @@ namespace Tests
                 Fields = { new StructureFieldDescriptor { Name = "Position", DataType = new IntegerDescriptor() }, new StructureFieldDescriptor { Name = "Open", DataType = new BooleanDescriptor() } }
             };
             _sid.Add(new StructureParameterDescriptor { Name = new ParameterName("Valve"), DataType = valve, InitialValue = new TextValue(new[] { new TextValue("40"), new TextValue("True") }) });
+            _sid.Add(new LogicManagerDescriptor { Name = new ParameterName("Logic 2") });
             _pump = new SimulatedDevice("pump-1", _sid);
             var session = new SimulatedSession(_pump);
             session.Connect();
@@ -155,8 +156,10 @@ namespace Tests
         {
             _document.Parameter(new ParameterName("Speed")).WriteValue(new TextValue("60"), null);
             _pump.Write(new ParameterName("Curve.Y"), new TextValue(new[] { 7.0, 8, 9 }));
+            var logic = new ParameterName("Logic 2");
+            _pump.LogicManagers[logic] = new LogicManagerValue(new IConvertible[] { 1, 0, 4 });
             var settings = ReadDeviceInto(new SettingsFile(PathOf("pump.settings")));
-            Assert.Equal(5, settings.Count);
+            Assert.Equal(6, settings.Count);
             Assert.False(settings.ReadFailed);
 
             var file = SettingsFile.Load(PathOf("pump.settings"));
@@ -167,12 +170,14 @@ namespace Tests
             _pump.Write(new ParameterName("Speed"), new TextValue("20"));
             _pump.Write(new ParameterName("Curve.Y"), new TextValue(new[] { 0.0, 0, 0 }));
             _pump.Write(new ParameterName("Valve"), new TextValue(new[] { new TextValue("1"), new TextValue("False") }));
+            _pump.LogicManagers[logic] = new LogicManagerValue(new IConvertible[] { 0, 0, 0 });
             var reports = WriteToDevice(file, false);
-            Assert.Equal(new[] { "Speed", "Label", "Gains", "Curve", "Valve" }.OrderBy(name => name), reports.Select(report => report.Item2.ToString()).OrderBy(name => name));
+            Assert.Equal(new[] { "Speed", "Label", "Gains", "Curve", "Valve", "Logic 2" }.OrderBy(name => name), reports.Select(report => report.Item2.ToString()).OrderBy(name => name));
             Assert.All(reports, report => Assert.Equal(WriteSettingResult.Success, report.Item1));
             Assert.Equal(new TextValue("60"), _pump.Read(new ParameterName("Speed")));
             Assert.Equal(new TextValue(new[] { 7.0, 8, 9 }), _pump.Read(new ParameterName("Curve.Y")));
             Assert.Equal(new TextValue(new[] { new TextValue("40"), new TextValue("True") }), _pump.Read(new ParameterName("Valve")));
+            Assert.Equal(new LogicManagerValue(new IConvertible[] { 1, 0, 4 }), _pump.LogicManagers[logic]);
         }
 
         [Fact]

@@ -169,8 +169,8 @@ namespace Obtanix.DataAccess.BufferedEditing
                 if (_onlineParameter.IsValued)
                 {
                     // Assumes the online array has the same length as the local one, or SetValues
-                    // throws.
-                    ReadValueFinished(true, _onlineParameter.TextValue.Elements);
+                    // throws. The online parameter shows its values; the cache keeps the device's.
+                    ReadValueFinished(true, ((IArrayDescriptor)_descriptor.DataTypeDescriptor).UserToDevice(_onlineParameter.TextValue).Elements);
                 }
                 else
                 {
