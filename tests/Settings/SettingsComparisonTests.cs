@@ -109,6 +109,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ArraysAndTablesOfAnotherSizeAreNotMapped()
+        {
+            var table = (LookupTableDescriptor)_sid.LookupTableDescriptors[new ParameterName("Curve")];
+            var threePoints = NameDifferenceFactory.BuildNameDifference(new SettingsFile("source.settings").AddSetting(table), "a");
+            var twoPoints = new LookupTableDescriptor { Name = table.Name, IndexArrayDescriptors = new[] { Array("Curve.X", 0, 100) }, OutputArrayDescriptor = Array("Curve.Y", 5, 3) };
+            Assert.False(NameDifferenceFactory.BuildNameDifference(twoPoints, null, "a").CanMap(threePoints));
+
+            var steps = NameDifferenceFactory.BuildNameDifference(Array("Steps", 15, 25, 35), new TextValue(new[] { 15.0, 25, 35 }), "a");
+            Assert.False(NameDifferenceFactory.BuildNameDifference(Array("Steps", 10, 20), null, "a").CanMap(steps));
+            Assert.True(NameDifferenceFactory.BuildNameDifference(Array("Steps", 10, 20, 30), null, "a").CanMap(steps));
+        }
+
+        [Fact]
         public void DifferencesAsHtmlAndSettingsAsDelimitedTextQuoteTheirValues()
         {
             var file1 = File("one.settings", ("Label", "a, \"b\""), ("Speed", "1"));

@@ -135,6 +135,37 @@ namespace Tests
         }
 
         [Fact]
+        public void StructureKeepsItsFieldsOverSavesAndLoads()
+        {
+            var file = new SettingsFile(PathOf("valve.settings"));
+            file.AddSetting(_sid.StructureParameterDescriptors[new ParameterName("Valve")], new TextValue(new[] { new TextValue("75"), new TextValue("False") }));
+            Save(file);
+            Save(SettingsFile.Load(file.FilePath));
+            var valve = SettingsFile.Load(file.FilePath).GetStructureParameter(new ParameterName("Valve"));
+            Assert.Equal(2, valve.Descriptor.Fields.Count);
+            valve.WriteValue(new TextValue(new[] { new TextValue("60"), new TextValue("True") }), null);
+            Assert.Equal(new TextValue(new[] { new TextValue("60"), new TextValue("True") }), valve.TextValue);
+        }
+
+        [Fact]
+        public void SettingsOfOneValueAreSavedAndLoaded()
+        {
+            var trim = new ParameterDescriptor { Name = new ParameterName("Trim"), DataTypeDescriptor = new ArrayDescriptor(1) { DataTypeDescriptor = new FloatDescriptor() }, InitialValue = new TextValue(new[] { 0.5 }) };
+            var seal = new StructureParameterDescriptor
+            {
+                Name = new ParameterName("Seal"), DataType = new StructureDescriptor { Fields = { new StructureFieldDescriptor { Name = "Wear", DataType = new IntegerDescriptor() } } },
+                InitialValue = new TextValue(new[] { new TextValue("3") })
+            };
+            var file = new SettingsFile(PathOf("one.settings"));
+            file.AddSetting(trim, new TextValue(new[] { 0.75 }), _sid);
+            file.AddSetting(seal, new TextValue(new[] { new TextValue("4") }));
+            Save(file);
+            var loaded = SettingsFile.Load(file.FilePath);
+            Assert.Equal("0.75", loaded.GetArrayParameter(trim.Name).TextValue.AsString());
+            Assert.Equal("4", loaded.GetStructureParameter(seal.Name).TextValue.AsString());
+        }
+
+        [Fact]
         public void FileThatIsNotWholeIsRefused()
         {
             var file = new SettingsFile(PathOf("whole.settings"));

@@ -38,10 +38,10 @@ namespace Obtanix.Sid.Descriptors
         /// <summary>From device values to user values: device = Scale × user + Offset. None when both hold the same.</summary>
         public ExpressionDescriptor Expression { get; set; }
 
-        /// <summary>Whether each value, of one or of several, is a value of the type.</summary>
+        /// <summary>Whether each value, of one or of Size, is a value of the type.</summary>
         public bool CanParse(TextValue value)
         {
-            return value.Elements.All(DataTypeDescriptor.CanParse);
+            return (value.ElementCount == 1 || value.ElementCount == Size) && value.Elements.All(DataTypeDescriptor.CanParse);
         }
 
         public bool IsPartialInputValid(TextValue value)

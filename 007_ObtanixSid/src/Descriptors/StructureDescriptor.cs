@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 using Obtanix.Utility;
 
 namespace Obtanix.Sid.Descriptors
@@ -67,6 +68,8 @@ namespace Obtanix.Sid.Descriptors
         public int WriteSecurityLevel { get; set; }
         public TextValue InitialValue { get; set; }
         public CommunicationProperties Communication { get; set; }
+        /// <summary>The data type's fields; JSON carries them with the data type only.</summary>
+        [JsonIgnore]
         public IList<StructureFieldDescriptor> Fields => DataType.Fields;
     }
 

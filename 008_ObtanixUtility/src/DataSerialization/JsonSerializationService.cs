@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -34,7 +35,9 @@ namespace Obtanix.DataSerialization
             {
                 SerializationBinder = binder,
                 TypeNameHandling = TypeNameHandling.Auto,
-                DateParseHandling = DateParseHandling.None
+                DateParseHandling = DateParseHandling.None,
+                // A loop is the same object again, not an equal one: a value of one equals the value it holds.
+                EqualityComparer = ReferenceEqualityComparer.Instance
             });
         }
 
