@@ -228,9 +228,10 @@ namespace Obtanix.Settings
             return Add(descriptor.Name, new LookupTableParameter(descriptor, NewArrayParameter(descriptor.OutputArrayDescriptor, outputValue), indexArrays));
         }
 
+        /// <summary>A new logic manager has every field 0.</summary>
         public ILogicManagerParameter AddSetting(LogicManagerDescriptor descriptor)
         {
-            return AddSetting(descriptor, null);
+            return AddSetting(descriptor, new LogicManagerValue(Enumerable.Repeat<IConvertible>(0, Enum.GetValues(typeof(LogicFieldEnumerator)).Length).ToArray()));
         }
 
         public ILogicManagerParameter AddSetting(LogicManagerDescriptor descriptor, LogicManagerValue value)
@@ -263,9 +264,28 @@ namespace Obtanix.Settings
             return _settings.Keys.Cast<ParameterName>().Select(name => name.DisplayName).ToList();
         }
 
+        /// <summary>A structure's field is found under the structure's name and its own, over the structure.</summary>
         public IParameter GetIParameter(ParameterName paramName)
         {
-            return _settings[paramName] as IParameter;
+            return _settings[paramName] as IParameter ?? StructureField(paramName);
+        }
+
+        /// <summary>The SID's descriptor of the field where the file has one, else one made from the structure's data type.</summary>
+        private StructureFieldParameter StructureField(ParameterName name)
+        {
+            foreach (var structure in _settings.Values.OfType<StructureParameter>())
+            {
+                var index = structure.Descriptor.Fields.Select(field => new ParameterName(structure.Name, field.Name)).ToList().IndexOf(name);
+                if (index >= 0)
+                {
+                    var descriptor = _sidDocument?.ParameterDescriptors[name] as StructureFieldParameterDescriptor ?? new StructureFieldParameterDescriptor
+                    {
+                        Name = name, DataTypeDescriptor = structure.Descriptor.Fields[index].DataType, Index = index, BaseParameterName = structure.Name
+                    };
+                    return new StructureFieldParameter(descriptor, structure, this);
+                }
+            }
+            return null;
         }
 
         private IParameter Add(ParameterName name, IParameter parameter)
@@ -275,8 +295,10 @@ namespace Obtanix.Settings
             return parameter;
         }
 
+        /// <summary>The array's cache holds device values; the value given is shown.</summary>
         private ArrayParameter NewArrayParameter(ParameterDescriptor descriptor, TextValue value)
         {
+            value = value == null ? null : ((IArrayDescriptor)descriptor.DataTypeDescriptor).UserToDevice(value);
             var valueCache = descriptor.DataTypeDescriptor is MultiParameterArrayDescriptor
                 ? new MultiParameterArrayParameterValueCache(value)
                 : new ArrayParameterValueCache(value);

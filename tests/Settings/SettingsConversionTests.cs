@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Obtanix.DataAccess;
@@ -85,6 +86,89 @@ namespace Tests
             Assert.Contains(messages.Warnings, warning => warning.StartsWith("Hours is not converted") && warning.Contains("not found"));
             Assert.Equal(new[] { "Delay", "Hours", "Speed" }, converted.Difference.OnlyInFile1.Select(setting => setting.Descriptor.Name.DisplayName).OrderBy(name => name));
             Assert.Equal(new[] { "Mode", "Speed", "Start Delay" }, converted.Difference.OnlyInFile2.Select(setting => setting.Descriptor.Name.DisplayName).OrderBy(name => name));
+        }
+
+        /// <summary>A second-generation plug-in that runs the test's conversion.</summary>
+        private class PlugIn : ISettingsConversionLibrary2
+        {
+            private readonly Action<ISettingsAccess2> _convert;
+            public PlugIn(Action<ISettingsAccess2> convert) => _convert = convert;
+            public string Specification => "PUMP-2.2";
+            public bool CanConvertFrom(string specification) => specification == "PUMP-2.1";
+            public void Convert(string sourceSpecification, ISettingsAccess2 settingsAccess, IUserMessages userMessages) => _convert(settingsAccess);
+        }
+
+        private static readonly ParameterName Valve = new ParameterName("Valve");
+
+        /// <summary>The SIDs' Valve, whose fields the parameter table lists too.</summary>
+        private static SidDocument SidWithValve(string specification)
+        {
+            var sid = Sid(specification);
+            var fields = new[] { new StructureFieldDescriptor { Name = "Position", DataType = new IntegerDescriptor() }, new StructureFieldDescriptor { Name = "Open", DataType = new BooleanDescriptor() } };
+            sid.Add(new StructureParameterDescriptor { Name = Valve, DataType = new StructureDescriptor { Fields = fields.ToList() }, InitialValue = new TextValue(new[] { new TextValue("10"), new TextValue("False") }) });
+            for (var i = 0; i < fields.Length; i++)
+            {
+                sid.Add(new StructureFieldParameterDescriptor { Name = new ParameterName(Valve, fields[i].Name), DataTypeDescriptor = fields[i].DataType, Index = i, BaseParameterName = Valve });
+            }
+            sid.Add(new LogicManagerDescriptor { Name = new ParameterName("Logic 1") });
+            return sid;
+        }
+
+        /// <summary>A PUMP-2.1 file with Valve [40, True], saved and loaded, converted by the plug-in, then saved and loaded.</summary>
+        private static SettingsFile ConvertSavedFile(Action<ISettingsAccess2> convert)
+        {
+            var folder = Directory.CreateTempSubdirectory("conversion").FullName;
+            var oldSid = SidWithValve("PUMP-2.1");
+            var source = new SettingsFile(Path.Combine(folder, "old.settings"));
+            source.AssociateWith(oldSid);
+            source.AddSetting(oldSid.StructureParameterDescriptors[Valve], oldSid, new TextValue(new[] { new TextValue("40"), new TextValue("True") }));
+            source.Save(() => { }, Assert.Fail);
+            var conversion = new SettingsConversion2(SidWithValve("PUMP-2.2"), SettingsFile.Load(source.FilePath), null, new PlugIn(convert));
+            SettingsFile converted = null;
+            string failure = null;
+            var finished = new ManualResetEventSlim();
+            var host = new Thread(() => conversion.Convert(Path.Combine(folder, "new.settings"), new UserMessages(), file => { converted = file; finished.Set(); }, message => { failure = message; finished.Set(); }));
+            host.Start();
+            host.Join();
+            Assert.True(finished.Wait(5000));
+            Assert.Null(failure);
+            converted.Save(() => { }, Assert.Fail);
+            var loaded = SettingsFile.Load(converted.FilePath);
+            Directory.Delete(folder, true);
+            return loaded;
+        }
+
+        [Fact]
+        public void PlugInReadsAndWritesAStructuresFields()
+        {
+            var read = new List<IConvertible>();
+            Exception refused = null;
+            var converted = ConvertSavedFile(access =>
+            {
+                var valve = access.SourceStructureSetting("Valve");
+                read.Add(valve.Field("Position").Value);
+                read.Add(valve.Field("Open").Value);
+                refused = Record.Exception(() => access.AddTargetStructureSetting("Valve", new Dictionary<string, IConvertible> { ["Position"] = 45 }));
+                access.AddTargetStructureSetting("Valve", new Dictionary<string, IConvertible> { ["Position"] = 45, ["Open"] = true });
+                read.Add(access.TargetStructureSetting("Valve").Field("Open").Value);
+            });
+            Assert.Equal("40, True, True", string.Join(", ", read));
+            Assert.Contains("fieldValues length", refused.Message);
+            Assert.Equal(new TextValue(new[] { new TextValue("45"), new TextValue("True") }), converted.GetStructureParameter(Valve).TextValue);
+        }
+
+        [Fact]
+        public void PlugInAddsALogicManagerAndSetsItsFields()
+        {
+            var names = new[] { "Logic_En", "Logic_Latch", "Logic_Inv1", "Logic_Inv2", "Logic_Timer", "Logic_Out_Pre", "Logic_Out", "Logic_unused_field", "LogicFieldLut_0", "LogicFieldLut_1" };
+            var values = new IConvertible[] { 1, 0, 1, 0, 2.5, 0, 1, 0, 3, 5 };
+            var converted = ConvertSavedFile(access =>
+            {
+                access.AddTargetStructureSetting("Logic 1", names.Zip(values).ToDictionary(field => field.First, field => field.Second));
+                access.TargetStructureSetting("Logic 1").Field("Logic_Inv1").Value = 4;
+            });
+            var logic = (LogicManagerValue)converted.GetLogicManagerParameter(new ParameterName("Logic 1")).Value;
+            Assert.Equal("1, 0, 4, 0, 2.5, 0, 1, 0, 3, 5", string.Join(", ", Enumerable.Range(0, 10).Select(field => Convert.ToString(logic[(uint)field], System.Globalization.CultureInfo.InvariantCulture))));
         }
 
         [Fact]

@@ -34,6 +34,12 @@ namespace Tests
                 Name = new ParameterName(name), DataTypeDescriptor = new ArrayDescriptor(values.Length) { DataTypeDescriptor = new FloatDescriptor() }, InitialValue = new TextValue(values), IsSetting = true
             };
             _sid.Add(Array("Gains", 1.5, 2));
+            // The device holds ten times the shown value, as whole numbers.
+            _sid.Add(new ParameterDescriptor
+            {
+                Name = new ParameterName("Flow"), DataTypeDescriptor = new ArrayDescriptor(2) { DataTypeDescriptor = new FloatDescriptor(), DeviceDataType = new IntegerDescriptor(), Expression = new ExpressionDescriptor(10, 0) },
+                InitialValue = new TextValue(new[] { 0.5, 1 }), IsSetting = true
+            });
             _sid.Add(new LookupTableDescriptor { Name = new ParameterName("Curve"), IndexArrayDescriptors = new[] { Array("Curve.X", 0, 50, 100) }, OutputArrayDescriptor = Array("Curve.Y", 5, 1, 3) });
             var valve = new StructureDescriptor
             {
@@ -190,7 +196,7 @@ namespace Tests
             var logic = new ParameterName("Logic 2");
             _pump.LogicManagers[logic] = new LogicManagerValue(new IConvertible[] { 1, 0, 4 });
             var settings = ReadDeviceInto(new SettingsFile(PathOf("pump.settings")));
-            Assert.Equal(6, settings.Count);
+            Assert.Equal(7, settings.Count);
             Assert.False(settings.ReadFailed);
 
             var file = SettingsFile.Load(PathOf("pump.settings"));
@@ -203,12 +209,25 @@ namespace Tests
             _pump.Write(new ParameterName("Valve"), new TextValue(new[] { new TextValue("1"), new TextValue("False") }));
             _pump.LogicManagers[logic] = new LogicManagerValue(new IConvertible[] { 0, 0, 0 });
             var reports = WriteToDevice(file, false);
-            Assert.Equal(new[] { "Speed", "Label", "Gains", "Curve", "Valve", "Logic 2" }.OrderBy(name => name), reports.Select(report => report.Item2.ToString()).OrderBy(name => name));
+            Assert.Equal(new[] { "Speed", "Label", "Gains", "Flow", "Curve", "Valve", "Logic 2" }.OrderBy(name => name), reports.Select(report => report.Item2.ToString()).OrderBy(name => name));
             Assert.All(reports, report => Assert.Equal(WriteSettingResult.Success, report.Item1));
             Assert.Equal(new TextValue("60"), _pump.Read(new ParameterName("Speed")));
             Assert.Equal(new TextValue(new[] { 7.0, 8, 9 }), _pump.Read(new ParameterName("Curve.Y")));
             Assert.Equal(new TextValue(new[] { new TextValue("40"), new TextValue("True") }), _pump.Read(new ParameterName("Valve")));
             Assert.Equal(new LogicManagerValue(new IConvertible[] { 1, 0, 4 }), _pump.LogicManagers[logic]);
+        }
+
+        [Fact]
+        public void ScaledArrayIsShownInTheFileAndWrittenBackInTheDevicesForm()
+        {
+            var flow = new ParameterName("Flow");
+            _pump.Write(flow, new TextValue(new[] { 15.0, -3 }));
+            ReadDeviceInto(new SettingsFile(PathOf("flow.settings")));
+            var file = SettingsFile.Load(PathOf("flow.settings"));
+            Assert.Equal(new TextValue(new[] { 1.5, -0.3 }), file.GetArrayParameter(flow).TextValue);
+            _pump.Write(flow, new TextValue(new[] { 0.0, 0 }));
+            WriteToDevice(file, false);
+            Assert.Equal(new TextValue(new[] { 15.0, -3 }), _pump.Read(flow));
         }
 
         [Fact]
