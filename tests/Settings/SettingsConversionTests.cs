@@ -46,6 +46,20 @@ namespace Tests
             return sid;
         }
 
+        /// <summary>Runs the conversion from a thread with no synchronization context, as a console host's, and gives the file it made.</summary>
+        private static SettingsFile RunConversion(SettingsConversion conversion, string fileName, UserMessages messages)
+        {
+            SettingsFile converted = null;
+            string failure = null;
+            var finished = new ManualResetEventSlim();
+            var host = new Thread(() => conversion.Convert(fileName, messages, file => { converted = file; finished.Set(); }, message => { failure = message; finished.Set(); }));
+            host.Start();
+            host.Join();
+            Assert.True(finished.Wait(5000));
+            Assert.Null(failure);
+            return converted;
+        }
+
         [Fact]
         public void PlugInCarriesRenamedSettingsAndReportsWhatTheTargetLacksOrRefuses()
         {
@@ -62,15 +76,7 @@ namespace Tests
             var conversion = new SettingsConversionBuilder(newSid, source, null, AppContext.BaseDirectory).Build();
             Assert.True(conversion.CanConvert);
             var messages = new UserMessages();
-            SettingsFile converted = null;
-            string failure = null;
-            var finished = new ManualResetEventSlim();
-            // Started from a thread with no synchronization context, as a console host's.
-            var host = new Thread(() => conversion.Convert("new.settings", messages, file => { converted = file; finished.Set(); }, message => { failure = message; finished.Set(); }));
-            host.Start();
-            host.Join();
-            Assert.True(finished.Wait(5000));
-            Assert.Null(failure);
+            var converted = RunConversion(conversion, "new.settings", messages);
             conversion.Dispose();
 
             Assert.Equal("PUMP-2.2", converted.SidSpecification);
@@ -124,14 +130,7 @@ namespace Tests
             source.AddSetting(oldSid.StructureParameterDescriptors[Valve], oldSid, new TextValue(new[] { new TextValue("40"), new TextValue("True") }));
             source.Save(() => { }, Assert.Fail);
             var conversion = new SettingsConversion2(SidWithValve("PUMP-2.2"), SettingsFile.Load(source.FilePath), null, new PlugIn(convert));
-            SettingsFile converted = null;
-            string failure = null;
-            var finished = new ManualResetEventSlim();
-            var host = new Thread(() => conversion.Convert(Path.Combine(folder, "new.settings"), new UserMessages(), file => { converted = file; finished.Set(); }, message => { failure = message; finished.Set(); }));
-            host.Start();
-            host.Join();
-            Assert.True(finished.Wait(5000));
-            Assert.Null(failure);
+            var converted = RunConversion(conversion, Path.Combine(folder, "new.settings"), new UserMessages());
             converted.Save(() => { }, Assert.Fail);
             var loaded = SettingsFile.Load(converted.FilePath);
             Directory.Delete(folder, true);
