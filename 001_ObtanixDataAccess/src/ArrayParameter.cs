@@ -552,12 +552,15 @@ namespace Obtanix.DataAccess
 
         /// <summary>
         /// The values are validated against themselves rather than the cache, so the whole array
-        /// must be given. It is written at MONOTONIC_WRITE_PRIORITY instead of HIGHEST_PRIORITY.
+        /// must be given. It is written at MONOTONIC_WRITE_PRIORITY instead of HIGHEST_PRIORITY,
+        /// after the same writable, overlap and authorization checks as any other write.
         /// </summary>
         public void WriteMonotonicValues(TextValue newValues, WriteFinishedDelegate writeFinished, object writeLock = null)
         {
             try
             {
+                CheckWriteConstraints(0, newValues.Elements);
+
                 if (!AreValuesMonotonic(newValues))
                 {
                     TraceInvalidValues(newValues.Elements);
@@ -740,12 +743,15 @@ namespace Obtanix.DataAccess
             add
             {
                 _changed += value;
+                // The cache is hooked once, whatever the number of handlers.
+                _arrayParameterValueCache.Changed -= SignalChanged;
                 _arrayParameterValueCache.Changed += SignalChanged;
             }
             remove
             {
                 _changed -= value;
-                _arrayParameterValueCache.Changed -= SignalChanged;
+                if (_changed == null)
+                    _arrayParameterValueCache.Changed -= SignalChanged;
             }
         }
 

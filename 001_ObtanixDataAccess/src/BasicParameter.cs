@@ -235,12 +235,15 @@ namespace Obtanix.DataAccess
             add
             {
                 _changed += value;
+                // The cache is hooked once, whatever the number of handlers.
+                _valueCache.Changed -= CacheChanged;
                 _valueCache.Changed += CacheChanged;
             }
             remove
             {
                 _changed -= value;
-                _valueCache.Changed -= CacheChanged;
+                if (_changed == null)
+                    _valueCache.Changed -= CacheChanged;
             }
         }
 

@@ -278,14 +278,14 @@ namespace Obtanix.DataAccess
 				if ( _valueUpdatedDelegate != null && Array.IndexOf( _valueUpdatedDelegate.GetInvocationList(), value ) >= 0 )
 					return;
 				_valueUpdatedDelegate += value;
-				// The first subscriber hooks this parameter to the base parameter's updates. Later
-				// subscribers are called at once if a value is already present.
+				// The first subscriber hooks this parameter to the base parameter's updates. A later
+				// subscriber alone is called at once if a value is already present.
 				if ( _valueUpdatedDelegate.GetInvocationList().Length == 1 && _baseParameter != null )
 				{
 					_baseParameter.ValueUpdated += BaseParameterValueUpdated;
 				}
 				else if ( _baseParameter.IsValued )
-					SignalValueUpdated();
+					value( this );
 			}
 			remove
 			{
@@ -299,13 +299,15 @@ namespace Obtanix.DataAccess
 		}
 
 		/// <summary>
-		/// Adds the handler without the immediate callback and without hooking the base parameter.
-		/// Updates arrive only if another subscriber already set up the hook.
+		/// Adds the handler without the immediate callback. The first handler hooks the base
+		/// parameter, also without its immediate callback.
 		/// </summary>
 		public void SubscribeValueUpdatedNoImmediateCallback( Action<IUpdateValue> valueUpdated )
 		{
 			if ( _valueUpdatedDelegate != null && Array.IndexOf(_valueUpdatedDelegate.GetInvocationList(), valueUpdated) >= 0 )
 				return;
+			if ( _valueUpdatedDelegate == null && _baseParameter != null )
+				_baseParameter.SubscribeValueUpdatedNoImmediateCallback( BaseParameterValueUpdated );
 			_valueUpdatedDelegate += valueUpdated;
 		}
 

@@ -184,9 +184,9 @@ namespace Obtanix.DataAccess
                 {
                     _baseParameter.ValueUpdated += BaseParameterValueUpdated;
                 }
-                else if (_baseParameter.IsValued) 
+                else if (_baseParameter != null && _baseParameter.IsValued)
                 {
-                    SignalValueUpdated();
+                    value(this);
                 }
             }
 
@@ -203,8 +203,8 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// This neither hooks the base nor calls back. The handler fires only once the base has
-        /// been hooked by the event accessor or by Initialize.
+        /// This does not call back. The first handler hooks the base, without its immediate
+        /// callback either; before the base is resolved, Initialize hooks it.
         /// </summary>
         public void SubscribeValueUpdatedNoImmediateCallback(Action<IUpdateValue> valueUpdated)
         {
@@ -212,6 +212,11 @@ namespace Obtanix.DataAccess
             if((_valueUpdated != null) && (Array.IndexOf(_valueUpdated.GetInvocationList(), valueUpdated) >= 0))
             {
                 return;
+            }
+
+            if(_valueUpdated == null && _baseParameter != null)
+            {
+                _baseParameter.SubscribeValueUpdatedNoImmediateCallback(BaseParameterValueUpdated);
             }
 
             _valueUpdated += valueUpdated;

@@ -88,7 +88,7 @@ namespace Obtanix.DataAccess
                 // A late subscriber gets an immediate callback if the device is already logged in
                 // with a loaded document.
                 if (ParameterDocument != null && IsLoggedInWithCredentials)
-                    value(this);
+                    value?.Invoke(this);
             }
             remove => _securityLevelChanged -= value;
         }
@@ -100,7 +100,7 @@ namespace Obtanix.DataAccess
                 _requestForCredentials += value;
                 // A late subscriber is asked at once if a credential request is already pending.
                 if (SupportsSecurity && SecurityIsInitialized && Security.RequiresCredentials)
-                    value(this);
+                    value?.Invoke(this);
             }
             remove => _requestForCredentials -= value;
         }

@@ -18,6 +18,7 @@ namespace Obtanix.DataAccess
 
         private TextValue[] _parameterValues;
         private IDisposable _operation;
+        private bool _ended;
 
         private Action _complete;
         private Action<string> _failed;
@@ -55,7 +56,10 @@ namespace Obtanix.DataAccess
 
         public string ConfirmationMessage { get; }
 
-        public bool Invoking => _operation != null;
+        /// <summary>
+        /// A finished operation is kept until this command is disposed, as disposing a lock ends it.
+        /// </summary>
+        public bool Invoking => _operation != null && !_ended;
 
         public void Invoke(TextValue[] parameterValues, Action<string, string, Action> promptToEnable, 
             Action<string, Action> confirm, Action<string> disabled, Action complete, Action<string> failed)
@@ -107,6 +111,7 @@ namespace Obtanix.DataAccess
 
         private void InvokeInternal()
         {
+            _ended = false;
             // Legacy types 2 and 3 take only the first parameter value; a null array passes null.
             if (_function == null)
                 _operation = _nativeCommand(SignalCommandCompleted, SignalFailed);
@@ -197,6 +202,7 @@ namespace Obtanix.DataAccess
                 _parameterDocument.Session.Reconnecting -= SessionReconnecting;
 
             _operation?.Dispose();
+            _ended = true;
         }
 
         /// <summary>
@@ -212,6 +218,7 @@ namespace Obtanix.DataAccess
         private void SignalCommandCompleted()
         {
             _parameterDocument.Session.Reconnecting -= SessionReconnecting;
+            _ended = true;
             _complete();
         }
     }

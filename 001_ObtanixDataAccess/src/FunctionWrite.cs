@@ -117,6 +117,11 @@ namespace Obtanix.DataAccess
             foreach (ParameterDescriptor paramDesc in _functionDescriptor.ParameterDescriptors)
             {
                 _parameters[i] = _paramDocument.FunctionParameter(_functionDescriptor, paramDesc.Name);
+                if (_parameters[i] == null && _parametersValues != null)
+                {
+                    SignalFailed("Function Parameter: " + paramDesc.Name.DisplayName + " is not available in this control application.");
+                    return;
+                }
 
                 i++;
             }
@@ -381,6 +386,11 @@ namespace Obtanix.DataAccess
             foreach (ParameterDescriptor paramDesc in _functionDescriptor.ParameterDescriptors.Values)
             {
                 _parameters[i] = _paramDocument.Parameter(paramDesc);
+                if (_parameters[i] == null)
+                {
+                    OnError("Function Parameter: " + paramDesc.Name.DisplayName + " is not available in this control application.");
+                    return;
+                }
                 i++;
             }
 
@@ -848,10 +858,10 @@ namespace Obtanix.DataAccess
             try
             {
                 // uint.Parse rejects a negative or too large value with OverflowException, which
-                // this catch does not handle.
+                // fails the call like text that is no number.
                 value = uint.Parse(_invokeParameter.ValueAsString("g", CultureInfo.InvariantCulture));
             }
-            catch (FormatException)
+            catch (Exception e) when (e is FormatException || e is OverflowException)
             {
                 OnError("Function: " + _functionDescriptor.Name.DisplayName + "'s value is unsupported.");
                 if (_invokeParameter != null)

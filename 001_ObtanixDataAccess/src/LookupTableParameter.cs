@@ -240,23 +240,29 @@ namespace Obtanix.DataAccess
 		}
 
 		/// <summary>
-		/// Handlers receive this table rather than the array that changed. Each added handler also
-		/// subscribes SignalChanged to every array, and each removed handler unsubscribes it again.
+		/// Handlers receive this table rather than the array that changed. SignalChanged is
+		/// subscribed to every array once, and unsubscribed when the last handler is removed.
 		/// </summary>
 		public event Action<IParameter> Changed
 		{
 			add
 			{
 				this._changed += value;
+				this.OutputArray.Changed -= this.SignalChanged;
 				this.OutputArray.Changed += this.SignalChanged;
 				foreach (IArrayParameter index in this.IndexArrays)
 				{
+					index.Changed -= this.SignalChanged;
 					index.Changed += this.SignalChanged;
 				}
 			}
 			remove
 			{
 				this._changed -= value;
+				if (this._changed != null)
+				{
+					return;
+				}
 				this.OutputArray.Changed -= this.SignalChanged;
 				foreach (IArrayParameter index in this.IndexArrays)
 				{

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Runtime.Serialization;
 using Obtanix.DataAccess.Formatters;
 using Obtanix.Sid.Descriptors;
@@ -148,7 +149,9 @@ namespace Obtanix.DataAccess
 
 		public override int GetHashCode()
 		{
-			return this._arrays.GetHashCode();
+			// Equal tables hold equal values, so the hash is taken from the values that Equals
+			// compares.
+			return this._arrays.Aggregate(17, (hash, array) => hash * 31 + (array.IsValued ? array.TextValue.GetHashCode() : 0));
 		}
 		[JsonProperty(PropertyName = "Arrays")] private IArrayParameter[] _arrays;
 	}

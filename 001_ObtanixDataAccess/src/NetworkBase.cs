@@ -29,7 +29,7 @@ namespace Obtanix.DataAccess
 				this._sessionCreated += value;
 				foreach (ISession session in _sessions.Values)
 				{
-					value(session);
+					value?.Invoke(session);
 				}
 			}
 			remove
@@ -56,7 +56,7 @@ namespace Obtanix.DataAccess
 				//send out current device creation list to it so it is current
 				foreach (Device device in this._devices.Values)
 				{
-					value(device);
+					value?.Invoke(device);
 				}
 			}
 			remove

@@ -86,6 +86,10 @@ namespace Obtanix.DataAccess
 
         public void Dispose()
         {
+            if (_session != null)
+            {
+                _session.Connected -= SessionConnected;
+            }
             ClearParameters();
         }
         #endregion

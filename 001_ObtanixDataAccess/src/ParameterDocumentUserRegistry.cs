@@ -155,7 +155,7 @@ namespace Obtanix.DataAccess
 				}
 			}
 			// Independent users are notified of every document, whatever device it belongs to.
-			foreach(IParameterDocumentUser parameterDocumentUser in _parameterDocumentIndependentListeners)
+			foreach(IParameterDocumentUser parameterDocumentUser in _parameterDocumentIndependentListeners.ToArray())
 			{
 				parameterDocumentUser.ParametersAvailable(parameterDocument, _pollingGroupProviders[parameterDocumentUser]());
 			}
@@ -175,7 +175,7 @@ namespace Obtanix.DataAccess
 					parameterDocumentUser.ParametersUnavailable(_pollingGroupProviders[parameterDocumentUser]());
 				}
 			}
-			foreach(IParameterDocumentUser parameterDocumentUser in _parameterDocumentIndependentListeners)
+			foreach(IParameterDocumentUser parameterDocumentUser in _parameterDocumentIndependentListeners.ToArray())
 			{
 				parameterDocumentUser.ParametersUnavailable(_pollingGroupProviders[parameterDocumentUser]());
 			}
@@ -192,7 +192,7 @@ namespace Obtanix.DataAccess
 					parameterDocumentUser.SecurityLevelChanged(_pollingGroupProviders[parameterDocumentUser]());
 				}
 			}
-			foreach(IParameterDocumentUser parameterDocumentUser in _parameterDocumentIndependentListeners)
+			foreach(IParameterDocumentUser parameterDocumentUser in _parameterDocumentIndependentListeners.ToArray())
 			{
 				parameterDocumentUser.SecurityLevelChanged(_pollingGroupProviders[parameterDocumentUser]());
 			}

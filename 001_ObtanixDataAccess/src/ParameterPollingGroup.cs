@@ -87,8 +87,9 @@ namespace Obtanix.DataAccess
 		{
 			IUpdateGroup updateGroup = GetUpdateGroup(parameter.Session);
 			updateGroup.Add(parameter, user);
-			// One Connected subscription is added per parameter; Remove takes one off per
-			// parameter to keep the counts balanced.
+			// One Connected subscription is kept per session; it comes off with the session's
+			// group.
+			parameter.Session.Connected -= ParameterSessionConnected;
 			parameter.Session.Connected += ParameterSessionConnected;
 		}
 
@@ -97,10 +98,10 @@ namespace Obtanix.DataAccess
 			ISession session = parameter.Session;
 			if(_updateGroups.ContainsKey(session))
 			{
-				session.Connected -= ParameterSessionConnected;
 				_updateGroups[session].Remove(parameter, user);
 				if(_updateGroups[session].IsEmpty)
 				{
+					session.Connected -= ParameterSessionConnected;
 					// An empty group is dropped and its pending entry removed so it cannot block
 					// future rounds.
 					_pendingUpdates.Remove(_updateGroups[session]);

@@ -22,7 +22,8 @@ namespace Obtanix.DataAccess
 		public void Dispose()
 		{
 			// Dispose marks the writer failed without calling writeFailed, so pending replies are
-			// dropped silently.
+			// dropped silently, and leaves the session's events.
+			ClearSessionListeners();
 			_currentState = State.WriteCancelledOrFailed;
 			ParameterWritten = null;
 		}

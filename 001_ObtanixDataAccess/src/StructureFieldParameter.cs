@@ -285,9 +285,8 @@ namespace Obtanix.DataAccess
 
         /// <summary>
         /// Duplicate handlers are ignored. The first subscriber hooks the parent's ValueUpdated,
-        /// and the parent calls back at once if it is valued. A later subscriber gets an immediate
-        /// callback here instead. That callback runs the whole invocation list, so existing
-        /// subscribers are notified again too.
+        /// and the parent calls back at once if it is valued. A later subscriber alone gets an
+        /// immediate callback here instead.
         /// </summary>
         public event Action<IUpdateValue> ValueUpdated
         {
@@ -307,7 +306,7 @@ namespace Obtanix.DataAccess
                 }
                 else if (_structureParameter.IsValued)
                 {
-                    SignalValueUpdated();
+                    value(this);
                 }
             }
             remove
@@ -324,14 +323,19 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// This does not hook the parent, so updates only arrive while some other subscription
-        /// keeps the parent hooked.
+        /// This does not call back. The first handler hooks the parent, without its immediate
+        /// callback either.
         /// </summary>
         public void SubscribeValueUpdatedNoImmediateCallback(Action<IUpdateValue> valueUpdated)
         {
             if (_valueUpdatedDelegate != null && Array.IndexOf(_valueUpdatedDelegate.GetInvocationList(), valueUpdated) >= 0)
             {
                 return;
+            }
+
+            if (_valueUpdatedDelegate == null && _structureParameter != null)
+            {
+                _structureParameter.SubscribeValueUpdatedNoImmediateCallback(BaseParameterValueUpdated);
             }
 
             _valueUpdatedDelegate += valueUpdated;

@@ -287,12 +287,15 @@ namespace Obtanix.DataAccess
             add
             {
                 _changed += value;
+                // The cache is hooked once, whatever the number of handlers.
+                _valueCache.Changed -= SignalChanged;
                 _valueCache.Changed += SignalChanged;
             }
             remove
             {
                 _changed -= value;
-                _valueCache.Changed -= SignalChanged;
+                if (_changed == null)
+                    _valueCache.Changed -= SignalChanged;
             }
         }
 

@@ -214,6 +214,9 @@ namespace Obtanix.DataAccess
 
         protected void FinishWrite(TValueAccess operation, bool succeeded, TextValue writtenValue)
         {
+            // Cleared before the callbacks so they can start another write.
+            _writeOperation = null;
+
             // Changed is raised only when the write succeeds. A failed write keeps the previous
             // value.
             if(succeeded)
@@ -225,8 +228,6 @@ namespace Obtanix.DataAccess
             {
                 System.Diagnostics.Trace.WriteLine(_descriptor.Name.DisplayName + " Write failed.");
             }
-            // Cleared before the callbacks so they can start another write.
-            _writeOperation = null;
 
             IndicateWriteFinished(succeeded);
             IndicateValueUpdated();

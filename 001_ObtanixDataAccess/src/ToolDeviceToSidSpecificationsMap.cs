@@ -226,7 +226,9 @@ namespace Obtanix.DataAccess
             {
                 if (deviceName.Matches(_name))
                 {
+                    _name.Renamed -= NotifyRenamed;
                     _name = deviceName;
+                    _name.Renamed += NotifyRenamed;
                     foreach (var mapping in _sidDescriptionToSidDocumentMaps)
                     {
                         mapping.ReplaceLegacyDeviceName(_name);
@@ -333,12 +335,12 @@ namespace Obtanix.DataAccess
         {
             if (e.OldItems != null)
             {
-                // Removing the default makes the first remaining map the default. On an emptied
-                // list, the indexer throws ArgumentOutOfRangeException.
+                // Removing the default makes the first remaining map the default, or none on an
+                // emptied list.
                 if (e.OldItems.Contains(_defaultSidDescriptionToSidDocumentMap))
                 {
                     // The setter raises Changed, so this path raises Changed twice.
-                    DefaultSidDescriptionToSidDocumentMap = _sidDescriptionToSidDocumentMaps[0];
+                    DefaultSidDescriptionToSidDocumentMap = _sidDescriptionToSidDocumentMaps.FirstOrDefault();
                 }
 
                 foreach (SidDescriptionToSidDocumentMap oldItem in e.OldItems)

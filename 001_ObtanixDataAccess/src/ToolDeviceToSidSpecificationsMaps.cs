@@ -310,7 +310,14 @@ namespace Obtanix.DataAccess
 			}
 			set
 			{
+				// The replaced map leaves as through Remove and the new one comes in as through Add.
+				ToolDeviceToSidSpecificationsMap replaced = _toolDeviceToSidSpecificationsMaps[index];
+				RemoveListeners(replaced);
 				_toolDeviceToSidSpecificationsMaps[index] = value;
+				AddListeners(value);
+				ToolDeviceToSidSpecificationsMapRemoved?.Invoke(replaced);
+				ToolDeviceToSidSpecificationsMapAdded?.Invoke(value);
+				Changed?.Invoke();
 			}
 		}
 		#endregion
@@ -421,10 +428,12 @@ namespace Obtanix.DataAccess
 		/// Removes an item from the collection.
 		/// </summary>
 		/// <param name="item"> The item to remove. </param>
-		/// <returns> Whether or not the item was removed. This is not used. </returns>
+		/// <returns> Whether or not the item was in the collection. </returns>
 		bool ICollection<ToolDeviceToSidSpecificationsMap>.Remove(ToolDeviceToSidSpecificationsMap item)
 		{
-			return _toolDeviceToSidSpecificationsMaps.Remove(item);
+			bool contained = _toolDeviceToSidSpecificationsMaps.Contains(item);
+			Remove(item);
+			return contained;
 		}
 
 		#endregion

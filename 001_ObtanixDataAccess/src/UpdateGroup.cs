@@ -222,10 +222,11 @@ namespace Obtanix.DataAccess
 		            {
 		                _updateNotificationRegistries.Remove(registry);
                         // Removing a pending registry can leave nothing pending, which is why
-                        // completion is checked right after.
-                        _pendingUpdates.Remove(registry);
+                        // completion is checked right after; outside a round nothing is checked.
+                        bool wasPending = _pendingUpdates.Remove(registry);
 		                registry.Dispose();
-			            TrySignalUpdateComplete();
+		                if (wasPending)
+			                TrySignalUpdateComplete();
 		                return;
 		            }
 		        }

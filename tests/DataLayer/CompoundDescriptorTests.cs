@@ -131,6 +131,37 @@ namespace Tests
             Assert.Equal(new IParameterDescriptor[] { speed, table }, sid.Settings);
         }
 
+        [Fact]
+        public void DeviceMapsFollowTheirNamesAndReportEveryMapThatComesOrGoes()
+        {
+            var sid = new SidDocument("PUMP-2.1", "Pump control");
+            var pump = new ToolDeviceToSidSpecificationsMap(new DeviceName("Pump 1"), sid);
+            var shared = new DeviceName("Pump 1");
+            string renamed = null;
+            pump.Renamed += (map, oldName) => renamed = oldName;
+            pump.FixDeviceName(new DeviceNamesList { shared });
+            shared.LocalizedName = new Obtanix.Localize.LocalizedString("Pump A");
+            Assert.Equal("Pump 1", renamed);
+
+            var maps = new ToolDeviceToSidSpecificationsMaps(pump);
+            var events = new List<string>();
+            maps.ToolDeviceToSidSpecificationsMapAdded += map => events.Add("added " + map.Name);
+            maps.ToolDeviceToSidSpecificationsMapRemoved += map => events.Add("removed " + map.Name);
+            maps.Changed += () => events.Add("changed");
+            var valve = new ToolDeviceToSidSpecificationsMap(new DeviceName("Valve 1"), sid);
+            maps[0] = valve;
+            pump.DefaultSidDescriptionToSidDocumentMap = pump.DefaultSidDescriptionToSidDocumentMap;
+            Assert.Equal(new[] { "removed Pump A", "added Valve 1", "changed" }, events);
+
+            events.Clear();
+            Assert.True(((ICollection<ToolDeviceToSidSpecificationsMap>)maps).Remove(valve));
+            valve.DefaultSidDescriptionToSidDocumentMap = valve.DefaultSidDescriptionToSidDocumentMap;
+            Assert.Equal(new[] { "removed Valve 1", "changed" }, events);
+
+            valve.SidDescriptionToSidDocumentMaps.Remove(valve.DefaultSidDescriptionToSidDocumentMap);
+            Assert.Null(valve.DefaultSidDescriptionToSidDocumentMap);
+        }
+
         private class MapsProvider : IToolDeviceToSidSpecificationsMapsProvider
         {
             public MapsProvider(ToolDeviceToSidSpecificationsMaps maps)

@@ -34,6 +34,13 @@ namespace Tests
                 InvokeParameterDescriptor = new ParameterDescriptor { Name = new ParameterName("Purge.Invoke"), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("0") }
             });
             sid.Add((ParameterDescriptor)((FunctionDescriptor)sid.FunctionDescriptors[new ParameterName("Purge")]).InvokeParameterDescriptor);
+            sid.Add(new FunctionDescriptor
+            {
+                Name = new ParameterName("Dose"),
+                InvokeParameterDescriptor = new ParameterDescriptor { Name = new ParameterName("Dose.Invoke"), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("0") },
+                // A bit of a parameter this control application lacks.
+                ParameterDescriptors = { new ParameterDescriptor { Name = new ParameterName("Dose.Mode"), DataTypeDescriptor = new BitFieldBooleanDescriptor(), BitFieldBaseParameterName = new ParameterName("Dose.Flags") } }
+            });
             sid.Add(new ParameterDescriptor { Name = new ParameterName("Limit"), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("5"), WriteSecurityLevel = 3 });
             // Legacy functions whose parameters only their descriptors hold.
             ParameterDescriptor Integer(string name) => new ParameterDescriptor { Name = new ParameterName(name), DataTypeDescriptor = new IntegerDescriptor(), InitialValue = new TextValue("0") };
@@ -96,6 +103,9 @@ namespace Tests
             Assert.Same(_pump.SidDocument, _document.SidDocument);
             Assert.Equal("Pump 1", _device.DeviceName.DefaultName);
 
+            _network.SuspendCommunications();
+            _network.RestoreCommunications();
+
             var disposed = false;
             _device.Disposed += _ => disposed = true;
             _network.Disconnect();
@@ -111,11 +121,17 @@ namespace Tests
             var valveView = new View { DeviceName = new DeviceName("Valve 1") };
             registry.RegisterParameterDocumentUser(pumpView, () => null);
             registry.RegisterParameterDocumentUser(valveView, () => null);
+            var leaving = new View();
+            leaving.Available = () => registry.UnregisterIndependentParameterDocumentUser(leaving);
+            var watching = new View();
+            registry.RegisterIndependentParameterDocumentUser(leaving, () => null);
+            registry.RegisterIndependentParameterDocumentUser(watching, () => null);
             Assert.Null(pumpView.Document);
 
             _device.ParameterDocumentAvailable += registry.ParametersAvailable;
             Assert.Same(_document, pumpView.Document);
             Assert.Null(valveView.Document);
+            Assert.Same(_document, watching.Document);
 
             registry.ParametersUnavailable(_document);
             Assert.Null(pumpView.Document);
@@ -125,7 +141,12 @@ namespace Tests
         {
             public DeviceName DeviceName { get; set; }
             public IParameterDocument Document { get; private set; }
-            public void ParametersAvailable(IParameterDocument document, IParameterPollingGroupProvider pollingGroupProvider) => Document = document;
+            public Action Available { get; set; }
+            public void ParametersAvailable(IParameterDocument document, IParameterPollingGroupProvider pollingGroupProvider)
+            {
+                Document = document;
+                Available?.Invoke();
+            }
             public void ParametersUnavailable(IParameterPollingGroupProvider pollingGroupProvider) => Document = null;
             public void SecurityLevelChanged(IParameterPollingGroupProvider pollingGroupProvider) { }
             public void Register(ParameterDocumentUserRegistry registry, ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider) { }
@@ -179,6 +200,16 @@ namespace Tests
 
             _pump.Write(new ParameterName("Speed"), new TextValue("77"));
             Assert.True(seen.Wait(5000));
+
+            // A group reports the rounds it was asked for, and no parameter's leaving.
+            var rounds = 0;
+            var group = new UpdateGroup(1, _ => rounds++);
+            group.Add(speed, this);
+            group.Add(_document.Parameter(new ParameterName("Limit")), this);
+            group.Remove(speed, this);
+            Assert.Equal(0, rounds);
+            group.UpdateParameters();
+            Assert.Equal(1, rounds);
         }
 
         [Fact]
@@ -195,11 +226,14 @@ namespace Tests
             }
 
             Assert.False(security.AuthorizedAt(3));
+            new Obtanix.DataAccess.Security.DASecurity(_network.GetSession("pump-1")).EnableHiPriorityMonitoring(_ => { });
             Assert.Equal("Invalid Password", Attempt((ok, failed) => security.LogIn(new Obtanix.DataAccess.Security.DASecurityLoginOperation("9999"), ok, failed)));
             Assert.False(security.AuthorizedAt(1));
             Assert.Equal("succeeded", Attempt((ok, failed) => security.LogIn(new Obtanix.DataAccess.Security.DASecurityLoginOperation("1234"), ok, failed)));
             Assert.True(security.AuthorizedAt(3));
             Assert.False(security.AuthorizedAt(4));
+            _device.SuspendObservers();
+            _device.RestoreObservers();
             Assert.Equal("succeeded", Attempt((ok, failed) => security.LogOut(ok, failed)));
             Assert.False(security.AuthorizedAt(1));
         }
@@ -230,6 +264,7 @@ namespace Tests
             Assert.Equal(new TextValue("30"), _pump.Read(new ParameterName("Flush.Time")));
             Assert.Null(Invoke("Home", new[] { new TextValue("2") }));
             Assert.Null(Invoke("Park", new[] { new TextValue("2") }));
+            Assert.Equal("Function Parameter: Dose.Mode is not available in this control application.", Invoke("Dose", new[] { new TextValue("True") }));
         }
 
         /// <summary>Invokes the function and waits for it: null when it succeeded, else why it failed.</summary>
@@ -237,9 +272,10 @@ namespace Tests
         {
             var done = new ManualResetEventSlim();
             string failure = null;
-            new FunctionCommand(new FunctionCommandDescriptor { Function = new ParameterName(function) }, null, _document, function + "?")
-                .Invoke(values, null, null, null, done.Set, message => { failure = message; done.Set(); });
+            var command = new FunctionCommand(new FunctionCommandDescriptor { Function = new ParameterName(function) }, null, _document, function + "?");
+            command.Invoke(values, null, null, null, done.Set, message => { failure = message; done.Set(); });
             Assert.True(done.Wait(5000), function + " did not finish");
+            Assert.False(command.Invoking);
             return failure;
         }
     }

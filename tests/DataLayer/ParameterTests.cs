@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using Obtanix.DataAccess;
 using Obtanix.DataAccess.Simulation;
@@ -59,6 +61,9 @@ namespace Tests
             };
             sid.Add(new LookupTableDescriptor { Name = new ParameterName("Curve"), IndexArrayDescriptors = new[] { Array("Curve.X", true, 0, 50, 100) }, OutputArrayDescriptor = Array("Curve.Y", false, 5, 1, 3) });
             // The device holds ten times the values shown.
+            var locked = Array("Locked", true, 0, 50);
+            locked.IsReadOnly = true;
+            sid.Add(locked);
             var scaled = Array("Scaled", false, 15, 20);
             ((ArrayDescriptor)scaled.DataTypeDescriptor).Expression = new ExpressionDescriptor(10, 0);
             sid.Add(scaled);
@@ -75,6 +80,17 @@ namespace Tests
             parameter.UpdateValue();
             Assert.True(parameter.IsValued);
             return parameter;
+        }
+
+        /// <summary>How often a handler hears of one read, when a handler without an immediate callback came first.</summary>
+        private int UpdatesBehindASilentHandler(string name)
+        {
+            var parameter = _document.Parameter(new ParameterName(name));
+            var updates = 0;
+            parameter.SubscribeValueUpdatedNoImmediateCallback(_ => { });
+            parameter.ValueUpdated += _ => updates++;
+            parameter.UpdateValue();
+            return updates;
         }
 
         [Fact]
@@ -124,6 +140,25 @@ namespace Tests
             Assert.Null(failure);
             Assert.True(finished);
             Assert.Equal(new TextValue("70"), Read("Speed").TextValue);
+
+            // A writer disposed while its write is pending no longer hears of the session.
+            var context = new FoundationTests.RecordingContext();
+            var previous = SynchronizationContext.Current;
+            string lost = null;
+            ParameterWriter writer;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                writer = new ParameterWriter(new List<IParameter> { _document.GetStructureParameter(new ParameterName("Valve")) }, _document, () => { }, message => lost = message);
+                writer.Start();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            writer.Dispose();
+            _session.Dispose();
+            Assert.Null(lost);
         }
 
         [Fact]
@@ -136,6 +171,10 @@ namespace Tests
             scaled.WriteValues(0, new[] { new TextValue("0.7") }, null);
             Assert.Equal(new TextValue(new[] { 7.0, 20 }), _session.Device.Read(new ParameterName("Scaled")));
             Assert.Equal(new TextValue(new[] { 0.7, 2 }), scaled.TextValue);
+
+            var locked = _document.GetArrayParameter(new ParameterName("Locked"));
+            Assert.Throws<InvalidOperationException>(() => locked.WriteMonotonicValues(new TextValue(new[] { 10.0, 20 }), null));
+            Assert.Equal(new TextValue(new[] { 0.0, 50 }), _session.Device.Read(new ParameterName("Locked")));
         }
 
         [Fact]
@@ -177,7 +216,12 @@ namespace Tests
         [Fact]
         public void StructureFieldWritesItsFieldIntoTheStructure()
         {
+            Assert.Equal(1, UpdatesBehindASilentHandler("Valve.Position"));
+
             var position = Assert.IsType<StructureFieldParameter>(Read("Valve.Position"));
+            var changes = new int[2];
+            position.Changed += _ => changes[0]++;
+            position.Changed += _ => changes[1]++;
             Assert.Equal(new TextValue("40"), position.TextValue);
             Assert.False(position.IsValidValue(new TextValue("140")));
 
@@ -186,6 +230,7 @@ namespace Tests
             position.WriteValue(new TextValue("55"), succeeded => { written = succeeded; answered.Set(); });
             Assert.True(answered.Wait(5000));
             Assert.True(written);
+            Assert.Equal(new[] { 1, 1 }, changes);
             Assert.Equal(new TextValue(new[] { new TextValue("55"), new TextValue("True") }), _document.GetStructureParameter(new ParameterName("Valve")).TextValue);
         }
 
@@ -232,11 +277,14 @@ namespace Tests
             Assert.Equal(new TextValue(new[] { 0.0, 20, 30 }), index.TextValue);
             Assert.False(index.IsWriting);
             Assert.True(table.OutputArray.IsValidValue(2, new TextValue("1")));
+            Assert.Single(new HashSet<LookupTableValue> { table.Value, new LookupTableValue(table.Value.Arrays.ToArray()) });
         }
 
         [Fact]
         public void ComputedParameterFollowsAndWritesItsBase()
         {
+            // One read from a file is subscribed to before its base is found.
+            new ComputedParameter().ValueUpdated += _ => { };
             var flow = Assert.IsType<ComputedParameter>(Read("Flow"));
             Assert.Equal(new TextValue("6"), flow.TextValue);
             Assert.True(flow.IsValidValue(new TextValue("51")));
@@ -249,6 +297,8 @@ namespace Tests
         [Fact]
         public void BitFieldWritesItsBitsIntoTheBase()
         {
+            Assert.Equal(1, UpdatesBehindASilentHandler("Running"));
+
             var running = Assert.IsType<BitFieldParameter>(Read("Running"));
             Assert.Equal(new TextValue("False"), running.TextValue);
             running.WriteValue(new TextValue("True"), null);

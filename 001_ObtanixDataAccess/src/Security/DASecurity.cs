@@ -48,7 +48,8 @@ namespace Obtanix.DataAccess.Security
         /// </summary>
         public void EnableHiPriorityMonitoring(Action<string> randomNumberChanged)
         {
-            EnableHiPriorityMonitoring();
+            if (_levelParameter != null)
+                EnableHiPriorityMonitoring();
             if (_randomNumberParameter != null)
                 _randomNumberChanged += randomNumberChanged;
         }
