@@ -133,6 +133,15 @@ namespace GAPAPI
             _streamWriter = null;
             // Clearing this is what stops the outer loop in Run.
             _serviceThread = null;
+
+            // A request still awaiting its response fails instead of waiting for good; with a
+            // context, only after the responses already posted there.
+            var waiter = _waiter;
+            Action fail = () => waiter?.TrySetException(new IOException("The connection to GAP was closed."));
+            if (_synchronizationContext != null)
+                _synchronizationContext.Post(state => fail(), null);
+            else
+                fail();
             
             // Closed is raised on whichever thread called Disconnect: the caller's thread, the
             // service or pool thread, or the thread that raised Process.Exited.
@@ -1953,9 +1962,8 @@ namespace GAPAPI
 
             // The write goes to the stream on the context given at construction, so sends and
             // response dispatch share one context. When the caller is already on that context, the
-            // send runs inline. If the context is null and the caller has a current context, Post
-            // is called on null.
-            if (_synchronizationContext != SynchronizationContext.Current)
+            // send runs inline, as it does when there is no context.
+            if (_synchronizationContext != null && _synchronizationContext != SynchronizationContext.Current)
             {
                 // A second call made before this one completes replaces both _waiter and
                 // _currentRequest, so only one command may be outstanding per client at a time.
@@ -1970,8 +1978,9 @@ namespace GAPAPI
                 SendCommand();
             }
             
-            // This completes when CommandFinished runs for the response, or when the send fails.
-            // The result is then read from the command object, not from this task.
+            // This completes when CommandFinished runs for the response, and fails when the send
+            // fails or the connection closes. The result is then read from the command object, not
+            // from this task.
             await _waiter.Task;
             // This clears the waiter only after the await. A late CommandFinished then finds null
             // and does nothing.
@@ -1990,15 +1999,11 @@ namespace GAPAPI
             }
             catch (Exception e)
             {
-                // On a failed write, the pending request is cleared and its waiter is released
-                // before the exception is rethrown. This keeps the awaiting caller from hanging
-                // forever. When the send was posted to the context, the rethrow surfaces on that
-                // context rather than to the awaiting caller. The caller then sees only a
-                // completed call, and reading the command's Result gives whatever it holds without
-                // a response.
+                // On a failed write, the pending request is cleared and its waiter fails with the
+                // exception, so the awaiting caller sees it, whether or not the send was posted to
+                // the context.
                 _currentRequest = null;
-                _waiter?.TrySetResult(true);
-                throw e;
+                _waiter?.TrySetException(e);
             }
         }
 
@@ -2016,7 +2021,7 @@ namespace GAPAPI
         /// <summary>
         /// Process.Exited is raised on a thread-pool thread, so Dispose and the Closed event may
         /// run concurrently with a pending request. A request awaiting its response at that point
-        /// is not released by this path.
+        /// fails through Disconnect.
         /// </summary>
         void ProcessExited(object sender, EventArgs e)
         {
@@ -2071,8 +2076,8 @@ namespace GAPAPI
                             if (line == null)
                                 break;
                             // The factory turns the raw line into a command object. A line it
-                            // cannot parse throws, and the catch below drops the line and keeps
-                            // reading.
+                            // cannot parse throws, and the catch below fails the pending request and
+                            // keeps reading.
                             var command = _commandFactory.CreateCommand(line);
                             
                             // A response that arrives while no request is pending is parsed and
@@ -2098,7 +2103,9 @@ namespace GAPAPI
                         }
                         catch (Exception e)
                         {
-                            
+                            // A response that cannot be read or processed fails the request
+                            // awaiting it.
+                            _waiter?.TrySetException(e);
                         }
                     }
                 }

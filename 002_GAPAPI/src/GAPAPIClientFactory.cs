@@ -31,8 +31,7 @@ namespace GAPAPI
         }
 
         /// <summary>
-        /// Swallows any failure after disposing, so a caller can get back a client that was
-        /// disposed and never initialized.
+        /// A failure disposes the client and throws, as the other two do.
         /// </summary>
         public async Task<GAPAPIClient> CreateClientExistingAsync(Process existingProcess, int connectionTimout, SynchronizationContext synchronizationContext = null)
         {
@@ -43,9 +42,10 @@ namespace GAPAPI
                 GAPAPIClient = GAPAPIClient.Create(existingProcess, existingProcess.Id, connectionTimout, synchronizationContext);
                 var initializeResult = await GAPAPIClient.InitializeAsync();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 GAPAPIClient?.Dispose();
+                throw new Exception($"There was a problem launching GAP:\n\n{ex.Message}");
             }
 
             return GAPAPIClient;

@@ -22,6 +22,7 @@ namespace GAPAPI
         private volatile bool _isRunning = false;
         private StreamReader _streamReader;
         private StreamWriter _streamWriter;
+        private readonly object _replyLock = new object();
 
         public event Action<GAPAPIService, CommandBase> CommandReceived;
         public event Action<GAPAPIService> Connected;
@@ -58,7 +59,9 @@ namespace GAPAPI
             {
                 try
                 {
-                    command.Send(_streamWriter);
+                    // Handlers reply from pool threads, so one reply is written at a time.
+                    lock (_replyLock)
+                        command.Send(_streamWriter);
                 }
                 catch (Exception)
                 {
@@ -80,6 +83,9 @@ namespace GAPAPI
                     // A fresh server stream is created for every client, since a disconnected one
                     // is not reused here.
                     _serverStream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, -1, RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                    // A service disposed while the stream was made stops here; the finally disposes it.
+                    if (!_isRunning)
+                        break;
                     await _serverStream.WaitForConnectionAsync();
                     _streamReader = new StreamReader(_serverStream, Encoding.UTF8);
                     _streamWriter = new StreamWriter(_serverStream, Encoding.UTF8);
@@ -124,9 +130,10 @@ namespace GAPAPI
         {
             try
             {
-                // Disconnect throws if no client ever connected; the catch below keeps that from
-                // stopping the disposal.
-                _serverStream?.Disconnect();
+                // Disconnect throws if no client is connected, so it is called only on a connected
+                // stream, and the stream is always disposed.
+                if (_serverStream != null && _serverStream.IsConnected)
+                    _serverStream.Disconnect();
                 _serverStream?.Dispose();
                 _serverStream = null;
                 _streamReader?.Dispose();

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -57,6 +58,131 @@ namespace Tests
                 }
             }
             client.Dispose();
+        }
+
+        /// <summary>
+        /// A call that no answer can reach fails: the tool goes away before answering, the send
+        /// itself fails on the client's context, or attaching cannot initialize. A client without a
+        /// context answers on any thread.
+        /// </summary>
+        [Fact]
+        public async Task CallsThatCannotBeAnsweredFail()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            var process = Process.GetCurrentProcess();
+            GAPAPIService Start(bool answers)
+            {
+                var service = new GAPAPIService();
+                service.CommandReceived += (s, command) =>
+                {
+                    if (answers)
+                        s.Reply(command);
+                    else
+                        s.Dispose();
+                };
+                service.Start();
+                return service;
+            }
+            async Task<Exception> Failure(Task call)
+            {
+                Assert.True(await Task.WhenAny(call, Task.Delay(5000)) == call, "the call never ended");
+                return await Record.ExceptionAsync(() => call);
+            }
+
+            using (Start(false))
+            {
+                using var client = GAPAPIClient.Create(process, process.Id, 2000, null);
+                Assert.IsType<IOException>(await Failure(client.PingAsync()));
+            }
+            using (Start(false))
+            {
+                Assert.NotNull(await Failure(new GAPAPIClientFactory().CreateClientExistingAsync(process, 2000)));
+            }
+            using (Start(true))
+            {
+                var context = new FoundationTests.RecordingContext();
+                var client = GAPAPIClient.Create(process, process.Id, 2000, context);
+                client.Dispose();
+                var call = client.PingAsync();
+                SynchronizationContext.SetSynchronizationContext(context);
+                try
+                {
+                    context.RunPosted();
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(null);
+                }
+                Assert.NotNull(await Failure(call));
+            }
+            using (Start(true))
+            {
+                SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+                using var contextFree = GAPAPIClient.Create(process, process.Id, 2000, null);
+                Assert.Null(await Failure(contextFree.PingAsync()));
+            }
+        }
+
+        /// <summary>
+        /// Replies written at once from pool threads each arrive as one whole line, and a disposed
+        /// service leaves no pipe behind, even when no client ever came.
+        /// </summary>
+        [Fact]
+        public void ServiceRepliesLineByLineAndClosesItsPipe()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            var process = Process.GetCurrentProcess();
+            const int count = 16;
+            ThreadPool.GetMinThreads(out var workers, out var ports);
+            ThreadPool.SetMinThreads(count + 8, ports);
+            using (var service = new GAPAPIService())
+            {
+                // Every handler replies once all commands have come, so the replies are written at once.
+                var arrived = new CountdownEvent(count);
+                service.CommandReceived += (s, command) =>
+                {
+                    arrived.Signal();
+                    arrived.Wait(5000);
+                    s.Reply(command);
+                };
+                service.Start();
+                using var pipe = new System.IO.Pipes.NamedPipeClientStream(".", $"GAPAPI-{process.Id}", System.IO.Pipes.PipeDirection.InOut);
+                pipe.Connect(2000);
+                // Replies are read on a thread of their own, so no pool thread is needed to drain them.
+                var lines = new System.Collections.Concurrent.BlockingCollection<string>();
+                var reader = new StreamReader(pipe);
+                new Thread(() =>
+                {
+                    try
+                    {
+                        for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                            lines.Add(line);
+                    }
+                    catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+                    {
+                        // The pipe closed at the end of the test.
+                    }
+                }) { IsBackground = true }.Start();
+                var module = new string('m', 50000);
+                var writer = new StreamWriter(pipe);
+                for (int i = 0; i < count; i++)
+                    writer.WriteLine(JsonConvert.SerializeObject(new ExecuteModuleCommand<Result>(CommandBase.CommandId.DeleteModule, module, null), Formatting.None));
+                writer.Flush();
+                var factory = new CommandFactory();
+                for (int i = 0; i < count; i++)
+                {
+                    Assert.True(lines.TryTake(out var line, 5000), $"reply {i} never came");
+                    Assert.Equal(module, Assert.IsType<ExecuteModuleCommand<Result>>(factory.CreateCommand(line)).ModuleName);
+                }
+            }
+            ThreadPool.SetMinThreads(workers, ports);
+
+            var unattended = new GAPAPIService();
+            unattended.Start();
+            // Disposed while it waits for a client.
+            Thread.Sleep(200);
+            unattended.Dispose();
+            Assert.Null(GAPAPIClient.Create(process, process.Id, 500, null));
         }
 
         private static object ArgumentFor(Type type, int index)
