@@ -48,7 +48,7 @@ namespace GAPPowerShellNP
         /// <summary>
         /// The 'ExePath' parameter is the path where the GAP4.exe file is located.
         /// </summary>
-        [Parameter(Position = 1, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true)]
+        [Parameter(Position = 1, ValueFromPipelineByPropertyName = true)]
         public string[] ExePath
         {
             get { return _exePath; }
@@ -58,7 +58,7 @@ namespace GAPPowerShellNP
         /// <summary>
         /// The 'TemplatePath' parameter is where the templates are located and used to create new projects (PR4, BL4).
         /// </summary>
-        [Parameter(Position = 2, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true)]
+        [Parameter(Position = 2, ValueFromPipelineByPropertyName = true)]
         public string[] TemplatePath
         {
             get { return _templatePath; }

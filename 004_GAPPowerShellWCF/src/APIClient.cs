@@ -134,7 +134,8 @@ namespace GAPPowerShellWCF
             // and 8388608 is kept as given.
             _maxReceivedMessageSize = (maxReceivedMessageSize > 0) ? maxReceivedMessageSize : DEFAULT_MAXRECEIVEDMESSAGESIZE;
             // The new size reaches the server only through a new binding, so the factory is
-            // rebuilt here.
+            // rebuilt here, and the old one is released.
+            _channelFactory.Abort();
             CreateChannelFactory();
         }
 

@@ -32,7 +32,6 @@ namespace GAPPowerShellWCF
         [Parameter
         (
             Position = 1,
-            ValueFromPipeline = true,
             ValueFromPipelineByPropertyName = true
         )]
         public string[] ExePath
@@ -50,7 +49,6 @@ namespace GAPPowerShellWCF
         [Parameter
         (
             Position = 2,
-            ValueFromPipeline = true,
             ValueFromPipelineByPropertyName = true
         )]
         public string[] TemplatePath
@@ -180,6 +178,7 @@ namespace GAPPowerShellWCF
                     // Processes with the same name from another install folder are not reused.
                     if (!exe.Equals(process.MainModule.FileName, StringComparison.InvariantCultureIgnoreCase))
                     {
+                        process.Dispose();
                         continue;
                     }
 
@@ -199,6 +198,8 @@ namespace GAPPowerShellWCF
                 {
                     // Carry on
                 }
+                // Only the process of the returned client is kept.
+                process.Dispose();
             }
 
             return null;
@@ -227,7 +228,8 @@ namespace GAPPowerShellWCF
 
             var client = new APIClient(process);
 
-            // Wait till client is responding
+            // Wait till client is responding, as long as the named-pipe module waits for a start
+            var timeoutTime = DateTime.Now.AddMilliseconds(20000);
             while (!client.TryPing())
             {
                 Thread.Sleep(100);
@@ -235,6 +237,10 @@ namespace GAPPowerShellWCF
                 if (process.HasExited)
                 {
                     throw new Exception("Process has exited '" + process.StartInfo.FileName + " " + process.StartInfo.Arguments + "'");
+                }
+                if (timeoutTime < DateTime.Now)
+                {
+                    throw new Exception("Timed out waiting for GAP to start.");
                 }
             }
 

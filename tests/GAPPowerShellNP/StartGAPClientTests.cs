@@ -53,7 +53,7 @@ $null = $template.Close()");
             Assert.Contains($"template={_folder}/new.pr4", output);
         }
 
-        /// <summary>Both modules, the named-pipe one and the WCF one, check names the same way.</summary>
+        /// <summary>Both modules, the named-pipe one and the WCF one, check names the same way, piped ones too.</summary>
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -66,9 +66,12 @@ $r = Start-GAPClient missing.gap4 -ExePath $exe -ErrorVariable err -ErrorAction 
 'missing=' + ($null -eq $r) + ' ' + $err[0].Exception.Message
 $r = Start-GAPClient notes.txt -ExePath $exe -ErrorVariable err -ErrorAction SilentlyContinue
 'unrecognised=' + ($null -eq $r) + ' ' + $err[0].Exception.Message
+$r = 'piped.pr4' | Start-GAPClient -ExePath $exe -ErrorVariable err -ErrorAction SilentlyContinue
+'piped=' + ($null -eq $r) + ' ' + $err[0].Exception.Message
 try { Start-GAPClient -ExePath $exe; 'none=returned' } catch { 'none=' + $_.Exception.Message }");
             Assert.Contains($"missing=True Project '{_folder}/missing.gap4' not found", output);
             Assert.Contains("unrecognised=True Filename 'notes.txt' is not recognized as a project- or template file", output);
+            Assert.Contains($"piped=True Template '{AppContext.BaseDirectory}piped.pr4' not found", output);
             Assert.Contains("none=No project, module or template specified", output);
         }
 
