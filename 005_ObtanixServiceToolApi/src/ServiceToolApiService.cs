@@ -55,20 +55,21 @@ namespace Obtanix.ServiceToolApi
         /// </summary>
         public void Reply(CommandBase command)
         {
+            // The send is under the lock too, so replies from two threads do not interleave.
             lock (_replyLock)
             {
                 if ((_serverStream == null) || !_serverStream.IsConnected)
                 {
                     return;
                 }
-            }
-            try
-            {
-                command.Send(_streamWriter);
-            }
-            catch (Exception ex)
-            {
-                Trace.WriteLine($"Error in ServiceToolApi named pipe: {ex}");                
+                try
+                {
+                    command.Send(_streamWriter);
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine($"Error in ServiceToolApi named pipe: {ex}");                
+                }
             }
         }
 
@@ -85,6 +86,9 @@ namespace Obtanix.ServiceToolApi
                         PipeDirection.InOut,
                         NamedPipeServerStream.MaxAllowedServerInstances,
                         OperatingSystem.IsWindows() ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                    // A service disposed while the stream was made stops here; the finally disposes it.
+                    if (_isDisposed)
+                        break;
 
                     await _serverStream.WaitForConnectionAsync();
 

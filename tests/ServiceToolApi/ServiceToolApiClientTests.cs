@@ -121,14 +121,23 @@ namespace Tests
             Assert.Equal(ResultCode.Successful, LastOutcome().Code);
         }
 
+        /// <summary>A request that the stopped tool never answers fails once the tool has exited.</summary>
         [Fact]
         public async Task RaisesClosedWhenTheToolExits()
         {
-            using var tool = await StartAsync("127.0.0.1");
+            var context = new SynchronizationContext();
+            using var tool = await _factory.CreateClientNewAsync("127.0.0.1", 5000, 3000, context, Finished);
             var closed = new TaskCompletionSource<bool>();
             tool.Closed += () => closed.TrySetResult(true);
+            Process.Start("kill", $"-STOP {Process.GetProcessesByName(ProcessName)[0].Id}").WaitForExit();
+            // On the client's own context the request is written before the call returns.
+            SynchronizationContext.SetSynchronizationContext(context);
+            var reading = tool.ReadSettingsAsync();
+            SynchronizationContext.SetSynchronizationContext(null);
             Dispose();
             Assert.Same(closed.Task, await Task.WhenAny(closed.Task, Task.Delay(5000)));
+            Assert.Same(reading, await Task.WhenAny(reading, Task.Delay(5000)));
+            Assert.Equal((ResultCode.CommandFailed, "Connection to the service tool was closed."), LastOutcome());
         }
     }
 }
