@@ -264,7 +264,8 @@ namespace Obtanix.Settings
 			this._synchronizationContext.Post(delegate(object state)
 			{
 				this.UpdateTargetSettingsPartialFlag();
-				this._conversionFinished(this.TargetSettings);
+				// ClearListeners may have run since the post; then no one is told.
+				this._conversionFinished?.Invoke(this.TargetSettings);
 			}, null);
 		}
 
@@ -274,7 +275,7 @@ namespace Obtanix.Settings
 				return;
 			this._synchronizationContext.Post(delegate(object state)
 			{
-				this._conversionFailed(e.ToString());
+				this._conversionFailed?.Invoke(e.ToString());
 			}, null);
 		}
 

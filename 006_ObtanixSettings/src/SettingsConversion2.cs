@@ -222,12 +222,11 @@ namespace Obtanix.Settings
         {
           (object) parameterDescriptor.Name
         }));
-      // Sizes are checked by position, in the dictionary's enumeration order, but values are
-      // written by key, so that order must match the table's index-array order.
-      int index = 0;
+      // Each value list is checked against, and written to, the index array its key names,
+      // whatever the dictionary's enumeration order.
       foreach (KeyValuePair<string, IEnumerable<IConvertible>> keyValuePair in (IEnumerable<KeyValuePair<string, IEnumerable<IConvertible>>>) indexArrayValues)
       {
-        IArrayParameter indexArray = lookupTableParameter.IndexArrays[index++];
+        IArrayParameter indexArray = lookupTableParameter.IndexArrays.First(array => array.Descriptor.Name.ToString() == keyValuePair.Key);
         if (Enumerable.Count<IConvertible>(keyValuePair.Value) != ((IArrayParameter) indexArray).Size)
           throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", new object[1]
           {

@@ -117,6 +117,8 @@ namespace Tests
                 sid.Add(new StructureFieldParameterDescriptor { Name = new ParameterName(Valve, fields[i].Name), DataTypeDescriptor = fields[i].DataType, Index = i, BaseParameterName = Valve });
             }
             sid.Add(new LogicManagerDescriptor { Name = new ParameterName("Logic 1") });
+            ParameterDescriptor Array(string name, int size) => new ParameterDescriptor { Name = new ParameterName(name), DataTypeDescriptor = new ArrayDescriptor(size) { DataTypeDescriptor = new FloatDescriptor() }, InitialValue = new TextValue(new double[size]) };
+            sid.Add(new LookupTableDescriptor { Name = new ParameterName("Map"), IndexArrayDescriptors = new[] { Array("Map.X", 3), Array("Map.Z", 2) }, OutputArrayDescriptor = Array("Map.Y", 6) });
             return sid;
         }
 
@@ -168,6 +170,44 @@ namespace Tests
             });
             var logic = (LogicManagerValue)converted.GetLogicManagerParameter(new ParameterName("Logic 1")).Value;
             Assert.Equal("1, 0, 4, 0, 2.5, 0, 1, 0, 3, 5", string.Join(", ", Enumerable.Range(0, 10).Select(field => Convert.ToString(logic[(uint)field], System.Globalization.CultureInfo.InvariantCulture))));
+        }
+
+        [Fact]
+        public void PlugInWritesATablesIndexArraysByName()
+        {
+            var converted = ConvertSavedFile(access => access.AddTargetLookupTableSetting("Map", new IConvertible[] { 1, 2, 3, 4, 5, 6 },
+                new Dictionary<string, IEnumerable<IConvertible>> { ["Map.Z"] = new IConvertible[] { 7, 8 }, ["Map.X"] = new IConvertible[] { 1, 2, 3 } }));
+            var map = converted.GetTableParameter(new ParameterName("Map"));
+            Assert.Equal(new TextValue(new[] { 1.0, 2, 3 }), map.IndexArrays[0].TextValue);
+            Assert.Equal(new TextValue(new[] { 7.0, 8 }), map.IndexArrays[1].TextValue);
+        }
+
+        /// <summary>A host that clears its listeners before the posted report runs hears nothing of it.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ClearedListenersHearNothingOfAnEndedConversion(bool fails)
+        {
+            var source = new SettingsFile("old.settings");
+            source.AssociateWith(SidWithValve("PUMP-2.1"));
+            var conversion = new SettingsConversion2(SidWithValve("PUMP-2.2"), source, null, new PlugIn(access =>
+            {
+                if (fails)
+                    throw new Exception("refused");
+            }));
+            var context = new FoundationTests.RecordingContext();
+            var heard = false;
+            var host = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                conversion.Convert("new.settings", new UserMessages(), _ => heard = true, _ => heard = true);
+            });
+            host.Start();
+            host.Join();
+            Assert.True(context.Posted.Wait(5000));
+            conversion.ClearListeners();
+            context.RunPosted();
+            Assert.False(heard);
         }
 
         [Fact]

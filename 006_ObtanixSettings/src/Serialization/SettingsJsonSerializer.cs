@@ -179,8 +179,8 @@ namespace Obtanix.Settings.Serialization
            
 
         /// <summary>
-        /// Checks the loaded document against the settings schema for its version; with no schema
-        /// for that version it returns at once.
+        /// Checks the loaded document against the settings schema for its version and writes a
+        /// failure to the diagnostic log; with no schema for that version it returns at once.
         /// </summary>
         private void Validate(int schemaVersion, JObject settingsJObject, string filePath)
         {
@@ -200,6 +200,7 @@ namespace Obtanix.Settings.Serialization
                         filePath);
                     messageBuilder.AppendLine();
                     messageBuilder.Append(validationResults.Message);
+                    System.Diagnostics.Trace.WriteLine(messageBuilder.ToString());
                 }
             }
             catch (Exception e)
@@ -209,6 +210,7 @@ namespace Obtanix.Settings.Serialization
                     filePath);
                 messageBuilder.AppendLine();
                 messageBuilder.Append(e.InnerException);
+                System.Diagnostics.Trace.WriteLine(messageBuilder.ToString());
             }
         }
 
