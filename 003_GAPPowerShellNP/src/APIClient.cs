@@ -29,11 +29,13 @@ namespace GAPPowerShellNP
             // A null program path is passed because this overload attaches to an existing process
             // and does not launch one.
             _gapApiClientFactory = new GAPAPIClientFactory(null);
+            // A client held from an earlier Start is let go first.
+            _gapApiClient?.Dispose();
             // 2000 is passed as the wait argument for the existing-process connection.
-            _gapApiClient = _gapApiClientFactory.CreateClientExistingAsync(process, 2000).Result;
+            var client = _gapApiClient = _gapApiClientFactory.CreateClientExistingAsync(process, 2000).Result;
             // Clearing the field on Closed is what makes later calls report "GAP process has
-            // exited" through Invoke.
-            _gapApiClient.Closed += () => _gapApiClient = null;
+            // exited" through Invoke; a client let go earlier clears nothing.
+            _gapApiClient.Closed += () => { if (_gapApiClient == client) _gapApiClient = null; };
         }
 
         /// <summary>
@@ -44,14 +46,16 @@ namespace GAPPowerShellNP
         public void Start(string gapProgramPath, string fileName)
         {
             _gapApiClientFactory = new GAPAPIClientFactory(gapProgramPath);
+            // A client held from an earlier Start is let go first, so this file gets its own.
+            _gapApiClient?.Dispose();
+            _gapApiClient = null;
             if (API.IsProjectFileName(fileName))
             {
                 // If this task fails, .Result throws and Start does not fall back to creating a
                 // new instance.
                 _gapApiClient = _gapApiClientFactory.CreateClientExistingAsync(fileName, 2000).Result;
             }
-            // True when the name is not a project file, or when attaching returned no client. It
-            // is also false if an earlier Start left a client in place.
+            // True when the name is not a project file, or when attaching returned no client.
             if (_gapApiClient == null)
             {
                 // 20000 and 2000 are passed as the two wait arguments for launching a new
@@ -60,7 +64,8 @@ namespace GAPPowerShellNP
             }
             // Subscribed after either path so both attached and newly launched clients clear the
             // field on exit.
-            _gapApiClient.Closed += () => _gapApiClient = null;
+            var started = _gapApiClient;
+            _gapApiClient.Closed += () => { if (_gapApiClient == started) _gapApiClient = null; };
         }
 
         /// <summary>
