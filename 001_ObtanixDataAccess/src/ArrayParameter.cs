@@ -62,6 +62,11 @@ namespace Obtanix.DataAccess
             _arrayParameterValueCache.AbortReadRequest();
             AbortWriteRequest();
             _isDisposed = true;
+            // The session and the cache no longer hold this parameter.
+            _arrayParameterValueCache.ValueUpdated -= ValueCacheUpdated;
+            _arrayParameterValueCache.Changed -= SignalChanged;
+            if (_arrayParameterValueCache.Session != null)
+                _arrayParameterValueCache.Session.Reconnecting -= SessionReconnecting;
         }
         #endregion
         #region Constructor and Serialization

@@ -51,7 +51,8 @@ namespace Obtanix.DataAccess
 
         public void Dispose()
         {
-            _operation?.Dispose();
+            // A command still waiting for its permissive or the session leaves their events too.
+            UnsubscribeEvents();
         }
 
         public string ConfirmationMessage { get; }
@@ -139,7 +140,7 @@ namespace Obtanix.DataAccess
 
             // After the enabler finishes the permissive check starts over, so the command runs
             // only if it is now enabled.
-            new FunctionWrite(EnablerDescriptor, null, TryGetPermissiveValue, SignalFailed, _parameterDocument);
+            _operation = new FunctionWrite(EnablerDescriptor, null, TryGetPermissiveValue, SignalFailed, _parameterDocument);
         }
 
         private void TryGetPermissiveValue()
@@ -147,11 +148,15 @@ namespace Obtanix.DataAccess
             if (_permissiveParameter == null)
             {
                 // Confirmation is asked only when there is no permissive parameter; the reconnect
-                // handler is removed while the user decides.
+                // handler is removed while the user decides, and added again once confirmed.
                 if (_confirm != null && FunctionDescriptor != null && FunctionDescriptor.RequiresConfirmation)
                 {
                     _parameterDocument.Session.Reconnecting -= SessionReconnecting;
-                    _confirm(FunctionDescriptor.ConfirmationMessage, InvokeInternal);
+                    _confirm(ConfirmationMessage, () =>
+                    {
+                        _parameterDocument.Session.Reconnecting += SessionReconnecting;
+                        InvokeInternal();
+                    });
                 }
                 else
                 {

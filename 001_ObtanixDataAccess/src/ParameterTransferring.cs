@@ -310,9 +310,8 @@ namespace Obtanix.DataAccess
 			// matches.
 			_executingRequests.Remove(_executingRequests.Find(
 				                          writeScheduleRequest => writeScheduleRequest.IsRequestOwner(requestOwner)));
-			// The lock is the WriteScheduleRequest object, so this compares an owner with a
-			// request and is only true when they are the same object.
-			if(_writeLock == requestOwner)
+			// The lock is the lock holder's WriteScheduleRequest, released when its owner finishes.
+			if(_writeLock is WriteScheduleRequest lockHolder && lockHolder.IsRequestOwner(requestOwner))
 			{
 				_writeLock = null;
 			}

@@ -70,7 +70,10 @@ namespace Obtanix.DataAccess
 
 			public void Dispose()
 			{
-				_parameter.ValueUpdated -= ValueUpdated;
+				if (_parameter != null)
+				{
+					_parameter.ValueUpdated -= ValueUpdated;
+				}
 			}
 
 			public TextValue TextValue
@@ -167,7 +170,9 @@ namespace Obtanix.DataAccess
 
 		public void Dispose()
 		{
-
+			// A limit taken from a parameter stops listening to it.
+			(_minimumValue as ParameterValueLimitValue)?.Dispose();
+			(_maximumValue as ParameterValueLimitValue)?.Dispose();
 		}
 
 		public TextValue Minimum

@@ -263,10 +263,10 @@ namespace Obtanix.DataAccess
 		/// <param name="toolDeviceToSidSpecificationsMap"> The item to insert. </param>
 		public void Insert(int index, ToolDeviceToSidSpecificationsMap toolDeviceToSidSpecificationsMap)
 		{
-			// Unlike Add, only Changed is raised here. ToolDeviceToSidSpecificationsMapAdded is
-			// not raised.
+			// Like Add, Added and then Changed are raised.
 			AddListeners(toolDeviceToSidSpecificationsMap);
 			_toolDeviceToSidSpecificationsMaps.Insert(index, toolDeviceToSidSpecificationsMap);
+			ToolDeviceToSidSpecificationsMapAdded?.Invoke(toolDeviceToSidSpecificationsMap);
 			if(Changed != null)
 			{
 				Changed();

@@ -107,7 +107,8 @@ namespace Obtanix.DataAccess.Security
             add 
             {
                 _credentialsRequested += value;
-                if (_state != State.InitializingLevel)
+                // As SecurityInitialized: only once initialized, and only while not logged in.
+                if (IsInitialized && !_hasLoggedIn)
                     value(this);
             }
             remove 
@@ -124,7 +125,7 @@ namespace Obtanix.DataAccess.Security
             add 
             {
                 _securityInitialized += value;
-                if (_state != State.InitializingLevel)
+                if (IsInitialized && _hasLoggedIn)
                     value(this);
             }
             remove 
@@ -445,6 +446,7 @@ namespace Obtanix.DataAccess.Security
 
             _levelParameter.UpdateValue();
 
+		    _pollingGroup?.Dispose();
 		    _pollingGroup = new ParameterPollingGroup();
 		    _levelParameter.AddToPollingGroup(_pollingGroup, this);
             _randomNumberParameter.ValueUpdated += RandomNumberParameterValueUpdated;
@@ -575,6 +577,7 @@ namespace Obtanix.DataAccess.Security
                 _pollingGroup.Dispose();
                 _pollingGroup = null;
             }
+            _highPriorityPollingGroup.Dispose();
             _loginOutFailed = null;
 			_loginOutSucceeded = null;
 			_securityInitialized = null;
