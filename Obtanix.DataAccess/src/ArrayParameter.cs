@@ -144,7 +144,7 @@ namespace Obtanix.DataAccess
                         return (int)i;
                 }
             }
-            return (int)Size;
+            return Size;
         }
 
         /// <summary>
@@ -180,11 +180,10 @@ namespace Obtanix.DataAccess
                 if (oldSession != null)
                     oldSession.Reconnecting -= SessionReconnecting;
 
-                var session = value;
-                if (session != null)
-                    session.Reconnecting += SessionReconnecting;
+                if (value != null)
+                    value.Reconnecting += SessionReconnecting;
 
-                _arrayParameterValueCache.Session = session;
+                _arrayParameterValueCache.Session = value;
                 _currentWrite = null;
                 _deferredWrites.Clear();
                 _parameterWriteScheduler.WriteFinished(this);

@@ -37,7 +37,7 @@ namespace Obtanix.DataAccess
             {
                 throw new InvalidOperationException(string.Format("Parameter {0} does not support numeric operations.", descriptor.Name));
             }
-            _descriptor = descriptor as ParameterDescriptor;
+            _descriptor = descriptor;
             Initialize(paramDoc);
         }
 
@@ -457,7 +457,7 @@ namespace Obtanix.DataAccess
         
         public void WriteValue(IParameterDocument parameterDocument, WriteFinishedDelegate writeFinished)
         {
-            ((IParameter) _baseParameter).WriteValue(parameterDocument, writeFinished);
+            _baseParameter.WriteValue(parameterDocument, writeFinished);
         }
 
         /// <summary>

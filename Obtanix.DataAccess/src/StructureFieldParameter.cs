@@ -465,7 +465,7 @@ namespace Obtanix.DataAccess
             VerifyArgumentToNumericOperation(current);
             var incremented = DataTypeAsNumeric.Increment(current, numberFormat, cultureInfo, incrementPercentage);
             return _writeConstraint.IsValid(new TextValue(incremented, cultureInfo)) ? incremented : 
-                ((INumericDescriptor)(_descriptor.DataTypeDescriptor as INumericDescriptor)).Format(_writeConstraint.Maximum, numberFormat, cultureInfo);
+                (_descriptor.DataTypeDescriptor as INumericDescriptor).Format(_writeConstraint.Maximum, numberFormat, cultureInfo);
         }
 
         /// <summary>
@@ -478,7 +478,7 @@ namespace Obtanix.DataAccess
             VerifyArgumentToNumericOperation(current);
             var decremented = DataTypeAsNumeric.Decrement(current, numberFormat, cultureInfo, decrementPercentage);
             return _writeConstraint.IsValid(new TextValue(decremented, cultureInfo)) ? decremented :
-                ((INumericDescriptor)(_descriptor.DataTypeDescriptor as INumericDescriptor)).Format(_writeConstraint.Minimum, numberFormat, cultureInfo);
+                (_descriptor.DataTypeDescriptor as INumericDescriptor).Format(_writeConstraint.Minimum, numberFormat, cultureInfo);
         }
 
         /// <summary>

@@ -128,7 +128,7 @@ namespace Obtanix.DataAccess
         public void UpdateValue()
         {
             // Default read priority. A request with a number below 250 preempts a default read.
-            UpdateValue(250);
+            UpdateValue(BasicParameterValueCache.DefaultPriority);
         }
 
         public void UpdateValue(int priority)

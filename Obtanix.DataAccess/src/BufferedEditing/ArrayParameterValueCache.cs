@@ -250,7 +250,7 @@ namespace Obtanix.DataAccess.BufferedEditing
         public void UpdateValue()
         {
             // The priority is ignored by the overload.
-            UpdateValue(250);
+            UpdateValue(BasicParameterValueCache.DefaultPriority);
         }
 
         public void UpdateValue(int priority)

@@ -368,16 +368,16 @@ namespace Obtanix.DataAccess.Security
             if (!_levelParameter.IsValued || _state == State.Disposed)
                 return;
             
-            var levelParam = _levelParameter.ValueAsString(null,CultureInfo.CurrentCulture);
+            var level = _levelParameter.ValueAsString(null,CultureInfo.CurrentCulture);
             
             if (_state == State.InitializingLevel)
             {
-                _lastLoginCredentials.Level = levelParam;
+                _lastLoginCredentials.Level = level;
                 SecurityInitialized();
             }
             else if (_state == State.InitializingLevelAndRandomNumber)
             {
-                _lastLoginCredentials.Level = levelParam;
+                _lastLoginCredentials.Level = level;
                 SecurityInitialized();
                 _state = State.InitializingRandomNumber;
             }
@@ -386,26 +386,26 @@ namespace Obtanix.DataAccess.Security
             {
                 // The level should only be zero (not authorized) after a logout message, or non-zero
                 // after a new login message.
-                if (!_lastLoginCredentials.Password.Equals(DASecurityCredentials.LogoutPassword) && levelParam.Equals(MinimumAuthorityLevel))
+                if (!_lastLoginCredentials.Password.Equals(DASecurityCredentials.LogoutPassword) && level.Equals(MinimumAuthorityLevel))
                 {
                     SignalLogInOutFailed("Invalid Password");
                     return;
                 }
 
-                if (_lastLoginCredentials.Password.Equals(DASecurityCredentials.LogoutPassword) && !levelParam.Equals(MinimumAuthorityLevel))
+                if (_lastLoginCredentials.Password.Equals(DASecurityCredentials.LogoutPassword) && !level.Equals(MinimumAuthorityLevel))
                 {
                     SignalLogInOutFailed("Protocol Failure");
                     return;
                 }
 
-                _lastLoginCredentials.Level = levelParam;
+                _lastLoginCredentials.Level = level;
                 SignalLogInSucceeded();
                 SignalSecurityLevelChanged();
 
             }
-            else if (!_lastLoginCredentials.Level.Equals(levelParam))
+            else if (!_lastLoginCredentials.Level.Equals(level))
 			{
-				_lastLoginCredentials.Level = levelParam;
+				_lastLoginCredentials.Level = level;
                 SignalSecurityLevelChanged();
 			}
 		}
@@ -435,12 +435,11 @@ namespace Obtanix.DataAccess.Security
 		    if (_state == State.Disposed || _session != parameterDocument.Session) 
                 return;
 
-		    _passwordParameter = (IBasicParameter)parameterDocument.Parameter(_securityDescriptor.PasswordDescriptor);
+		    _passwordParameter = parameterDocument.Parameter(_securityDescriptor.PasswordDescriptor);
             _passwordParameter.ValueUpdated += PasswordParameterValueUpdated;
-            _levelParameter = (IBasicParameter)parameterDocument.Parameter(_securityDescriptor.LevelDescriptor);
-            _randomNumberParameter = (IBasicParameter)parameterDocument.Parameter(_securityDescriptor.RandomNumberDescriptor);
+            _levelParameter = parameterDocument.Parameter(_securityDescriptor.LevelDescriptor);
+            _randomNumberParameter = parameterDocument.Parameter(_securityDescriptor.RandomNumberDescriptor);
 
-            _levelParameter = (IBasicParameter) parameterDocument.Parameter(_securityDescriptor.LevelDescriptor);
 		    _levelParameter.ValueUpdated += LevelParameterValueUpdated;
 		    _state = State.InitializingLevel;
 

@@ -41,30 +41,30 @@ namespace Obtanix.DataAccess.Security
         /// </summary>
         private static int ToAuthorizationCode(string password)
         {
-            var ss = 0;
+            var authorizationCode = 0;
 
             var length = password == null ? 0 : password.Length;
 
             for (var index = 0; index < length; index++)
             {
-                ss = 31 * ss + password[index];
+                authorizationCode = 31 * authorizationCode + password[index];
             }
 
-            return ss;
+            return authorizationCode;
         }
 
         public override bool Equals(object obj)
         {
-            var otherPassword = obj as SecurityCredentials;
+            var otherCredentials = obj as SecurityCredentials;
 
-            if (otherPassword == null)
+            if (otherCredentials == null)
             {
                 return false;
             }
 
-            if (Level == otherPassword.Level)
+            if (Level == otherCredentials.Level)
             {
-                return AuthorizationCode.Equals(otherPassword.AuthorizationCode);
+                return AuthorizationCode.Equals(otherCredentials.AuthorizationCode);
             }
 
             return false;
