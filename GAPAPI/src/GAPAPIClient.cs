@@ -51,12 +51,12 @@ namespace GAPAPI
         /// EnableRaisingEvents set by whoever created it. The context given here is where requests
         /// are written and where responses are processed.
         /// </summary>
-        public GAPAPIClient(Process process, int processId, int connectionTimout, SynchronizationContext synchronizationContext)
+        public GAPAPIClient(Process process, int processId, int connectionTimeout, SynchronizationContext synchronizationContext)
         {
             // The pipe name must match the one the tool listens on, for example "GAPAPI-1234" for
             // process id 1234.
             _pipeName = $"GAPAPI-{processId}";
-            _connectionTimeout = connectionTimout;
+            _connectionTimeout = connectionTimeout;
             _synchronizationContext = synchronizationContext;
             _process = process;
             _process.Exited += ProcessExited;
@@ -165,7 +165,7 @@ namespace GAPAPI
         /// </summary>
         public async Task<Result> InitializeAsync()
         {
-            var command = new Initialize(2, CommandFinished);
+            var command = new Initialize(GAPAPIService.CurrentApiVersion, CommandFinished);
             await SendCommand(command);
             return command.Result;
         }

@@ -33,27 +33,27 @@ namespace GAPAPI
         /// <summary>
         /// A failure disposes the client and throws, as the other two do.
         /// </summary>
-        public async Task<GAPAPIClient> CreateClientExistingAsync(Process existingProcess, int connectionTimout, SynchronizationContext synchronizationContext = null)
+        public async Task<GAPAPIClient> CreateClientExistingAsync(Process existingProcess, int connectionTimeout, SynchronizationContext synchronizationContext = null)
         {
-            GAPAPIClient GAPAPIClient = null;
+            GAPAPIClient client = null;
 
             try
             {
-                GAPAPIClient = GAPAPIClient.Create(existingProcess, existingProcess.Id, connectionTimout, synchronizationContext);
-                var initializeResult = await GAPAPIClient.InitializeAsync();
+                client = GAPAPIClient.Create(existingProcess, existingProcess.Id, connectionTimeout, synchronizationContext);
+                await client.InitializeAsync();
             }
             catch (Exception ex)
             {
-                GAPAPIClient?.Dispose();
+                client?.Dispose();
                 throw new Exception($"There was a problem launching GAP:\n\n{ex.Message}");
             }
 
-            return GAPAPIClient;
+            return client;
         }
 
-        public async Task<GAPAPIClient> CreateClientExistingAsync(string projectFileName, int connectionTimout, SynchronizationContext synchronizationContext = null)
+        public async Task<GAPAPIClient> CreateClientExistingAsync(string projectFileName, int connectionTimeout, SynchronizationContext synchronizationContext = null)
         {
-            GAPAPIClient GAPAPIClient = null;
+            GAPAPIClient client = null;
             try
             {
                 // Every running process named GAP4 is tried in turn; the first whose open project
@@ -64,43 +64,43 @@ namespace GAPAPI
                 {
                     // A null client means this process cannot be connected to, so the next one is
                     // tried.
-                    GAPAPIClient = GAPAPIClient.Create(p, p.Id, connectionTimout, synchronizationContext);
-                    if (GAPAPIClient == null)
+                    client = GAPAPIClient.Create(p, p.Id, connectionTimeout, synchronizationContext);
+                    if (client == null)
                     {
                         continue;
                     }
                     // A GAP4 that already serves a client accepts a Unix pipe connection but never
                     // answers, so it is skipped after the connection timeout.
-                    var initializeTask = GAPAPIClient.InitializeAsync();
-                    if (await Task.WhenAny(initializeTask, Task.Delay(connectionTimout)) != initializeTask)
+                    var initializeTask = client.InitializeAsync();
+                    if (await Task.WhenAny(initializeTask, Task.Delay(connectionTimeout)) != initializeTask)
                     {
-                        GAPAPIClient.Dispose();
+                        client.Dispose();
                         continue;
                     }
                     var initializeResult = await initializeTask;
                     if (initializeResult.ResultCode != ResultCode.Success)
                     {
-                        GAPAPIClient.Dispose();
+                        client.Dispose();
                         continue;
                     }
-                    var existingClientProjectFileNameResult = await GAPAPIClient.GetProjectFileNameAsync();
+                    var existingClientProjectFileNameResult = await client.GetProjectFileNameAsync();
                     // Paths are compared ignoring case, so the same file named with different
                     // letter case still matches.
                     if (existingClientProjectFileNameResult.Value.Equals(projectFileName, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        return GAPAPIClient;
+                        return client;
                     }
                     else
                     {
                         // Clients for non-matching processes are released before moving on; only
                         // the returned one stays open.
-                        GAPAPIClient.Dispose();
+                        client.Dispose();
                     }
                 }
             }
             catch (Exception ex)
             {
-                GAPAPIClient?.Dispose();
+                client?.Dispose();
                 throw new Exception($"There was a problem launching GAP:\n\n{ex.Message}");
             }
 
@@ -109,9 +109,9 @@ namespace GAPAPI
             return null;
         }
 
-        public async Task<GAPAPIClient> CreateClientNewAsync(string fileName, int processStartTimeout, int connectionTimout, SynchronizationContext synchronizationContext = null)
+        public async Task<GAPAPIClient> CreateClientNewAsync(string fileName, int processStartTimeout, int connectionTimeout, SynchronizationContext synchronizationContext = null)
         {
-            GAPAPIClient GAPAPIClient = null;
+            GAPAPIClient client = null;
             try
             {
                 if (!File.Exists(_serverApplicationPath))
@@ -167,33 +167,33 @@ namespace GAPAPI
                     process.Refresh();
                 }
 
-                GAPAPIClient = GAPAPIClient.Create(process, process.Id, connectionTimout, synchronizationContext);
-                if (GAPAPIClient == null)
+                client = GAPAPIClient.Create(process, process.Id, connectionTimeout, synchronizationContext);
+                if (client == null)
                 {
                     throw new Exception("The version of GAP installed on the machine does not support the requested API");
                 }
-                var initializeResult = await GAPAPIClient.InitializeAsync();
+                var initializeResult = await client.InitializeAsync();
                 if (initializeResult.ResultCode != ResultCode.Success)
                 {
                     throw new Exception("The version of GAP installed on the machine does not support the requested API version");
                 }
 
                 // wait for it to load the project
-                var isLoadingProjectResult = await GAPAPIClient.GetIsLoadingProjectAsync();
+                var isLoadingProjectResult = await client.GetIsLoadingProjectAsync();
                 // Polls back to back with no delay until the project finishes loading; there is no
                 // timeout on this loop.
                 while (isLoadingProjectResult.Value)
                 {
-                    isLoadingProjectResult = await GAPAPIClient.GetIsLoadingProjectAsync();
+                    isLoadingProjectResult = await client.GetIsLoadingProjectAsync();
                 }
 
-                return GAPAPIClient;
+                return client;
             }
             catch (Exception ex)
             {
                 // Any failure wraps only the message text, so the original exception type and
                 // stack are not kept.
-                GAPAPIClient?.Dispose();
+                client?.Dispose();
                 throw new Exception($"There was a problem launching GAP:\n\n{ex.Message}");
             }
         }

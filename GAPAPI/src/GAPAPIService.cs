@@ -82,7 +82,7 @@ namespace GAPAPI
                 {
                     // A fresh server stream is created for every client, since a disconnected one
                     // is not reused here.
-                    _serverStream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, -1, RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                    _serverStream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                     // A service disposed while the stream was made stops here; the finally disposes it.
                     if (!_isRunning)
                         break;
