@@ -18,7 +18,7 @@ namespace Tests
     {
         private static readonly DirectoryInfo Output = new DirectoryInfo(AppContext.BaseDirectory);
         internal static readonly string Module = Path.Combine(Output.Parent.Parent.Parent.Parent.FullName,
-            "004_GAPPowerShellWCF", "bin", Output.Parent.Name, "net48", "GAPPowerShellWCF.dll");
+            "GAPPowerShellWCF", "bin", Output.Parent.Name, "net48", "GAPPowerShellWCF.dll");
         private readonly string _folder = Directory.CreateTempSubdirectory("gapwcf").FullName;
 
         public void Dispose()
