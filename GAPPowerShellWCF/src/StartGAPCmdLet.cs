@@ -143,9 +143,7 @@ namespace GAPPowerShellWCF
                     return _gapProgramPath;
                 }
 
-                var path = Path.Combine(ProgramFilesPath, @"Obtanix\GAP4\GAP4.exe");
-
-                return path;
+                return Path.Combine(ProgramFilesPath, @"Obtanix\GAP4\GAP4.exe");
 
             }
             set
