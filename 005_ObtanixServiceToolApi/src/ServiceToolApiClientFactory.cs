@@ -29,7 +29,7 @@ namespace Obtanix.ServiceToolApi
         /// Returns the first running process whose pipe accepts, supports the API version and is
         /// already connected to ipAddress; otherwise returns null.
         /// </summary>
-        public async Task<ServiceToolApiClient> CreateClientExistingAsync(string ipAddress, int connectionTimout,
+        public async Task<ServiceToolApiClient> CreateClientExistingAsync(string ipAddress, int connectionTimeout,
             SynchronizationContext synchronizationContext, Action<ResultCode, string> requestFinished)
         {
             try
@@ -40,7 +40,7 @@ namespace Obtanix.ServiceToolApi
 
                 foreach (var process in processes)
                 {
-                    client = ServiceToolApiClient.Create(process, _serverApplicationName, process.Id, connectionTimout, 
+                    client = ServiceToolApiClient.Create(process, _serverApplicationName, process.Id, connectionTimeout, 
                         synchronizationContext, requestFinished);
 
                     if (client != null)
@@ -66,7 +66,7 @@ namespace Obtanix.ServiceToolApi
             return null;
         }
 
-        public async Task<ServiceToolApiClient> CreateClientNewAsync(string ipAddress, int processStartTimeout, int connectionTimout,
+        public async Task<ServiceToolApiClient> CreateClientNewAsync(string ipAddress, int processStartTimeout, int connectionTimeout,
             SynchronizationContext synchronizationContext, Action<ResultCode, string> requestFinished, 
             string userName = null, string password = null, string fingerprint = null, string sidFilePath = null)
         {
@@ -105,7 +105,7 @@ namespace Obtanix.ServiceToolApi
 
                 // Gives the application time to open its pipe server before connecting.
                 await Task.Delay(500);
-                var client = ServiceToolApiClient.Create(process, _serverApplicationName, process.Id, connectionTimout,
+                var client = ServiceToolApiClient.Create(process, _serverApplicationName, process.Id, connectionTimeout,
                     synchronizationContext, requestFinished);
 
                 if (client == null)

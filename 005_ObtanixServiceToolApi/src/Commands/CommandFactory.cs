@@ -53,8 +53,7 @@ namespace Obtanix.ServiceToolApi.Commands
         {
             MethodInfo method = typeof(CommandFactory).GetMethod("DeserializeCommand", BindingFlags.Static | BindingFlags.NonPublic);
             MethodInfo generic = method.MakeGenericMethod(type);
-            object[] parameters = new object[] { input };
-            return generic.Invoke(null, parameters);
+            return generic.Invoke(null, new object[] { input });
         }
     }
 }

@@ -19,8 +19,8 @@ namespace Obtanix.ServiceToolApi.Commands {
         /// the base handling runs.
         /// </summary>
         public override void ProcessResponse(CommandBase command) {
-            GetContainerNames temp = command as GetContainerNames;
-            Names = temp.Names;
+            GetContainerNames response = command as GetContainerNames;
+            Names = response.Names;
             base.ProcessResponse(command);
         }
     }

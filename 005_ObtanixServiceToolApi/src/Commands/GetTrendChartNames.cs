@@ -20,8 +20,8 @@ namespace Obtanix.ServiceToolApi.Commands {
         /// next line throws.
         /// </summary>
         public override void ProcessResponse(CommandBase command) {
-            GetTrendChartNames temp = command as GetTrendChartNames;
-            ChartNames = temp.ChartNames;
+            GetTrendChartNames response = command as GetTrendChartNames;
+            ChartNames = response.ChartNames;
             base.ProcessResponse(command);
         }
     }

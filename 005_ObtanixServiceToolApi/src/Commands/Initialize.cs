@@ -20,9 +20,9 @@ namespace Obtanix.ServiceToolApi.Commands {
         /// the version the response carries.
         /// </summary>
         public override void ProcessResponse(CommandBase command) {
-            Initialize temp = command as Initialize;
-            IsApiVersionSupported = temp.IsApiVersionSupported;
-            RequestedApiVersion = temp.RequestedApiVersion;
+            Initialize response = command as Initialize;
+            IsApiVersionSupported = response.IsApiVersionSupported;
+            RequestedApiVersion = response.RequestedApiVersion;
             base.ProcessResponse(command);
         }
     }

@@ -18,8 +18,8 @@ namespace Obtanix.ServiceToolApi.Commands {
         /// Only IsConnected is copied back; IpAddress keeps the value this instance sent.
         /// </summary>
         public override void ProcessResponse(CommandBase command) {
-            IsConnectedToTcpIp temp = command as IsConnectedToTcpIp;
-            IsConnected = temp.IsConnected;
+            IsConnectedToTcpIp response = command as IsConnectedToTcpIp;
+            IsConnected = response.IsConnected;
             base.ProcessResponse(command);
         }
     }
