@@ -114,7 +114,7 @@ namespace Obtanix.Settings
                 {
                     // With groups chosen, only names found in one of the five dictionaries are
                     // counted, and a name listed by several groups counts once.
-                    var array = new List<ParameterName>();
+                    var parameterNames = new List<ParameterName>();
                     foreach (var group in SaveSettingsGroups)
                     {
                         foreach (var paramName in group.ParameterNames)
@@ -123,14 +123,14 @@ namespace Obtanix.Settings
                                  _lookupTableParameters.Contains(paramName) || _logicManagerParameters.Contains(paramName) ||
                                  _structureParameters.Contains(paramName))
                             {
-                                if ( ! array.Contains(paramName))
+                                if ( ! parameterNames.Contains(paramName))
                                 {
-                                    array.Add(paramName);
+                                    parameterNames.Add(paramName);
                                 }
                             }
                         }
                     }
-                    return array.Count;
+                    return parameterNames.Count;
                 }
             }
         }

@@ -10,9 +10,9 @@ namespace Obtanix.Settings
         /// </summary>
         public static int Count(this System.Collections.IEnumerable source)
         {
-            int c = 0;
-            foreach (var _ in source) { c++; }
-            return c;
+            int count = 0;
+            foreach (var _ in source) { count++; }
+            return count;
         }
     }
 }

@@ -150,8 +150,7 @@ namespace Obtanix.Settings
 		/// </summary>
 		protected IParameter GetOriginalSetting(string settingName)
 		{
-			ParameterName settingName1 = new ParameterName(settingName);
-			IParameter setting = this.SourceSettings.GetIParameter(settingName1);
+			IParameter setting = this.SourceSettings.GetIParameter(new ParameterName(settingName));
 			if (setting == null)
 				throw new Exception("ISettingsAccess.GetOriginalSetting: Setting not found: " + settingName);
 			return setting;
@@ -163,28 +162,28 @@ namespace Obtanix.Settings
 		/// </summary>
 		protected IParameter GetTargetSetting(IParameterDescriptor descriptor, bool createIfDoesNotExist)
 		{
-			IParameter settings = this.TargetSettings.GetIParameter(descriptor.Name);
-			if (settings == null)
+			IParameter setting = this.TargetSettings.GetIParameter(descriptor.Name);
+			if (setting == null)
 			{
 				if (!createIfDoesNotExist)
 					throw new Exception("ISettingsAccess.GetTargetSetting: Setting not found: " + descriptor.Name.DisplayName);
 				if (descriptor is ParameterDescriptor)
-					settings = this.TargetSettings.AddSetting(descriptor as ParameterDescriptor, (ISidDocument)null);
+					setting = this.TargetSettings.AddSetting(descriptor as ParameterDescriptor, null);
 				else
 				{
 					if (!(descriptor is LogicManagerDescriptor))
-						throw new Exception("ISettingsAccess.GetTargetSetting: Descriptor type not supported: " + (object)descriptor.Name);
-					settings = this.TargetSettings.AddSetting(descriptor as LogicManagerDescriptor);
+						throw new Exception("ISettingsAccess.GetTargetSetting: Descriptor type not supported: " + descriptor.Name);
+					setting = this.TargetSettings.AddSetting(descriptor as LogicManagerDescriptor);
 				}
 			}
-			return settings;
+			return setting;
 		}
 
 		protected IParameterDescriptor GetTargetDescriptor(ParameterName settingName)
 		{
 			IParameterDescriptor descriptor = this.SearchTargetDescriptor(settingName);
 			if (descriptor == null)
-				throw new Exception("ISettingsAccess.GetTargetDescriptor: Setting descriptor not found: " + (object)settingName);
+				throw new Exception("ISettingsAccess.GetTargetDescriptor: Setting descriptor not found: " + settingName);
 			return descriptor;
 		}
 
@@ -201,23 +200,23 @@ namespace Obtanix.Settings
 			if (this.TargetSidDocument.ArrayDescriptors.Contains(settingName))
 			{
 				if (this.ArrayIsOutputArrayOrIndexArray(settingName))
-					throw new Exception(string.Format("Setting descriptor {0} is either an output array or an index array. It must be retrieved using corresponding lookup table.", (object)settingName));
+					throw new Exception(string.Format("Setting descriptor {0} is either an output array or an index array. It must be retrieved using corresponding lookup table.", settingName));
 				return this.TargetSidDocument.ArrayDescriptors[settingName] as IParameterDescriptor;
 			}
 			if (this.TargetSidDocument.LogicManagerDescriptors.Contains(settingName))
 				return this.TargetSidDocument.LogicManagerDescriptors[settingName] as IParameterDescriptor;
 			if (this.TargetSidDocument.StructureParameterDescriptors.ContainsKey(settingName))
-				return (IParameterDescriptor)this.TargetSidDocument.StructureParameterDescriptors[settingName];
-			return (IParameterDescriptor)null;
+				return this.TargetSidDocument.StructureParameterDescriptors[settingName];
+			return null;
 		}
 
 		protected void ValidateValue(IParameter setting, TextValue value)
 		{
-			IBasicParameter basicOrArrayParameter = setting as IBasicParameter;
+			IBasicParameter basicParameter = setting as IBasicParameter;
 			if (!(setting is IBasicParameter))
 				throw new Exception("ISettingsAccess.ValidateValue: Setting is not a supported type: " + setting.Name.DisplayName);
-			if (!((IBasicParameter)basicOrArrayParameter).IsValidValue(value))
-				throw new Exception(string.Format("ISettingsAccess.ValidateValue: Value {0} is not valid for setting {1}.", (object)value, (object)setting.Name.DisplayName));
+			if (!basicParameter.IsValidValue(value))
+				throw new Exception(string.Format("ISettingsAccess.ValidateValue: Value {0} is not valid for setting {1}.", value, setting.Name.DisplayName));
 		}
 
 		/// <summary>
@@ -227,7 +226,7 @@ namespace Obtanix.Settings
 		{
 			if (this.TargetSidDocument.LookupTableDescriptors.Contains(settingName))
 				return true;
-			foreach (LookupTableDescriptor lookupTableDescriptor in (IEnumerable)this.TargetSidDocument.LookupTableDescriptors.Values)
+			foreach (LookupTableDescriptor lookupTableDescriptor in this.TargetSidDocument.LookupTableDescriptors.Values)
 			{
 				foreach (ParameterDescriptor indexArrayDescriptor in lookupTableDescriptor.IndexArrayDescriptors)
 				{
@@ -251,7 +250,7 @@ namespace Obtanix.Settings
 					throw new Exception("ISettingsAccess.GetDescriptors: Setting not found: " + settingsName);
 				parameterDescriptorList.Add(targetDescriptor);
 			}
-			return (IList<IParameterDescriptor>)parameterDescriptorList;
+			return parameterDescriptorList;
 		}
 
 		/// <summary>
@@ -283,8 +282,8 @@ namespace Obtanix.Settings
 		{
 			// Example: the document lists A, B and C and the file holds A and C, so B is missing
 			// and the file is partial. Documents that support groups are never marked partial.
-			bool flag = !this.TargetSidDocument.SupportsGroups && Enumerable.Count<string>(((IEnumerable<IParameterDescriptor>)this.TargetSidDocument.Settings).Select<IParameterDescriptor, string>((Func<IParameterDescriptor, string>)(setting => setting.Name.DisplayName)).Except<string>(Enumerable.Select<IParameter, string>(Enumerable.Cast<IParameter>((IEnumerable)this.TargetSettings), (Func<IParameter, string>)(param => param.Name.DisplayName)))) > 0;
-			this.TargetSettings.UpdatePartialFlag(flag);
+			bool isPartial = !this.TargetSidDocument.SupportsGroups && this.TargetSidDocument.Settings.Select(setting => setting.Name.DisplayName).Except(this.TargetSettings.Cast<IParameter>().Select(param => param.Name.DisplayName)).Count() > 0;
+			this.TargetSettings.UpdatePartialFlag(isPartial);
 		}
 
 		private class NullUserMessages : IUserMessages

@@ -25,7 +25,7 @@ namespace Obtanix.Settings
 		public override void Dispose()
 		{
 			base.Dispose();
-			this._conversionLibrary = (ISettingsConversionLibrary1)null;
+			this._conversionLibrary = null;
 		}
 
 		public override bool CanConvert
@@ -42,7 +42,7 @@ namespace Obtanix.Settings
 
 		public void EditSettings(string[] settingsNames)
 		{
-			base.EditSettings((IEnumerable<string>)settingsNames);
+			base.EditSettings(settingsNames);
 		}
 
 		/// <summary>
@@ -54,7 +54,7 @@ namespace Obtanix.Settings
 		{
 			try
 			{
-				this._conversionLibrary.Convert(this.SourceSettings.SidSpecification, (ISettingsAccess1)this, this.UserMessages);
+				this._conversionLibrary.Convert(this.SourceSettings.SidSpecification, this, this.UserMessages);
 				this.FinishSettingsConversion();
 			}
 			catch (Exception ex)
@@ -71,8 +71,8 @@ namespace Obtanix.Settings
 		{
 			TextValue textValue = new TextValue(value);
 			IBasicParameter parameter = (IBasicParameter)this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), true);
-			this.ValidateValue((IParameter)parameter, textValue);
-			parameter.WriteValue(textValue, (WriteFinishedDelegate)null, (object)null);
+			this.ValidateValue(parameter, textValue);
+			parameter.WriteValue(textValue, null, null);
 		}
 
 		/// <summary>
@@ -94,138 +94,138 @@ namespace Obtanix.Settings
 		public bool GetOriginalBooleanValue(string settingName)
 		{
 			// Original getters read the source file and never create anything.
-			return ((IBasicOrArrayParameter)(this.GetOriginalSetting(settingName) as IBasicParameter)).TextValue.AsBoolean();
+			return (this.GetOriginalSetting(settingName) as IBasicParameter).TextValue.AsBoolean();
 		}
 
 		public bool GetTargetBooleanValue(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter)).TextValue.AsBoolean();
+			return (this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter).TextValue.AsBoolean();
 		}
 
 		public void SetValue(string settingName, bool value)
 		{
 			// Invariant culture keeps the text independent of the user's locale, so true is always
 			// written as "True".
-			this.SetValue(settingName, value.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			this.SetValue(settingName, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public short GetOriginalInt16Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetOriginalSetting(settingName) as IBasicParameter)).TextValue.AsShort();
+			return (this.GetOriginalSetting(settingName) as IBasicParameter).TextValue.AsShort();
 		}
 
 		public short GetTargetInt16Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter)).TextValue.AsShort();
+			return (this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter).TextValue.AsShort();
 		}
 
 		public void SetValue(string settingName, short value)
 		{
-			this.SetValue(settingName, value.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			this.SetValue(settingName, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public int GetOriginalInt32Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetOriginalSetting(settingName) as IBasicParameter)).TextValue.AsInt();
+			return (this.GetOriginalSetting(settingName) as IBasicParameter).TextValue.AsInt();
 		}
 
 		public int GetTargetInt32Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter)).TextValue.AsInt();
+			return (this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter).TextValue.AsInt();
 		}
 
 		public void SetValue(string settingName, int value)
 		{
-			this.SetValue(settingName, value.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			this.SetValue(settingName, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public byte GetOriginalUInt8Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetOriginalSetting(settingName) as IBasicParameter)).TextValue.AsByte();
+			return (this.GetOriginalSetting(settingName) as IBasicParameter).TextValue.AsByte();
 		}
 
 		public byte GetTargetUInt8Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter)).TextValue.AsByte();
+			return (this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter).TextValue.AsByte();
 		}
 
 		public void SetValue(string settingName, byte value)
 		{
-			this.SetValue(settingName, value.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			this.SetValue(settingName, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public ushort GetOriginalUInt16Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetOriginalSetting(settingName) as IBasicParameter)).TextValue.AsUShort();
+			return (this.GetOriginalSetting(settingName) as IBasicParameter).TextValue.AsUShort();
 		}
 
 		public ushort GetTargetUInt16Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter)).TextValue.AsUShort();
+			return (this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter).TextValue.AsUShort();
 		}
 
 		public void SetValue(string settingName, ushort value)
 		{
-			this.SetValue(settingName, value.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			this.SetValue(settingName, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public uint GetOriginalUInt32Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetOriginalSetting(settingName) as IBasicParameter)).TextValue.AsUInt();
+			return (this.GetOriginalSetting(settingName) as IBasicParameter).TextValue.AsUInt();
 		}
 
 		public uint GetTargetUInt32Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter)).TextValue.AsUInt();
+			return (this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter).TextValue.AsUInt();
 		}
 
 		public void SetValue(string settingName, uint value)
 		{
-			this.SetValue(settingName, value.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			this.SetValue(settingName, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public float GetOriginalFloat32Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetOriginalSetting(settingName) as IBasicParameter)).TextValue.AsFloat();
+			return (this.GetOriginalSetting(settingName) as IBasicParameter).TextValue.AsFloat();
 		}
 
 		public float GetTargetFloat32Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter)).TextValue.AsFloat();
+			return (this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter).TextValue.AsFloat();
 		}
 
 		public void SetValue(string settingName, float value)
 		{
 			// The "r" format writes enough digits that parsing the text gives back exactly the
 			// same float.
-			this.SetValue(settingName, value.ToString("r", (IFormatProvider)CultureInfo.InvariantCulture));
+			this.SetValue(settingName, value.ToString("r", CultureInfo.InvariantCulture));
 		}
 
 		public decimal GetOriginalFixed16x16Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetOriginalSetting(settingName) as IBasicParameter)).TextValue.AsDecimal();
+			return (this.GetOriginalSetting(settingName) as IBasicParameter).TextValue.AsDecimal();
 		}
 
 		public decimal GetTargetFixed16x16Value(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter)).TextValue.AsDecimal();
+			return (this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter).TextValue.AsDecimal();
 		}
 
 		public void SetValue(string settingName, decimal value)
 		{
 			// Invariant culture always uses '.', e.g. 1.5m is written as "1.5" even under a locale
 			// with a decimal comma.
-			this.SetValue(settingName, value.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			this.SetValue(settingName, value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public string GetOriginalStringValue(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetOriginalSetting(settingName) as IBasicParameter)).TextValue.AsString();
+			return (this.GetOriginalSetting(settingName) as IBasicParameter).TextValue.AsString();
 		}
 
 		public string GetTargetStringValue(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter)).TextValue.AsString();
+			return (this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter).TextValue.AsString();
 		}
 
 		/// <summary>
@@ -238,12 +238,12 @@ namespace Obtanix.Settings
 
 		public string GetOriginalEnumeratedValue(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetOriginalSetting(settingName) as IBasicParameter)).TextValue.AsString();
+			return (this.GetOriginalSetting(settingName) as IBasicParameter).TextValue.AsString();
 		}
 
 		public string GetTargetEnumeratedValue(string settingName)
 		{
-			return ((IBasicOrArrayParameter)(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter)).TextValue.AsString();
+			return (this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(settingName)), false) as IBasicParameter).TextValue.AsString();
 		}
 
 		public void SetEnumeratedValue(string settingName, string value)

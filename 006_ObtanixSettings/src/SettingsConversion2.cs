@@ -27,7 +27,7 @@ namespace Obtanix.Settings
 		public override void Dispose()
 		{
 			base.Dispose();
-			this._conversionLibrary = (ISettingsConversionLibrary2)null;
+			this._conversionLibrary = null;
 		}
 
 		public override bool CanConvert
@@ -50,7 +50,7 @@ namespace Obtanix.Settings
 		{
 			try
 			{
-				this._conversionLibrary.Convert(this.SourceSettings.SidSpecification, (ISettingsAccess2)this, this.UserMessages);
+				this._conversionLibrary.Convert(this.SourceSettings.SidSpecification, this, this.UserMessages);
 				this.FinishSettingsConversion();
 			}
 			catch (Exception ex)
@@ -61,12 +61,12 @@ namespace Obtanix.Settings
 
 		public IBasicSetting1 SourceBasicSetting(string name)
 		{
-			return (IBasicSetting1)new SourceBasicSetting1(this.GetOriginalSetting(name) as IBasicParameter);
+			return new SourceBasicSetting1(this.GetOriginalSetting(name) as IBasicParameter);
 		}
 
 		public IBasicSetting1 TargetBasicSetting(string name)
 		{
-			return (IBasicSetting1)new TargetBasicSetting1(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(name)), false) as IBasicParameter);
+			return new TargetBasicSetting1(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(name)), false) as IBasicParameter);
 		}
 
 		/// <summary>
@@ -74,29 +74,25 @@ namespace Obtanix.Settings
 		/// </summary>
 		public void AddTargetBasicSetting(string name, IConvertible value)
 		{
-			IParameterDescriptor parameterDescriptor1 = this.GetTargetDescriptor(new ParameterName(name));
-			if (!(parameterDescriptor1 is ParameterDescriptor))
-				throw new Exception(string.Format("ISettingsAccess.AddTargetBasicSetting: {0} is not a basic setting", new object[1]
-				{
-          
-          (object) parameterDescriptor1.Name
-        }));
-			ParameterDescriptor parameterDescriptor2 = (ParameterDescriptor)parameterDescriptor1;
+			IParameterDescriptor descriptor = this.GetTargetDescriptor(new ParameterName(name));
+			if (!(descriptor is ParameterDescriptor))
+				throw new Exception(string.Format("ISettingsAccess.AddTargetBasicSetting: {0} is not a basic setting", descriptor.Name));
+			ParameterDescriptor parameterDescriptor = (ParameterDescriptor)descriptor;
 			// AddBase runs first; the computed base is added only when AddBase returns false, so a
 			// derived bit field with a ParameterDescriptor base never also gets its computed base.
-			if (parameterDescriptor2.IsDerived && !this.AddBase(parameterDescriptor2) && parameterDescriptor2.IsComputed)
-				this.TargetSettings.AddSetting((ParameterDescriptor)this.GetTargetDescriptor(parameterDescriptor2.ComputedBaseParameterName), this.TargetSidDocument);
-			new TargetBasicSetting1((IBasicParameter)this.TargetSettings.AddSetting(parameterDescriptor2, (ISidDocument)null)).Value = value;
+			if (parameterDescriptor.IsDerived && !this.AddBase(parameterDescriptor) && parameterDescriptor.IsComputed)
+				this.TargetSettings.AddSetting((ParameterDescriptor)this.GetTargetDescriptor(parameterDescriptor.ComputedBaseParameterName), this.TargetSidDocument);
+			new TargetBasicSetting1((IBasicParameter)this.TargetSettings.AddSetting(parameterDescriptor, null)).Value = value;
 		}
 
 		public IArraySetting1 SourceArraySetting(string name)
 		{
-			return (IArraySetting1)new SourceArraySetting(this.GetOriginalSetting(name) as IArrayParameter);
+			return new SourceArraySetting(this.GetOriginalSetting(name) as IArrayParameter);
 		}
 
 		public IArraySetting1 TargetArraySetting(string name)
 		{
-			return (IArraySetting1)new TargetArraySetting1(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(name)), false) as IArrayParameter);
+			return new TargetArraySetting1(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(name)), false) as IArrayParameter);
 		}
 
 		/// <summary>
@@ -107,16 +103,10 @@ namespace Obtanix.Settings
 		{
       IParameterDescriptor parameterDescriptor = this.GetTargetDescriptor(new ParameterName(name));
       if (!(parameterDescriptor is ParameterDescriptor) || !(((ParameterDescriptor)parameterDescriptor).DataTypeDescriptor is IArrayDescriptor))
-        throw new Exception(string.Format("ISettingsAccess.AddTargetArraySetting: {0} is not an array", new object[1]
-        {
-          (object) parameterDescriptor.Name
-        }));
-      IArrayParameter arrayParameter = (IArrayParameter) this.TargetSettings.AddSetting((ParameterDescriptor) parameterDescriptor, (ISidDocument) null);
-      if (Enumerable.Count<IConvertible>(values) != arrayParameter.Size)
-        throw new Exception(string.Format("ISettingsAccess.AddTargetArraySetting: The values length for {0} is incorrect", new object[1]
-        {
-          (object) parameterDescriptor.Name
-        }));
+        throw new Exception(string.Format("ISettingsAccess.AddTargetArraySetting: {0} is not an array", parameterDescriptor.Name));
+      IArrayParameter arrayParameter = (IArrayParameter) this.TargetSettings.AddSetting((ParameterDescriptor) parameterDescriptor, null);
+      if (values.Count() != arrayParameter.Size)
+        throw new Exception(string.Format("ISettingsAccess.AddTargetArraySetting: The values length for {0} is incorrect", parameterDescriptor.Name));
       new TargetArraySetting1(arrayParameter).SetValue(values);
 		}
 
@@ -128,10 +118,10 @@ namespace Obtanix.Settings
 		{
       IParameter originalSetting = this.GetOriginalSetting(name);
       if (originalSetting is StructureParameter)
-        return (IStructureSetting1) new SourceStructureSetting1((StructureParameter) originalSetting, this.SourceSettings);
+        return new SourceStructureSetting1((StructureParameter)originalSetting, this.SourceSettings);
       if (originalSetting is LogicManagerParameter)
-        return (IStructureSetting1) new SourceLogicManagerSetting1((LogicManagerParameter) originalSetting);
-      return (IStructureSetting1) null;
+        return new SourceLogicManagerSetting1((LogicManagerParameter)originalSetting);
+      return null;
 		}
 
 		public IStructureSetting1 TargetStructureSetting(string name)
@@ -140,10 +130,10 @@ namespace Obtanix.Settings
       // only when the descriptor kind cannot be created.
       IParameter targetSetting = this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(name)), true);
       if (targetSetting is StructureParameter)
-        return (IStructureSetting1) new TargetStructureSetting1((StructureParameter) targetSetting, this.TargetSettings);
+        return new TargetStructureSetting1((StructureParameter)targetSetting, this.TargetSettings);
       if (targetSetting is LogicManagerParameter)
-        return (IStructureSetting1) new TargetLogicManagerSetting1((LogicManagerParameter) targetSetting);
-      return (IStructureSetting1) null;
+        return new TargetLogicManagerSetting1((LogicManagerParameter)targetSetting);
+      return null;
 		}
 
     /// <summary>
@@ -154,21 +144,15 @@ namespace Obtanix.Settings
     {
       IParameterDescriptor parameterDescriptor = this.GetTargetDescriptor(new ParameterName(name));
       if (!(parameterDescriptor is StructureParameterDescriptor) && !(parameterDescriptor is LogicManagerDescriptor))
-        throw new Exception(string.Format("ISettingsAccess.AddTargetStructureSetting: {0} is neither a structure nor a logic manager ", new object[1]
-        {
-          (object) parameterDescriptor.Name
-        }));
+        throw new Exception(string.Format("ISettingsAccess.AddTargetStructureSetting: {0} is neither a structure nor a logic manager ", parameterDescriptor.Name));
       if (parameterDescriptor is StructureParameterDescriptor)
       {
         StructureParameterDescriptor structureDescriptor = (StructureParameterDescriptor) parameterDescriptor;
         // Only the count is checked here; each key is resolved when its value is assigned.
         if (fieldValues.Count != structureDescriptor.DataType.Fields.Count)
-          throw new Exception(string.Format("ISettingsAccess.AddTargetStructureSetting: The fieldValues length for {0} is incorrect", new object[1]
-          {
-            (object) parameterDescriptor.Name
-          }));
+          throw new Exception(string.Format("ISettingsAccess.AddTargetStructureSetting: The fieldValues length for {0} is incorrect", parameterDescriptor.Name));
         IParameter parameter = this.TargetSettings.AddSetting(structureDescriptor, this.TargetSidDocument);
-        foreach (KeyValuePair<string, IConvertible> keyValuePair in (IEnumerable<KeyValuePair<string, IConvertible>>) fieldValues)
+        foreach (KeyValuePair<string, IConvertible> keyValuePair in fieldValues)
           new TargetStructureSetting1((StructureParameter) parameter, this.TargetSettings).Field(keyValuePair.Key).Value = keyValuePair.Value;
       }
       else if (parameterDescriptor is LogicManagerDescriptor)
@@ -176,23 +160,20 @@ namespace Obtanix.Settings
         LogicManagerDescriptor logicDescriptor = (LogicManagerDescriptor) parameterDescriptor;
         LogicManagerParameter logicManagerParameter = (LogicManagerParameter) this.TargetSettings.AddSetting(logicDescriptor);
         if (fieldValues.Count != 10)
-          throw new Exception(string.Format("ISettingsAccess.AddTargetStructureSetting: The fieldValues length for {0} is incorrect", new object[1]
-          {
-            (object) parameterDescriptor.Name
-          }));
-        foreach (KeyValuePair<string, IConvertible> keyValuePair in (IEnumerable<KeyValuePair<string, IConvertible>>) fieldValues)
+          throw new Exception(string.Format("ISettingsAccess.AddTargetStructureSetting: The fieldValues length for {0} is incorrect", parameterDescriptor.Name));
+        foreach (KeyValuePair<string, IConvertible> keyValuePair in fieldValues)
           new TargetLogicManagerSetting1(logicManagerParameter).Field(keyValuePair.Key).Value = keyValuePair.Value;
       }
     }
 
     public ILookupTableSetting1 SourceLookupTableSetting(string name)
 		{
-			return (ILookupTableSetting1)new SourceLookupTableSetting1(this.GetOriginalSetting(name) as LookupTableParameter);
+			return new SourceLookupTableSetting1(this.GetOriginalSetting(name) as LookupTableParameter);
 		}
 
 		public ILookupTableSetting1 TargetLookupTableSetting(string name)
 		{
-			return (ILookupTableSetting1)new TargetLookupTableSetting1(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(name)), false) as LookupTableParameter);
+			return new TargetLookupTableSetting1(this.GetTargetSetting(this.GetTargetDescriptor(new ParameterName(name)), false) as LookupTableParameter);
 		}
 
     /// <summary>
@@ -203,37 +184,25 @@ namespace Obtanix.Settings
     {
       IParameterDescriptor parameterDescriptor = this.GetTargetDescriptor(new ParameterName(name));
       if (!(parameterDescriptor is LookupTableDescriptor))
-        throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: {0} is not a lookup table", new object[1]
-        {
-          (object) parameterDescriptor.Name
-        }));
+        throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: {0} is not a lookup table", parameterDescriptor.Name));
       LookupTableDescriptor tableDescriptor = (LookupTableDescriptor) parameterDescriptor;
       LookupTableParameter lookupTableParameter = (LookupTableParameter) this.TargetSettings.AddSetting(tableDescriptor);
-      TargetLookupTableSetting1 tableSetting1 = new TargetLookupTableSetting1(lookupTableParameter);
+      TargetLookupTableSetting1 tableSetting = new TargetLookupTableSetting1(lookupTableParameter);
       // outputArrayValues is enumerated to count and again to write.
-      if (Enumerable.Count<IConvertible>(outputArrayValues) != ((IArrayParameter) lookupTableParameter.OutputArray).Size)
-        throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The output array value length for {0} is incorrect", new object[1]
-        {
-          (object) ((IParameter) lookupTableParameter.OutputArray).Name
-        }));
-      ((TargetArraySetting1) tableSetting1.OutputArray()).SetValue(outputArrayValues);
+      if (outputArrayValues.Count() != lookupTableParameter.OutputArray.Size)
+        throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The output array value length for {0} is incorrect", lookupTableParameter.OutputArray.Name));
+      ((TargetArraySetting1) tableSetting.OutputArray()).SetValue(outputArrayValues);
       if (indexArrayValues.Count != tableDescriptor.IndexCount)
-        throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", new object[1]
-        {
-          (object) parameterDescriptor.Name
-        }));
+        throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", parameterDescriptor.Name));
       // Each value list is checked against, and written to, the index array its key names,
       // whatever the dictionary's enumeration order.
-      foreach (KeyValuePair<string, IEnumerable<IConvertible>> keyValuePair in (IEnumerable<KeyValuePair<string, IEnumerable<IConvertible>>>) indexArrayValues)
+      foreach (KeyValuePair<string, IEnumerable<IConvertible>> keyValuePair in indexArrayValues)
       {
         IArrayParameter indexArray = lookupTableParameter.IndexArrays.First(array => array.Descriptor.Name.ToString() == keyValuePair.Key);
-        if (Enumerable.Count<IConvertible>(keyValuePair.Value) != ((IArrayParameter) indexArray).Size)
-          throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", new object[1]
-          {
-            (object) ((IParameter) indexArray).Name
-          }));
+        if (keyValuePair.Value.Count() != indexArray.Size)
+          throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", indexArray.Name));
         
-        ((TargetArraySetting1) tableSetting1.IndexArray(keyValuePair.Key)).SetValue(keyValuePair.Value);
+        ((TargetArraySetting1) tableSetting.IndexArray(keyValuePair.Key)).SetValue(keyValuePair.Value);
       }
     }
 
@@ -271,7 +240,7 @@ namespace Obtanix.Settings
         ParameterDescriptor bitFieldBase = targetDescriptor as ParameterDescriptor;
         if (targetDescriptor is ParameterDescriptor)
         {
-          this.TargetSettings.AddSetting(bitFieldBase, (ISidDocument) null);
+          this.TargetSettings.AddSetting(bitFieldBase, null);
           return true;
         }
 			}

@@ -84,8 +84,7 @@ namespace Obtanix.Settings
 
         private void CreateLibraryInstance()
         {
-            var types = _conversionAssembly.GetTypes();
-            foreach (var conversionLibraryType in types)
+            foreach (var conversionLibraryType in _conversionAssembly.GetTypes())
             {
                 // Matching is by interface name only, so a type implementing an interface with
                 // that name from another assembly or version also qualifies.
@@ -123,9 +122,7 @@ namespace Obtanix.Settings
         {
             get
             {
-                string s = MapItemString;
-                var l = new string[] { OriginalParameterDescriptor.Name.ToString(), TargetParameterDescriptor.Name.ToString() };
-                return String.Format(s, l);
+                return String.Format(MapItemString, OriginalParameterDescriptor.Name.ToString(), TargetParameterDescriptor.Name.ToString());
             }
         }
 

@@ -63,14 +63,14 @@ namespace Obtanix.Settings
         {
             // Snapshots the element wrappers for indexes 0 to Size-1 at enumeration time; an empty
             // array yields nothing.
-            var enums = new System.Collections.Generic.List<IBasicSetting1>();
+            var elements = new System.Collections.Generic.List<IBasicSetting1>();
 
             for (uint i = 0; i < _setting.Size; i++)
             {
-                enums.Add(new SourceArrayElementSetting1(_setting, i));
+                elements.Add(new SourceArrayElementSetting1(_setting, i));
             }
 
-            return enums.GetEnumerator();
+            return elements.GetEnumerator();
         }
     }
 
@@ -116,8 +116,8 @@ namespace Obtanix.Settings
             {
                 // Reads the field directly from the stored value; a value that is not a
                 // LogicManagerValue gives null and then a NullReferenceException.
-                var l = _setting.Value as LogicManagerValue;
-                return l[_fieldIndex];
+                var logicManagerValue = _setting.Value as LogicManagerValue;
+                return logicManagerValue[_fieldIndex];
             }
             set
             {
@@ -167,7 +167,7 @@ namespace Obtanix.Settings
 
         public IArraySetting1 IndexArray(string name)
         {
-            IArrayParameter output = null;
+            IArrayParameter indexArray = null;
             // The loop does not stop at the first hit, so with duplicate names the last match is
             // used. With no match a wrapper around null is returned, and failure only appears when
             // it is used.
@@ -175,11 +175,11 @@ namespace Obtanix.Settings
             {
                 if (index.Descriptor.Name.ToString() == name)
                 {
-                    output = index;
+                    indexArray = index;
                 }
             }
 
-            return new SourceArraySetting(output);
+            return new SourceArraySetting(indexArray);
         }
     }
 

@@ -28,8 +28,8 @@ namespace Obtanix.Settings
             {
                 // Writing goes through value.ToString(), so the text depends on the current
                 // culture, unlike the invariant formatting used by the array and basic setters.
-                var tv = new Sid.TextValue[] { _setting.Descriptor.DataTypeDescriptor.CreateValue(value.ToString()) };
-                _setting.WriteValues(_index, tv, null, null);
+                var values = new Sid.TextValue[] { _setting.Descriptor.DataTypeDescriptor.CreateValue(value.ToString()) };
+                _setting.WriteValues(_index, values, null, null);
             }
         }
 
@@ -58,14 +58,14 @@ namespace Obtanix.Settings
 
         public System.Collections.Generic.IEnumerator<IBasicSetting1> GetEnumerator()
         {
-            var enums = new System.Collections.Generic.List<IBasicSetting1>();
+            var elements = new System.Collections.Generic.List<IBasicSetting1>();
 
             for (uint i = 0; i < _setting.Size; i++)
             {
-                enums.Add(new TargetArrayElementSetting1(_setting, i));
+                elements.Add(new TargetArrayElementSetting1(_setting, i));
             }
 
-            return enums.GetEnumerator();
+            return elements.GetEnumerator();
         }
 
         /// <summary>
@@ -76,12 +76,12 @@ namespace Obtanix.Settings
         {
             var textValues = new System.Collections.Generic.List<Sid.TextValue>();
 
-            foreach (var v in values)
+            foreach (var value in values)
             {
                 // The cast to IFormatDescriptor throws when the array's data type does not
                 // implement it and the value is IFormattable; non-formattable values fall back to
                 // ToString.
-                Sid.TextValue newTextValue = v is IFormattable ? GetFormattedTextValue((Sid.Descriptors.IFormatDescriptor)_setting.Descriptor.DataTypeDescriptor, (IFormattable)v) : new Sid.TextValue(v.ToString());
+                Sid.TextValue newTextValue = value is IFormattable ? GetFormattedTextValue((Sid.Descriptors.IFormatDescriptor)_setting.Descriptor.DataTypeDescriptor, (IFormattable)value) : new Sid.TextValue(value.ToString());
                 textValues.Add(newTextValue);
             }
 
@@ -148,16 +148,16 @@ namespace Obtanix.Settings
         {
             get
             {
-                var l = _setting.Value as LogicManagerValue;
-                return l[_fieldIndex];
+                var logicManagerValue = _setting.Value as LogicManagerValue;
+                return logicManagerValue[_fieldIndex];
             }
             set
             {
                 // Logic values are replaced, not mutated: a copy with one field changed is built
                 // and written back as a whole.
-                var l = (LogicManagerValue)(_setting.Value);
-                var l2 = new LogicManagerValue(l, _setting.Descriptor, _fieldIndex, value);
-                _setting.WriteValue(l2, null, null);
+                var logicManagerValue = (LogicManagerValue)_setting.Value;
+                var changedValue = new LogicManagerValue(logicManagerValue, _setting.Descriptor, _fieldIndex, value);
+                _setting.WriteValue(changedValue, null, null);
             }
         }
 

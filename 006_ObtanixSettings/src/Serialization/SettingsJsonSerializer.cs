@@ -62,7 +62,7 @@ namespace Obtanix.Settings.Serialization
                 // Disposing the reader also closes the stream passed in.
                 using (StreamReader sr = new StreamReader(inStream))
                 {
-                    using (ToolKitJsonTextReader settingsJsonTextReader = new ToolKitJsonTextReader((TextReader) sr))
+                    using (ToolKitJsonTextReader settingsJsonTextReader = new ToolKitJsonTextReader(sr))
                     {
                         while (settingsJsonTextReader.Read())
                         {

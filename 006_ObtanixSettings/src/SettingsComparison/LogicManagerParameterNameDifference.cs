@@ -10,7 +10,7 @@ namespace Obtanix.Settings.SettingsComparison
     public class LogicManagerParameterNameDifference : BaseNameDifference
     {
         private readonly LogicManagerDescriptor _descriptor;
-        private TextValue LogicManagerValue = new TextValue("<LogicsManager>");
+        private TextValue _logicManagerText = new TextValue("<LogicsManager>");
 
         public LogicManagerParameterNameDifference(LogicManagerDescriptor descriptor, LogicManagerValue value,
             string otherFileName)
@@ -19,7 +19,7 @@ namespace Obtanix.Settings.SettingsComparison
             _descriptor = descriptor;
             // Hidden parameters show the shared hidden placeholder instead of the fixed logic
             // manager marker text.
-            DisplayValue = descriptor.IsHidden ? HiddenParamValue : LogicManagerValue;
+            DisplayValue = descriptor.IsHidden ? HiddenParamValue : _logicManagerText;
             Value = value;
         }
 
@@ -27,7 +27,7 @@ namespace Obtanix.Settings.SettingsComparison
             : base(parameter, parameter.Descriptor, otherFileName)
         {
             _descriptor = parameter.Descriptor;
-            DisplayValue = parameter.IsHidden ? HiddenParamValue : LogicManagerValue;
+            DisplayValue = parameter.IsHidden ? HiddenParamValue : _logicManagerText;
             // Stays null when the parameter's value is not a LogicManagerValue, and CanMap on
             // another entry then rejects this one as a source.
             Value = parameter.Value as LogicManagerValue;

@@ -13,14 +13,14 @@ namespace Obtanix.Settings.SettingsComparison
     public class LookupTableParameterNameDifference : BaseNameDifference
     {
         private readonly LookupTableDescriptor _descriptor;
-        private TextValue LookupTableString = new TextValue("<Table>");
+        private TextValue _lookupTableText = new TextValue("<Table>");
 
         public LookupTableParameterNameDifference(LookupTableDescriptor descriptor, LookupTableValue value,
             string otherFileName)
             : base(descriptor, otherFileName)
         {
             _descriptor = descriptor;
-            DisplayValue = descriptor.IsHidden ? HiddenParamValue : LookupTableString;
+            DisplayValue = descriptor.IsHidden ? HiddenParamValue : _lookupTableText;
             Value = value;
         }
 
@@ -28,7 +28,7 @@ namespace Obtanix.Settings.SettingsComparison
             : base(parameter, parameter.Descriptor, otherFileName)
         {
             _descriptor = parameter.Descriptor;
-            DisplayValue = parameter.IsHidden ? HiddenParamValue : LookupTableString;
+            DisplayValue = parameter.IsHidden ? HiddenParamValue : _lookupTableText;
             Value = parameter.Value;
         }
 

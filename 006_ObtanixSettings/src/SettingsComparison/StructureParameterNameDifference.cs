@@ -10,7 +10,7 @@ namespace Obtanix.Settings.SettingsComparison
     public class StructureParameterNameDifference : BaseNameDifference
     {
         private readonly StructureParameterDescriptor _descriptor;
-        private TextValue StructureValue = new TextValue("<Structure>");
+        private TextValue _structureText = new TextValue("<Structure>");
 
         public StructureParameterNameDifference(StructureParameterDescriptor descriptor, TextValue value,
             string otherFileName)
@@ -19,7 +19,7 @@ namespace Obtanix.Settings.SettingsComparison
             _descriptor = descriptor;
             // Hidden parameters show the hidden placeholder rather than the fixed structure
             // marker.
-            DisplayValue = descriptor.IsHidden ? HiddenParamValue : StructureValue;
+            DisplayValue = descriptor.IsHidden ? HiddenParamValue : _structureText;
             Value = value;
         }
 
@@ -27,7 +27,7 @@ namespace Obtanix.Settings.SettingsComparison
             : base(parameter, parameter.Descriptor, otherFileName)
         {
             _descriptor = parameter.Descriptor;
-            DisplayValue = parameter.IsHidden ? HiddenParamValue : StructureValue;
+            DisplayValue = parameter.IsHidden ? HiddenParamValue : _structureText;
             Value = parameter.TextValue;
         }
 
